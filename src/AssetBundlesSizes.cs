@@ -1,0 +1,6 @@
+enum AssetBundlesSizes
+{
+	StandartQuality = 30,
+	HighQuality = 80,
+	Map = 20
+}

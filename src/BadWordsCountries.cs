@@ -1,0 +1,6 @@
+public enum BadWordsCountries
+{
+	Ua,
+	En,
+	Ru
+}

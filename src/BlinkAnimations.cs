@@ -1,0 +1,5 @@
+public enum BlinkAnimations
+{
+	CorrectAnswer,
+	WrongAnswer
+}

@@ -1,0 +1,9 @@
+public enum BodyPart
+
+{
+	Head = 1,
+	LeftHand,
+	RightHand,
+	TwoHanded,
+	Legs
+}

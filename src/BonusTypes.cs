@@ -1,0 +1,6 @@
+public enum BonusTypes
+{
+	SkillUp, 
+	Gems,
+	Exp
+}

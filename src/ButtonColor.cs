@@ -1,0 +1,7 @@
+public enum ButtonColor
+{
+	Red,
+	Green,
+	Neutral,
+	Transparent
+}

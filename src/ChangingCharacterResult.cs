@@ -1,0 +1,6 @@
+public enum ChangingCharacterResult
+{
+	Success, 
+	Failed, 
+	Canceled
+}

@@ -1,0 +1,7 @@
+public enum CloudTypes
+{
+	Gems, 
+	Exp, 
+	Charisma, 
+	Book
+}

@@ -1,0 +1,8 @@
+public enum EnergyType
+{
+	YELLOW,
+	GREEN,
+	BLUE,
+	PURPLE,
+	INFINITE
+}

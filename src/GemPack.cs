@@ -1,0 +1,8 @@
+public enum GemPack
+{
+	PileOfGems, 
+	BagOfGems, 
+	SackOfGems, 
+	BoxOfGems, 
+	ChestOfGems
+}

@@ -1,0 +1,5 @@
+public enum HalfSlideVariations
+{
+	SimultaneousHit, 
+	Pushing
+}

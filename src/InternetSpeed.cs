@@ -1,0 +1,6 @@
+public enum InternetSpeed
+{
+	Perfect, 
+	Good, 
+	Bad
+}

@@ -1,0 +1,5 @@
+public enum LoginResult
+{
+	Success,
+	NeedRegistration
+}

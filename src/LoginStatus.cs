@@ -1,0 +1,6 @@
+public enum LoginStatus
+{
+	Undefined,
+	LoggedIn,
+	LoggedOut
+}

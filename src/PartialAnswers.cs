@@ -1,0 +1,5 @@
+public enum PartialAnswers
+{
+	Player, 
+	Enemy
+}

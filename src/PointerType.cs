@@ -1,0 +1,6 @@
+public enum PointerType
+{
+	Player,
+	Enemy,
+	Correct
+}

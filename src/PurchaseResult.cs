@@ -1,0 +1,7 @@
+public enum PurchaseResult
+{
+	Success, 
+	Failed, 
+	CanceledCausePreviousHasNotEndedYet, 
+	CanceledByUser
+}

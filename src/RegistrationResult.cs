@@ -1,0 +1,6 @@
+public enum RegistrationResult
+{
+	Success,
+	Failed,
+	Canceled
+}

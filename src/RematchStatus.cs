@@ -1,0 +1,8 @@
+public enum RematchStatus
+{
+	None,
+	Player,
+	Enemy,
+	Both,
+	NotAvailable
+}

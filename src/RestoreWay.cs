@@ -1,0 +1,7 @@
+public enum RestoreWay
+{
+	Facebook, 
+	GameCenter, 
+	GooglePlay,
+	Device
+}

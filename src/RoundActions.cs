@@ -1,0 +1,9 @@
+public enum RoundActions
+{
+	PrepareAnswers,
+	PlayerAnswered,
+	EnemyAnswered,
+	DoubleAnswer,
+	RemoveWrongAnswers,
+	ShowCorrectAnswer
+}

@@ -1,0 +1,10 @@
+public enum RoundType
+{
+	Simple,
+	Numbers,
+	Map,
+	Countdown,
+	PreFight,
+	Rematch,
+	Undefined
+}

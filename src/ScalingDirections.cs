@@ -1,0 +1,6 @@
+public enum ScalingDirections
+{
+	Up, 
+	Down,
+	Back
+}

@@ -1,0 +1,5 @@
+public enum ScalingModes
+{
+	Window,
+	MarkUp
+}

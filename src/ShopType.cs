@@ -1,0 +1,7 @@
+public enum ShopType
+{
+	Common, 
+	Items,
+	Energy,
+	Gems
+}

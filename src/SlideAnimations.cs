@@ -1,0 +1,5 @@
+public enum SlideAnimations
+{
+	Player,
+	Enemy
+}

@@ -1,0 +1,6 @@
+public enum StudyRewardType
+{
+	Gems, 
+	Exp, 
+	GemsPlusExp
+}
