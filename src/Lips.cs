@@ -9,13 +9,11 @@ public class Lips : MonoBehaviour
 {
     // closed, then the shapes a, s, y, z
     private Sprite[] _lips;
-    private int _geniusIndex;
     private Coroutine _talking;
 
     public void SetLips(Sprite[] lips, int geniusIndex)
     {
         _lips = lips;
-        _geniusIndex = geniusIndex;
         GetComponent<Image>().sprite = _lips[0];
     }
 
