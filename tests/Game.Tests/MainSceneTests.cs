@@ -1,0 +1,80 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using JSTP.Rs;
+using JSTP.Types;
+using Xunit;
+
+public class MainSceneTests
+{
+    private static EnergyComponent Energy(string energyInfo)
+    {
+        var energy = new EnergyComponent();
+        energy.ParseEnergyInfo((JSObject)JSRS.Parse(energyInfo));
+        return energy;
+    }
+
+    [Fact]
+    public void EnergyInfoDecidesWhetherThePlayerCanFight()
+    {
+        var empty = Energy("{type:1,gamesRemaining:0,maxGames:6,fillOneTime:60000,timerEnd:1700000000000}");
+        Assert.Equal(EnergyType.GREEN, empty.Type);
+        Assert.Equal(6, empty.MaxGames);
+        Assert.Equal(60000, empty.FillOneTime);
+        Assert.Equal(1700000000000, empty.TimerEnd);
+        Assert.False(empty.EnoughForFight);
+        Assert.True(Energy("{type:0,gamesRemaining:1,maxGames:5,fillOneTime:60000,timerEnd:0}").EnoughForFight);
+        Assert.True(Energy("{type:4,gamesRemaining:0,maxGames:0,fillOneTime:0,timerEnd:0}").EnoughForFight);
+    }
+
+    [Fact]
+    public void LevelUpRefillStartsFromTheCountBeforeIt()
+    {
+        var energy = Energy("{type:0,gamesRemaining:2,maxGames:5,fillOneTime:60000,timerEnd:1700000000000}");
+        var refills = 0;
+        energy.EnergyRefill += () => refills++;
+        energy.Refill();
+        Assert.Equal(5, energy.GamesRemaining);
+        Assert.Equal(2, energy.GamesRemainingBeforeLevelUp);
+        Assert.True(energy.IsEnergyRefill && energy.EnoughForFight);
+        Assert.Equal(1, refills);
+    }
+
+    [Fact]
+    public void ChatPostsEventReachesPostsAndCounter()
+    {
+        var chat = new ChatComponent();
+        var arrived = 0;
+        chat.NewMessageArivedEvent += (count, post) => arrived = count;
+        var peer = new TcpListener(IPAddress.Loopback, 0);
+        peer.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
+        var controller = ConnectionController.Instance;
+        controller.Init(new[] {"unused.example"}, 1);
+        controller.Connect(() => { }, error => { });
+        using (var client = peer.AcceptTcpClient())
+        {
+            client.GetStream().Write(Encoding.UTF8.GetBytes("{event:[-1,'game'],chatPosts:[[" +
+                "{name:'Ann',playerId:'p1',level:3,character:2,message:'hi',time:0}," +
+                "{name:'Bob',playerId:'p2',level:7,character:5,message:'hello',time:60000}]]}\0"));
+            for (var i = 0; i < 500 && chat.Posts.Count < 2; i++)
+            {
+                controller.DispatchPending();
+                Thread.Sleep(10);
+            }
+        }
+        peer.Stop();
+        Assert.Equal(2, chat.Posts.Count);
+        Assert.Equal(2, chat.NewMessagesCounter);
+        Assert.Equal(2, arrived);
+        var post = chat.Posts[1];
+        Assert.Equal("Bob", post.Name);
+        Assert.Equal("p2", post.PlayerId);
+        Assert.Equal(7, post.Level);
+        Assert.Equal(5, post.Character);
+        Assert.Equal("hello", post.Message);
+        Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(60000).ToLocalTime().ToString("HH:mm"), post.Time);
+    }
+}
