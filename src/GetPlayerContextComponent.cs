@@ -1,4 +1,5 @@
 using JSTP.Types;
+using JSTP;
 using UnityEngine;
 using JSTP.Constants;
 using System;

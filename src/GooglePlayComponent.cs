@@ -2,6 +2,7 @@ using System;
 using SocialsLowLevel;
 using Localization;
 using UnityEngine;
+using JSTP;
 using JSTP.Types;
 using JSTP.Constants;
 

@@ -5,6 +5,7 @@ using Localization;
 using TMPro;
 using UnityEngine;
 using JSTP;
+using Types = JSTP.Types;
 using JSTP.Constants;
 using UnityEngine.UI;
 

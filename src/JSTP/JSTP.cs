@@ -65,7 +65,7 @@ namespace JSTP
 		public static Packet [] TryParse(byte [] data)
 		{
 			var utf8string = Encoding.UTF8.GetString (data);
-			utf8string = Constants.KChunksFirst + utf8string + Constants.KChunksLast;
+			utf8string = Constants.Chunks.KChunksFirst + utf8string + Constants.Chunks.KChunksLast;
 			utf8string = utf8string.Replace('\u0000', ',');
 
 			try {

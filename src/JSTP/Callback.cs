@@ -1,0 +1,4 @@
+namespace JSTP.Types
+{
+	public delegate void Callback(JSArray args, JSTPError error);
+}

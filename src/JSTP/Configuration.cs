@@ -1,0 +1,8 @@
+namespace JSTP
+{
+	public class Configuration
+	{
+		public string[] Hosts;
+		public int Port;
+	}
+}
