@@ -1,0 +1,41 @@
+// A plain stand-in for TextMesh Pro: TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_InputField holding their state
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public enum TextAlignmentOptions { TopLeft = 257, Left = 513, Center = 514 }
+
+    public class TMP_TextInfo
+    {
+        internal string text = "";
+        /// <summary>Without layout, one line a line break.</summary>
+        public int lineCount => text.Length == 0 ? 0 : text.Split('\n').Length;
+    }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        readonly TMP_TextInfo info = new TMP_TextInfo();
+        public virtual string text { get => info.text; set => info.text = value ?? ""; }
+        public bool enableWordWrapping { get; set; } = true;
+        public bool isTextOverflowing => false;
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public TMP_TextInfo textInfo => info;
+        public void ForceMeshUpdate() { }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
+
+    public class TMP_InputField : Selectable
+    {
+        public class OnChangeEvent : UnityEvent<string> { }
+
+        string value = "";
+        public string text { get => value; set { this.value = value ?? ""; onValueChanged.Invoke(this.value); } }
+        public TMP_Text textComponent { get; set; }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public bool isFocused { get; set; }
+    }
+}
