@@ -1,6 +1,0 @@
-public enum RewardType
-{
-	Update, 
-	MonthTop, 
-	Invites
-}
