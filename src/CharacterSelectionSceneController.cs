@@ -32,11 +32,11 @@ public class CharacterSelectionSceneController : MonoBehaviour
         // The first sibling is drawn first in Unity UI, so the spawned genius renders behind the
         // other children of the position transform.
         _maleGenius.transform.SetAsFirstSibling();
-        _maleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(male), male, isPlayer: false, isFemale: false);
+        _maleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(male), male, isFightSession: false, isRightSideGenius: false);
 
         GameObject _femaleGenius = Instantiate(_geniusPrefab, _femaleGeniusPosition);
         _femaleGenius.transform.SetAsFirstSibling();
-        _femaleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(female), female, isPlayer: false, isFemale: true);
+        _femaleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(female), female, isFightSession: false, isRightSideGenius: true);
     }
 
     public void OnMaleGeniusSelected()

@@ -166,7 +166,7 @@ public class DialogBox : MonoBehaviour
     /// <summary>
     /// Returns null, creating nothing, if no object is tagged "UI Canvas".
     /// </summary>
-    public static GameObject Create(string title, string text, Action closed)
+    public static GameObject Create(string title, string text, Action closed = null)
     {
         var canvas = GameObject.FindGameObjectWithTag("UI Canvas");
         if (canvas)
@@ -185,7 +185,7 @@ public class DialogBox : MonoBehaviour
         return null;
     }
 
-    public static GameObject Create(string title, string text, string firstButtonTitle, Action firstButtonClickHandler, bool closeButton, Action closed)
+    public static GameObject Create(string title, string text, string firstButtonTitle, Action firstButtonClickHandler = null, bool closeButton = false, Action closed = null)
     {
         var canvas = GameObject.FindGameObjectWithTag("UI Canvas");
         if (canvas)
@@ -202,7 +202,7 @@ public class DialogBox : MonoBehaviour
         return null;
     }
 
-    public static GameObject Create(string title, string text, string firstButtonTitle, Action firstButtonClickHandler, string secondButtonTitle, Action secondButtonClickHandler, bool closeButton, Action closed)
+    public static GameObject Create(string title, string text, string firstButtonTitle, Action firstButtonClickHandler, string secondButtonTitle, Action secondButtonClickHandler = null, bool closeButton = false, Action closed = null)
     {
         var canvas = GameObject.FindGameObjectWithTag("UI Canvas");
         if (canvas)

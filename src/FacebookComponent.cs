@@ -345,7 +345,7 @@ public class FacebookComponent
         SocialsLowLevel.Facebook.LogOut(null);
     }
 
-    public void UpdateFriends(Action<bool> callback)
+    public void UpdateFriends(Action<bool> callback = null)
     {
         Debug.Log("FacebookComponent: UpdateFriends");
         // Both are required: the server needs the linked profile and the SDK needs a live session

@@ -6,6 +6,7 @@ using JSTP.Types;
 using JSTP.Constants;
 using UnityEngine.SceneManagement;
 using SocialsLowLevel;
+using Friends;
 
 /// <summary>
 /// Central singleton that owns the player context and every component, survives scene loads, and
@@ -233,7 +234,7 @@ public class GameController : MonoBehaviour
                 // the sprites for the new character.
                 SceneLoader.LoadScene(QZScene.MainScene);
             }
-            else if (result == ChangingCharacterResult.Succeed)
+            else if (result == ChangingCharacterResult.Success)
             {
                 MyGeniusSpritesLoader.LoadMyGeniusSprites((Character)MyPlayerContext.GeniusIndex, () =>
                 {

@@ -36,7 +36,7 @@ public class Genius : MonoBehaviour
     private List<InventoryItem> equippedItems = new List<InventoryItem>();
     private List<InventoryItem> tryItems = new List<InventoryItem>();
 
-    public void SetGenius(string[] parts, Character character, bool isFightSession, bool isRightSideGenius)
+    public void SetGenius(string[] parts, Character character, bool isFightSession = false, bool isRightSideGenius = false)
     {
         equippedItems.Clear();
         tryItems.Clear();

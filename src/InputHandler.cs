@@ -151,7 +151,7 @@ public class InputHandler : MonoBehaviour
         // and nothing else.
         if (energyType == EnergyType.BLUE ||
            energyType == EnergyType.GREEN ||
-           energyType == EnergyType.RED ||
+           energyType == EnergyType.YELLOW ||
            energyType == EnergyType.PURPLE)
         {
             var localization = Localization.LocalizationManager.Instance;

@@ -34,7 +34,7 @@ public class PlayerInfoController : MonoBehaviour
     private bool inChat;
 
     // This method is used to assign both friends and random people's stats to the window.
-    public void SetPlayerInfo(JSObject info, bool isInChat)
+    public void SetPlayerInfo(JSObject info, bool isInChat = false)
     {
         // Remembered for this window but read nowhere in the code shown here.
         inChat = isInChat;

@@ -70,7 +70,7 @@ public class SceneLoader
         return null;
     }
 
-    public static void LoadScene<TController>(QZScene scene, Action<TController> sceneLoaded, bool waitForNewSceneToCompleteFade, Action lastBreath = null) where TController : class
+    public static void LoadScene<TController>(QZScene scene, Action<TController> sceneLoaded, bool waitForNewSceneToCompleteFade = false, Action lastBreath = null) where TController : class
     {
         _sceneLoadedHandler = (loadedScene, mode) =>
         {

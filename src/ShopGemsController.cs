@@ -140,7 +140,7 @@ public class ShopGemsController : MonoBehaviour
                     LocalizationManager locmanager = LocalizationManager.Instance;
                     DialogBox.Create(locmanager.GetLocalizedValue("notification"), locmanager.GetLocalizedValue("purchaseFailed"), null);
                 }
-                else if (result == PurchaseResult.SuccessCreditedSameAsUI)
+                else if (result == PurchaseResult.Success)
                 {
                     _shopController.UpdateGems();
                 }

@@ -1,5 +1,5 @@
 public enum SlideAnimations
 {
-	Player,
-	Enemy
+	FromLeft,
+	FromRight
 }
