@@ -1,9 +1,8 @@
-// A plain stand-in for the Unity engine: the player's services (Time, Application, Screen, Input, PlayerPrefs, SystemInfo, Resources, JsonUtility, WWW, Social)
+// A plain stand-in for the Unity engine: the player's services (Time, Application, Screen, Input, PlayerPrefs, SystemInfo, Resources, JsonUtility, WWW)
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
 {
@@ -118,12 +117,5 @@ namespace UnityEngine
         public byte[] bytes { get; protected set; }
         public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
         public override bool keepWaiting => !isDone;
-    }
-
-    /// <summary>The active social platform (the one a sign-in SDK activates) and its user.</summary>
-    public static class Social
-    {
-        public static ISocialPlatform Active { get; set; }
-        public static ILocalUser localUser => Active?.localUser;
     }
 }
