@@ -71,7 +71,7 @@ public class CharacterChangingComponent
             }
             context.Gems = (int)(JSNumber)update["gems"];
             context.ResetCharUsed = (JSBool)update["resetCharUsed"];
-            _changingCallback(ChangingCharacterResult.Succeed);
+            _changingCallback(ChangingCharacterResult.Success);
         });
     }
 }

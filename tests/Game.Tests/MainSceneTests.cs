@@ -7,6 +7,7 @@ using JSTP.Rs;
 using JSTP.Types;
 using Xunit;
 
+[Collection("ConnectionController")]
 public class MainSceneTests
 {
     private static EnergyComponent Energy(string energyInfo)
