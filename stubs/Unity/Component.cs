@@ -11,13 +11,18 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-
-        internal Component Copy() => (Component)MemberwiseClone();
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        internal bool enabledField = true;
+
+        /// <summary>Switching a MonoBehaviour sends OnEnable or OnDisable.</summary>
+        public bool enabled
+        {
+            get => enabledField;
+            set { enabledField = value; if (this is MonoBehaviour b) Player.Refresh(b); }
+        }
         public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -11,6 +12,8 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1;
         /// <summary>One frame of the host's clock: 60 frames a second.</summary>
         public static float deltaTime => timeScale / 60f;
+        /// <summary>Scaled game seconds since the start, advanced by each frame.</summary>
+        public static float time { get; internal set; }
     }
 
     public enum RuntimePlatform { LinuxPlayer = 13, Android = 11, WebGLPlayer = 17 }
@@ -74,17 +77,39 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => false;
     }
 
+    /// <summary>Kept in PlayerPrefs.json under persistentDataPath, written at each change.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static Dictionary<string, object> values;
 
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
-        public static int GetInt(string key) => values.TryGetValue(key, out var v) && v is int i ? i : 0;
-        public static void SetInt(string key, int value) => values[key] = value;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = new Dictionary<string, object>();
+                if (File.Exists(FilePath))
+                    foreach (var p in JsonDocument.Parse(File.ReadAllText(FilePath)).RootElement.EnumerateObject())
+                        values[p.Name] = p.Value.ValueKind == JsonValueKind.Number ? p.Value.GetInt32() : (object)p.Value.GetString();
+                return values;
+            }
+        }
+
+        static void Save()
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+        }
+
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        public static int GetInt(string key) => Values.TryGetValue(key, out var v) && v is int i ? i : 0;
+        public static void SetInt(string key, int value) { Values[key] = value; Save(); }
         public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
+        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static void SetString(string key, string value) { Values[key] = value; Save(); }
     }
 
     public static class SystemInfo
@@ -95,8 +120,17 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-        public static Object Load(string path) => null;
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        /// <summary>A prefab from the host's table; art that is not there is a blank placeholder with that name.</summary>
+        public static T Load<T>(string path) where T : Object => Load(path) as T ?? (typeof(T) == typeof(GameObject) ? null : Player.Blank(typeof(T), path) as T);
+
+        public static Object Load(string path)
+        {
+            if (!prefabs.TryGetValue(path, out var prefab) && Player.Prefabs.TryGetValue(path, out var build))
+                prefabs[path] = prefab = Player.BuildAsset(build);
+            return prefab;
+        }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 
@@ -107,14 +141,41 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
+    /// <summary>Downloads with HttpClient in the background; the frames poll isDone and progress.</summary>
     public class WWW : CustomYieldInstruction
     {
-        public WWW(string url) { this.url = url; }
+        static readonly HttpClient client = new HttpClient();
+
+        public WWW(string url) { this.url = url; Download(); }
+
+        async void Download()
+        {
+            try
+            {
+                using var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
+                var total = response.Content.Headers.ContentLength ?? 0;
+                using var stream = await response.Content.ReadAsStreamAsync();
+                var data = new MemoryStream();
+                var buffer = new byte[81920];
+                for (int n; (n = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0;)
+                {
+                    data.Write(buffer, 0, n);
+                    if (total > 0) progress = (float)data.Length / total;
+                }
+                bytes = data.ToArray();
+            }
+            catch (Exception e) { error = e.Message; }
+            progress = 1;
+            isDone = true;
+        }
 
         public string url { get; }
-        public bool isDone { get; protected set; }
+        volatile bool done;
+        public bool isDone { get => done; protected set => done = value; }
         public float progress { get; protected set; }
         public byte[] bytes { get; protected set; }
+        public string error { get; protected set; }
         public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
         public override bool keepWaiting => !isDone;
     }

@@ -12,28 +12,45 @@ namespace UnityEngine
 
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
+        /// <summary>A prefab's object: outside the scene, without lifecycle.</summary>
+        internal readonly bool asset;
+        /// <summary>Above 0 for a blank placeholder (the depth of placeholders within placeholders); it adds a component it is asked for.</summary>
+        internal int placeholderDepth;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, Player.assets > 0) { }
+
+        internal GameObject(string name, bool asset)
         {
             this.name = name;
-            all.Add(this);
+            this.asset = asset;
+            if (!asset) all.Add(this);
             AddComponent(typeof(Transform));
         }
 
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && !asset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public void SetActive(bool value) => active = value;
+        /// <summary>Sends Awake, OnEnable or OnDisable to the behaviours below whose state changes.</summary>
+        public void SetActive(bool value)
+        {
+            if (active == value) return;
+            active = value;
+            foreach (var b in GetComponentsInChildren<MonoBehaviour>(true)) Player.Refresh(b);
+        }
+
+        internal void SetActiveQuietly(bool value) => active = value;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        public Component AddComponent(Type componentType) => AddComponent(componentType, true);
+
         /// <summary>A Transform type replaces the object's Transform (as a RectTransform does in Unity).</summary>
-        public Component AddComponent(Type componentType)
+        internal Component AddComponent(Type componentType, bool placeholders)
         {
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
@@ -44,22 +61,35 @@ namespace UnityEngine
                 components.Insert(0, t);
             }
             else components.Add(component);
+            if (placeholders) Player.FillPlaceholders(component);
+            if (component is MonoBehaviour b) Player.Refresh(b);
             return component;
         }
 
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType) ?? Placeholder(type);
+
+        public T GetComponent<T>()
+        {
+            var found = components.OfType<T>().FirstOrDefault();
+            return found != null ? found : (T)(object)Placeholder(typeof(T));
+        }
+
+        /// <summary>A placeholder adds a concrete component it lacks; any other object answers null.</summary>
+        Component Placeholder(Type type) =>
+            placeholderDepth > 0 && !destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null;
 
         public T GetComponentInChildren<T>()
         {
-            if (!activeInHierarchy) return default;
-            var own = GetComponent<T>();
-            if (own != null) return own;
-            foreach (var child in transform.children)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default;
+            var found = GetComponentsInChildren<T>().FirstOrDefault();
+            return found != null || !activeInHierarchy ? found : (T)(object)Placeholder(typeof(T));
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            if (!includeInactive && !activeInHierarchy) return new T[0];
+            var found = components.OfType<T>().ToList();
+            foreach (var child in transform.children) found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
+            return found.ToArray();
         }
 
         public T GetComponentInParent<T>()
@@ -74,32 +104,5 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-
-        internal void DestroyHierarchy()
-        {
-            if (destroyed) return;
-            foreach (var child in transform.children.ToArray()) child.gameObject.DestroyHierarchy();
-            transform.SetParent(null);
-            foreach (var c in components) c.destroyed = true;
-            destroyed = true;
-            all.Remove(this);
-        }
-
-        /// <summary>A copy with copies of the components (fields copied as they are) and of the children.</summary>
-        internal GameObject Clone(Transform parent)
-        {
-            var copy = new GameObject(name) { tag = tag, active = active, hideFlags = hideFlags };
-            copy.components.Clear();
-            foreach (var c in components)
-            {
-                var cc = c.Copy();
-                cc.gameObject = copy;
-                copy.components.Add(cc);
-                if (cc is Transform t) { t.parent = null; t.children.Clear(); copy.transform = t; }
-            }
-            copy.transform.SetParent(parent, false);
-            foreach (var child in transform.children) child.gameObject.Clone(copy.transform);
-            return copy;
-        }
     }
 }

@@ -23,13 +23,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);
 
-        /// <summary>Marks the object (a GameObject with its components and children) destroyed.</summary>
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject go) go.DestroyHierarchy();
-            else if (obj is Component c && !(c is Transform)) { c.gameObject.components.Remove(c); c.destroyed = true; }
-            else if (!(obj is null) && !(obj is Transform)) obj.destroyed = true;
-        }
+        /// <summary>Destroys the object (a GameObject with its components and children) at the end of the frame.</summary>
+        public static void Destroy(Object obj) => Player.Destroy(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -42,8 +37,8 @@ namespace UnityEngine
         /// <summary>Copies a GameObject (or a component's GameObject) with its children and its components' fields.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            if (original is GameObject go) return go.Clone(parent) as T;
-            if (original is Component c) { var copy = c.gameObject.Clone(parent); return copy.components[c.gameObject.components.IndexOf(c)] as T; }
+            if (original is GameObject go) return Player.Clone(go, parent) as T;
+            if (original is Component c) { var copy = Player.Clone(c.gameObject, parent); return copy.components[c.gameObject.components.IndexOf(c)] as T; }
             return (T)original.MemberwiseClone();
         }
     }
@@ -75,7 +70,7 @@ namespace UnityEngine
         public static ILogger unityLogger { get; } = new Logger();
         public static bool isDebugBuild => true;
 
-        public static void Log(object message) { if (unityLogger.logEnabled) Console.WriteLine(message); }
-        public static void LogError(object message) { if (unityLogger.logEnabled) Console.WriteLine("error: " + message); }
+        public static void Log(object message) { if (unityLogger.logEnabled) Console.WriteLine("log: " + message); }
+        public static void LogError(object message) { if (unityLogger.logEnabled) Console.WriteLine("log: error: " + message); }
     }
 }

@@ -16,12 +16,12 @@ namespace TMPro
 
     public abstract class TMP_Text : MaskableGraphic
     {
-        readonly TMP_TextInfo info = new TMP_TextInfo();
-        public virtual string text { get => info.text; set => info.text = value ?? ""; }
+        string value = "";
+        public virtual string text { get => value; set => this.value = value ?? ""; }
         public bool enableWordWrapping { get; set; } = true;
         public bool isTextOverflowing => false;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public TMP_TextInfo textInfo => info;
+        public TMP_TextInfo textInfo => new TMP_TextInfo { text = value };
         public void ForceMeshUpdate() { }
     }
 

@@ -30,9 +30,9 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        readonly TextGenerator generator = new TextGenerator();
-        public virtual string text { get => generator.text; set => generator.text = value ?? ""; }
-        public TextGenerator cachedTextGenerator => generator;
+        string value = "";
+        public virtual string text { get => value; set => this.value = value ?? ""; }
+        public TextGenerator cachedTextGenerator => new TextGenerator { text = value };
     }
 
     public struct ColorBlock

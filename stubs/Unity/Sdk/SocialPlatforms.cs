@@ -14,3 +14,13 @@ namespace UnityEngine.SocialPlatforms
 		ILocalUser localUser { get; }
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>The platform that Activate made active; its local user.</summary>
+	public static class Social
+	{
+		public static SocialPlatforms.ISocialPlatform Active { get; set; }
+		public static SocialPlatforms.ILocalUser localUser => Active?.localUser;
+	}
+}
