@@ -21,6 +21,7 @@ namespace UnityEngine
         /// <summary>While above 0, new GameObjects are assets (prefabs): outside the scene, without lifecycle.</summary>
         internal static int assets;
         static readonly List<MonoBehaviour> pending = new List<MonoBehaviour>();
+        static readonly List<Component> unfilled = new List<Component>();
         static readonly List<Object> destroying = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static string sceneToLoad;
@@ -79,6 +80,11 @@ namespace UnityEngine
             try { return build(); }
             finally
             {
+                if (building == 1)
+                {
+                    for (int i = 0; i < unfilled.Count; i++) Fill(unfilled[i], true);
+                    unfilled.Clear();
+                }
                 if (--building == 0)
                 {
                     var ready = pending.ToArray();
@@ -91,7 +97,7 @@ namespace UnityEngine
         internal static GameObject BuildAsset(Func<GameObject> build)
         {
             assets++;
-            try { return build(); }
+            try { return Build(build); }
             finally { assets--; }
         }
 
@@ -161,19 +167,30 @@ namespace UnityEngine
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute))) yield return f;
         }
 
-        /// <summary>Fills the null serialized reference fields of a new component with blank placeholders named after the field
-        /// (children of its object), and null arrays and lists with empty ones.</summary>
+        /// <summary>Fills the null serialized reference fields of a new component now, save those of game classes: they wait
+        /// for the end of the build (the scene or prefab), to find a live one built with it.</summary>
         internal static void FillPlaceholders(Component component)
         {
+            Fill(component, false);
+            if (building > 0) unfilled.Add(component);
+            else Fill(component, true);
+        }
+
+        /// <summary>A field of a game class gets a live one (in the prefab, for a prefab) or a placeholder; any other reference
+        /// a blank placeholder named after the field (a child of the component's object); null arrays and lists empty ones.</summary>
+        static void Fill(Component component, bool gameClasses)
+        {
             var owner = component.gameObject;
-            if (owner.placeholderDepth > 1) return;
+            if (Object.IsNull(owner) || owner.placeholderDepth > 1) return;
             foreach (var f in SerializedFields(component.GetType()))
             {
-                if (f.GetValue(component) != null) continue;
                 var ft = f.FieldType;
+                if (f.GetValue(component) != null || gameClasses != (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(Object).Assembly)) continue;
                 object value = null;
                 if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+                else if (gameClasses && (value = (owner.asset ? owner.transform.root.gameObject.GetComponentsInChildren<Component>(true) : GameObject.all.SelectMany(g => g.components))
+                    .FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
                 else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                 {
                     var concrete = ft.IsAbstract ? ft.Assembly.GetTypes().FirstOrDefault(t => ft.IsAssignableFrom(t) && !t.IsAbstract) : ft;
