@@ -82,7 +82,7 @@ namespace UnityEngine
             {
                 if (building == 1)
                 {
-                    for (int i = 0; i < unfilled.Count; i++) Fill(unfilled[i], true);
+                    for (int i = 0; i < unfilled.Count; i++) Fill(unfilled[i]);
                     unfilled.Clear();
                 }
                 if (--building == 0)
@@ -167,30 +167,36 @@ namespace UnityEngine
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute))) yield return f;
         }
 
-        /// <summary>Fills the null serialized reference fields of a new component now, save those of game classes: they wait
-        /// for the end of the build (the scene or prefab), to find a live one built with it.</summary>
+        /// <summary>Fills the null serialized reference fields of a new component; in a scene or prefab that is being built, at its
+        /// end, so that they find what was built with them.</summary>
         internal static void FillPlaceholders(Component component)
         {
-            Fill(component, false);
             if (building > 0) unfilled.Add(component);
-            else Fill(component, true);
+            else Fill(component);
         }
 
-        /// <summary>A field of a game class gets a live one (in the prefab, for a prefab) or a placeholder; any other reference
-        /// a blank placeholder named after the field (a child of the component's object); null arrays and lists empty ones.</summary>
-        static void Fill(Component component, bool gameClasses)
+        static string Bare(string name) => name.TrimStart('_').ToLowerInvariant();
+
+        /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (in the
+        /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object).
+        /// Null arrays and lists get empty ones.</summary>
+        static void Fill(Component component)
         {
             var owner = component.gameObject;
             if (Object.IsNull(owner) || owner.placeholderDepth > 1) return;
+            var scope = owner.asset ? owner.transform.root.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject) : GameObject.all;
             foreach (var f in SerializedFields(component.GetType()))
             {
                 var ft = f.FieldType;
-                if (f.GetValue(component) != null || gameClasses != (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(Object).Assembly)) continue;
+                if (f.GetValue(component) != null) continue;
                 object value = null;
                 if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
-                else if (gameClasses && (value = (owner.asset ? owner.transform.root.gameObject.GetComponentsInChildren<Component>(true) : GameObject.all.SelectMany(g => g.components))
-                    .FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
+                else if (ft.Assembly != typeof(Object).Assembly && typeof(Component).IsAssignableFrom(ft)
+                    && (value = scope.SelectMany(g => g.components).FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
+                else if ((ft == typeof(GameObject) || typeof(Transform).IsAssignableFrom(ft))
+                    && (value = scope.FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
+                    value = ft == typeof(GameObject) ? value : ((GameObject)value).GetComponent(ft);
                 else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                 {
                     var concrete = ft.IsAbstract ? ft.Assembly.GetTypes().FirstOrDefault(t => ft.IsAssignableFrom(t) && !t.IsAbstract) : ft;
