@@ -46,6 +46,12 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    /// <summary>Nothing is drawn: a screenshot is a blank texture of the screen's size.</summary>
+    public static class ScreenCapture
+    {
+        public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height);
+    }
+
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
 

@@ -1,0 +1,142 @@
+// The start: does the Unity player's part for the game (paths, settings, the stand-in server, scenes, frames) and reads typed commands.
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+static class Program
+{
+    static void Main(string[] args)
+    {
+        int at = Array.IndexOf(args, "--data");
+        var data = Path.GetFullPath(at >= 0 && at + 1 < args.Length ? args[at + 1] : "data");
+        Directory.CreateDirectory(data);
+        Application.persistentDataPath = data;
+        if (Environment.GetEnvironmentVariable("GAME_SERVER") == null) StartServer(data);
+        Scenes.Register();
+        SceneManager.LoadScene("Start");
+        Player.Frame();
+        for (string line; (line = Console.ReadLine()) != null;)
+        {
+            var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            var rest = words.Length > 1 ? words[1].Trim() : "";
+            try
+            {
+                switch (words[0])
+                {
+                    case "show": Show(); break;
+                    case "call": Call(rest); break;
+                    case "press": Press(rest); break;
+                    case "type": Type(rest); break;
+                    case "wait": Wait(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "pause": Player.Pause(true); break;
+                    case "resume": Player.Pause(false); break;
+                    case "quit": Environment.Exit(0); break;
+                    default: Console.WriteLine("commands: show, call Type.Method [args], press Name, type Name text, wait S, pause, resume, quit"); break;
+                }
+            }
+            catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e)); }
+        }
+        Environment.Exit(0);
+    }
+
+    /// <summary>The stand-in server in-process on a free loopback port; the two settings point the game at it.</summary>
+    static void StartServer(string data)
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        // Hook for the stand-in server (stubs/GameServer): once it is on main, reference its project and start it here:
+        // new GameServer.Server(Path.Combine(data, "server"), port).Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + port);
+        Environment.SetEnvironmentVariable("GAME_ASSETS", "http://127.0.0.1:" + port);
+    }
+
+    /// <summary>S seconds of frames, at 60 frames a second of real time, so that the network keeps pace.</summary>
+    static void Wait(float seconds)
+    {
+        var clock = Stopwatch.StartNew();
+        for (int i = 1; i <= Math.Round(seconds * 60); i++)
+        {
+            Player.Frame();
+            var ahead = i * 1000 / 60 - clock.ElapsedMilliseconds;
+            if (ahead > 0) System.Threading.Thread.Sleep((int)ahead);
+        }
+    }
+
+    /// <summary>The stand-in renderer: the active scene, then each active object's text and whether it holds a Button.</summary>
+    static void Show()
+    {
+        Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+        foreach (var root in GameObject.all.Where(g => g.transform.parent == null).ToArray()) Show(root, "");
+    }
+
+    static void Show(GameObject go, string path)
+    {
+        if (!go.activeSelf) return;
+        path += "/" + go.name;
+        var text = go.components.OfType<Text>().Where(t => t.enabled).Select(t => t.text)
+            .Concat(go.components.OfType<TMP_Text>().Where(t => t.enabled).Select(t => t.text))
+            .Concat(go.components.OfType<InputField>().Select(f => f.text))
+            .Concat(go.components.OfType<TMP_InputField>().Select(f => f.text)).FirstOrDefault(t => t.Length > 0);
+        var button = go.components.OfType<Button>().FirstOrDefault();
+        if (text != null || button != null)
+            Console.WriteLine(path + (text != null ? ": " + text.Replace("\n", " / ") : "") + (button == null ? "" : button.interactable ? " [button]" : " [button, off]"));
+        foreach (var child in go.transform.children.ToArray()) Show(child.gameObject, path);
+    }
+
+    /// <summary>A button wired in the inspector: the public method on the newest live component of that type.</summary>
+    static void Call(string rest)
+    {
+        var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var name = words[0].Split('.');
+        var component = GameObject.all.AsEnumerable().Reverse().SelectMany(g => g.components)
+            .FirstOrDefault(c => c.GetType().Name == name[0] || c.GetType().FullName == name[0]);
+        if (component == null) { Console.WriteLine("no live " + name[0]); return; }
+        var methods = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name[1]).ToArray();
+        var given = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+        var method = methods.FirstOrDefault(m => m.GetParameters().Length == given.Length) ?? methods.FirstOrDefault(m => m.GetParameters().Length == 1);
+        if (method == null) { Console.WriteLine("no method " + rest); return; }
+        var parameters = method.GetParameters();
+        if (parameters.Length == 1 && given.Length > 1) given = new[] { words[1] };
+        method.Invoke(component, parameters.Select((p, i) => Convert(given[i], p.ParameterType)).ToArray());
+    }
+
+    static object Convert(string value, System.Type type) =>
+        type == typeof(GameObject) ? Named(value) :
+        type.IsEnum ? Enum.Parse(type, value, true) :
+        System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+
+    static GameObject Named(string name) => GameObject.all.LastOrDefault(g => g.name == name && g.activeInHierarchy);
+
+    /// <summary>A button wired in code: its onClick.</summary>
+    static void Press(string name)
+    {
+        var button = Named(name)?.components.OfType<Button>().FirstOrDefault();
+        if (button == null) Console.WriteLine("no button " + name);
+        else if (!button.interactable || !button.enabled) Console.WriteLine("button " + name + " is off");
+        else button.onClick.Invoke();
+    }
+
+    static void Type(string rest)
+    {
+        var words = rest.Split(' ', 2);
+        var go = Named(words[0]);
+        var text = words.Length > 1 ? words[1] : "";
+        var field = go?.components.OfType<InputField>().FirstOrDefault();
+        var tmpField = go?.components.OfType<TMP_InputField>().FirstOrDefault();
+        if (field != null) field.text = text;
+        else if (tmpField != null) tmpField.text = text;
+        else Console.WriteLine("no input field " + words[0]);
+    }
+}

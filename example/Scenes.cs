@@ -1,0 +1,93 @@
+// The scene table and the prefab table: for each scene and Resources prefab its objects with their tags and components, a
+// stand-in for the scene files, which are not written. Serialized fields get what the engine stand-in finds or blank placeholders.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+static class Scenes
+{
+    static readonly Assembly game = Assembly.Load("Game");
+    static readonly HashSet<string> missing = new HashSet<string>();
+
+    public static void Register()
+    {
+        Player.Scenes["Start"] = () =>
+        {
+            Add("LocalizationManager", null, "Localization.LocalizationManager");
+            Add("MusicManager", null, "MusicManager");
+            Add("InteractionBlocker", null, "InteractionBlocker");
+            Add("LevelChanger", null, "LevelChanger");
+            Add("ReconnectingBlocker", null, "ReconnectingBlocker");
+            Add("UIObjectsScaler", null, "UIObjectsScaler");
+            Add("BWF", "BWF", "Crosstales.BWF.Manager.BadWordManager");
+            Add("GameController", null, "GameController");
+        };
+        Scene("Logo", "LogoSceneController");
+        Scene("Loading", "LoadingSceneController", () => Add("downloader", "Downloader", "SimpleZipDownloader"));
+        Scene("Login", "LoginSceneController");
+        Scene("Category Menu", "CategoryMenuController");
+        Scene("Character Selection", "CharacterSelectionSceneController");
+        Scene("Player Name", "PlayerNameSceneController");
+        Scene("Main Scene", "MainSceneController", () =>
+        {
+            var canvas = GameObject.FindGameObjectWithTag("UI Canvas");
+            Add("inputHandler", "Input Handler", "InputHandler");
+            Add("adsController", "Ads Controller", "AdsController");
+            Add("rewardsController", null, "RewardsController");
+            Add("championshipBanner", null, "ChampionshipBanner");
+            Add("backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager").transform.SetParent(canvas.transform, false);
+            Add("iphoneXGeniusHolder", "IphoneX Genius Holder").transform.SetParent(canvas.transform, false);
+            Add("genius", "Genius", "Genius").transform.SetParent(canvas.transform, false);
+            Add("placeForWindows", null).transform.SetParent(canvas.transform, false);
+            Add("playerInfoPlace", "Player Info Place").transform.SetParent(canvas.transform, false);
+            var backPanel = Add("backPanel", "Back Panel");
+            backPanel.transform.SetParent(canvas.transform, false);
+            backPanel.SetActive(false);
+        }, "Main Scene");
+        Scene("Shop", "ShopSceneController", () =>
+        {
+            Add("shopInputHandler", "Shop Input Handler", "ShopInputHandler");
+            Add("shopInventoryController", "Shop Inventory Controller", "ShopInventoryController");
+            Add("shopGemsController", null, "ShopGemsController");
+            Add("shopEnergyController", null, "ShopEnergyController");
+            Add("confirmButtonBackPanel", "Confirm Button Back Panel").transform.SetParent(GameObject.FindGameObjectWithTag("UI Canvas").transform, false);
+        }, "Shop Scene Controller");
+        Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
+        Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
+        Scene("Credits", "TextMover");
+
+        Prefab("DialogBox", "DialogBox");
+        Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
+        Prefab("Settings Window", "SettingsInputHandler");
+        Prefab("Achievements Window", "AchievementsController", "AchievementsInputHandler");
+        Prefab("Study Window", "StudyWindowController");
+        Prefab("Book Window", "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
+            "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");
+    }
+
+    /// <summary>A scene: the camera, the canvas that dialogs go on, the controller on a root object, then the rest.</summary>
+    static void Scene(string name, string controller, System.Action rest = null, string controllerTag = null) => Player.Scenes[name] = () =>
+    {
+        Add("Main Camera", "MainCamera", "UnityEngine.Camera");
+        Add("uiCanvas", "UI Canvas", "UnityEngine.Canvas", "UnityEngine.UI.CanvasScaler");
+        Add(char.ToLowerInvariant(controller[0]) + controller.Substring(1), controllerTag, controller);
+        rest?.Invoke();
+    };
+
+    static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
+
+    /// <summary>An object with a RectTransform and the components named (the game's, or the engine's by full name); a class
+    /// that the game does not have yet is left out and named once.</summary>
+    static GameObject Add(string name, string tag, params string[] components)
+    {
+        var go = new GameObject(name) { tag = tag ?? "Untagged" };
+        go.AddComponent<RectTransform>();
+        foreach (var component in components)
+        {
+            var type = game.GetType(component) ?? typeof(GameObject).Assembly.GetType(component);
+            if (type != null) go.AddComponent(type);
+            else if (missing.Add(component)) System.Console.WriteLine("missing: " + component + " (" + name + ")");
+        }
+        return go;
+    }
+}
