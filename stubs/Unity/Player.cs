@@ -143,7 +143,8 @@ namespace UnityEngine
             SceneManager.active = new Scene { name = name, isLoaded = true };
             Build(() => { build(); return 0; });
             if (operation != null) operation.isDone = true;
-            SceneManager.RaiseSceneLoaded();
+            try { SceneManager.RaiseSceneLoaded(); }
+            catch (Exception e) { Debug.LogError(e); }
         }
 
         /// <summary>Blank art for what is not written: a sprite, texture or other asset with that name.</summary>
@@ -183,7 +184,7 @@ namespace UnityEngine
         static void Fill(Component component)
         {
             var owner = component.gameObject;
-            if (Object.IsNull(owner) || owner.placeholderDepth > 1) return;
+            if (Object.IsNull(owner) || owner.placeholderDepth > 2) return;
             var scope = owner.asset ? owner.transform.root.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject) : GameObject.all;
             foreach (var f in SerializedFields(component.GetType()))
             {
