@@ -140,6 +140,32 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 
+    /// <summary>A bundle is a folder and an asset in it a PNG file named after it; a missing bundle or asset is null, as in Unity.</summary>
+    public sealed class AssetBundle : Object
+    {
+        string folder;
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (Directory.Exists(path)) return new AssetBundle { folder = path, name = Path.GetFileName(path) };
+            Debug.LogError("Unable to open archive file: " + path);
+            return null;
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            var file = Path.Combine(folder, name + ".png");
+            if (!File.Exists(file)) return null;
+            var texture = new Texture2D(1, 1) { name = name };
+            texture.LoadImage(File.ReadAllBytes(file));
+            var sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return typeof(T) == typeof(Texture2D) ? texture as T : sprite as T;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+
     /// <summary>Reads the public fields of [Serializable] classes, as Unity does.</summary>
     public static class JsonUtility
     {
