@@ -23,26 +23,29 @@ static class Scenes
             Add("GameController", null, "GameController");
         };
         Scene("Logo", "LogoSceneController");
-        Scene("Loading", "LoadingSceneController", () => Add("downloader", "Downloader", "SimpleZipDownloader"));
+        Scene("Loading", "LoadingSceneController", () =>
+        {
+            Add("downloader", "Downloader", "SimpleZipDownloader");
+            var bar = Add(Canvas(), "assetsProgressBar", null);
+            Add(bar, "value", null, "UnityEngine.UI.Image");
+            bar.SetActive(false);
+        });
         Scene("Login", "LoginSceneController");
         Scene("Category Menu", "CategoryMenuController");
         Scene("Character Selection", "CharacterSelectionSceneController");
         Scene("Player Name", "PlayerNameSceneController");
         Scene("Main Scene", "MainSceneController", () =>
         {
-            var canvas = GameObject.FindGameObjectWithTag("UI Canvas");
             Add("inputHandler", "Input Handler", "InputHandler");
             Add("adsController", "Ads Controller", "AdsController");
             Add("rewardsController", null, "RewardsController");
             Add("championshipBanner", null, "ChampionshipBanner");
-            Add("backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager").transform.SetParent(canvas.transform, false);
-            Add("iphoneXGeniusHolder", "IphoneX Genius Holder").transform.SetParent(canvas.transform, false);
-            Add("genius", "Genius", "Genius").transform.SetParent(canvas.transform, false);
-            Add("placeForWindows", null).transform.SetParent(canvas.transform, false);
-            Add("playerInfoPlace", "Player Info Place").transform.SetParent(canvas.transform, false);
-            var backPanel = Add("backPanel", "Back Panel");
-            backPanel.transform.SetParent(canvas.transform, false);
-            backPanel.SetActive(false);
+            Add(Canvas(), "backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager");
+            Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
+            Add(Canvas(), "genius", "Genius", "Genius");
+            Add(Canvas(), "placeForWindows", null);
+            Add(Canvas(), "playerInfoPlace", "Player Info Place");
+            Add(Canvas(), "backPanel", "Back Panel").SetActive(false);
         }, "Main Scene");
         Scene("Shop", "ShopSceneController", () =>
         {
@@ -50,7 +53,7 @@ static class Scenes
             Add("shopInventoryController", "Shop Inventory Controller", "ShopInventoryController");
             Add("shopGemsController", null, "ShopGemsController");
             Add("shopEnergyController", null, "ShopEnergyController");
-            Add("confirmButtonBackPanel", "Confirm Button Back Panel").transform.SetParent(GameObject.FindGameObjectWithTag("UI Canvas").transform, false);
+            Add(Canvas(), "confirmButtonBackPanel", "Confirm Button Back Panel");
         }, "Shop Scene Controller");
         Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
         Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
@@ -75,6 +78,15 @@ static class Scenes
     };
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
+
+    static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
+
+    static GameObject Add(GameObject parent, string name, string tag, params string[] components)
+    {
+        var go = Add(name, tag, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
 
     /// <summary>An object with a RectTransform and the components named (the game's, or the engine's by full name); a class
     /// that the game does not have yet is left out and named once.</summary>

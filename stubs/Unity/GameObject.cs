@@ -78,17 +78,18 @@ namespace UnityEngine
         Component Placeholder(Type type) =>
             placeholderDepth > 0 && !destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null;
 
+        /// <summary>Searches the object itself, active or not (the game relies on that), then its active children.</summary>
         public T GetComponentInChildren<T>()
         {
             var found = GetComponentsInChildren<T>().FirstOrDefault();
-            return found != null || !activeInHierarchy ? found : (T)(object)Placeholder(typeof(T));
+            return found != null ? found : (T)(object)Placeholder(typeof(T));
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            if (!includeInactive && !activeInHierarchy) return new T[0];
             var found = components.OfType<T>().ToList();
-            foreach (var child in transform.children) found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
+            foreach (var child in transform.children)
+                if (includeInactive || child.gameObject.activeSelf) found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
             return found.ToArray();
         }
 
