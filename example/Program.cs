@@ -95,7 +95,8 @@ static class Program
         foreach (var child in go.transform.children.ToArray()) Show(child.gameObject, path);
     }
 
-    /// <summary>A button wired in the inspector: the public method on the newest live component of that type.</summary>
+    /// <summary>A button wired in the inspector: the public method on the newest live component of that type; an argument for a
+    /// GameObject or component parameter names the active object.</summary>
     static void Call(string rest)
     {
         var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -114,6 +115,7 @@ static class Program
 
     static object Convert(string value, System.Type type) =>
         type == typeof(GameObject) ? Named(value) :
+        typeof(Component).IsAssignableFrom(type) ? Named(value)?.components.FirstOrDefault(type.IsInstanceOfType) :
         type.IsEnum ? Enum.Parse(type, value, true) :
         System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 
