@@ -31,11 +31,7 @@ static class Scenes
             bar.SetActive(false);
         });
         Scene("Login", "LoginSceneController");
-        Scene("Category Menu", "CategoryMenuController", () =>
-        {
-            foreach (Category category in System.Enum.GetValues(typeof(Category)))
-                Add(Canvas(), category.ToString().ToLowerInvariant(), null, "CategoryButton").GetComponent<CategoryButton>().Category = category;
-        });
+        Scene("Category Menu", "CategoryMenuController");
         Scene("Character Selection", "CharacterSelectionSceneController");
         Scene("Player Name", "PlayerNameSceneController");
         Scene("Main Scene", "MainSceneController", () =>
