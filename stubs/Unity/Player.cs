@@ -179,8 +179,8 @@ namespace UnityEngine
         static string Bare(string name) => name.TrimStart('_').ToLowerInvariant();
 
         /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (in the
-        /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object).
-        /// Null arrays and lists get empty ones.</summary>
+        /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object). A null
+        /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
         {
             var owner = component.gameObject;
@@ -191,24 +191,32 @@ namespace UnityEngine
                 var ft = f.FieldType;
                 if (f.GetValue(component) != null) continue;
                 object value = null;
-                if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
+                if (ft.IsArray)
+                {
+                    var array = Array.CreateInstance(ft.GetElementType(), typeof(Object).IsAssignableFrom(ft.GetElementType()) ? 10 : 0);
+                    for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(ft.GetElementType(), f.Name + "[" + i + "]", owner), i);
+                    value = array;
+                }
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
                 else if (ft.Assembly != typeof(Object).Assembly && typeof(Component).IsAssignableFrom(ft)
                     && (value = scope.SelectMany(g => g.components).FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
                 else if ((ft == typeof(GameObject) || typeof(Transform).IsAssignableFrom(ft))
                     && (value = scope.FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
                     value = ft == typeof(GameObject) ? value : ((GameObject)value).GetComponent(ft);
-                else if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
-                {
-                    var concrete = ft.IsAbstract ? ft.Assembly.GetTypes().FirstOrDefault(t => ft.IsAssignableFrom(t) && !t.IsAbstract) : ft;
-                    if (concrete == null) continue;
-                    var go = new GameObject(f.Name, owner.asset) { placeholderDepth = owner.placeholderDepth + 1 };
-                    go.transform.SetParent(owner.transform, false);
-                    value = ft == typeof(GameObject) ? go : (object)(go.GetComponent(concrete) ?? go.AddComponent(concrete));
-                }
-                else if (typeof(Object).IsAssignableFrom(ft)) value = Blank(ft, f.Name);
+                else value = Placeholder(ft, f.Name, owner);
                 if (value != null) f.SetValue(component, value);
             }
+        }
+
+        /// <summary>A blank GameObject (a child of the owner) with the component asked for, or blank art; null for other types.</summary>
+        internal static object Placeholder(Type type, string name, GameObject owner)
+        {
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return typeof(Object).IsAssignableFrom(type) ? Blank(type, name) : null;
+            var concrete = type.IsAbstract ? type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract) : type;
+            if (concrete == null) return null;
+            var go = new GameObject(name, owner.asset) { placeholderDepth = owner.placeholderDepth + 1 };
+            go.transform.SetParent(owner.transform, false);
+            return type == typeof(GameObject) ? go : (object)(go.GetComponent(concrete) ?? go.AddComponent(concrete));
         }
 
         /// <summary>Copies a GameObject with its children and components; references inside the copied tree point into the copy.</summary>

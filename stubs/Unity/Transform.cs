@@ -25,7 +25,13 @@ namespace UnityEngine
         public Transform root => parent == null ? this : parent.root;
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => children[index];
+        /// <summary>A placeholder asked for a child it lacks adds blank ones up to it.</summary>
+        public Transform GetChild(int index)
+        {
+            while (gameObject.placeholderDepth > 0 && index >= children.Count && index < 100)
+                Player.Placeholder(typeof(GameObject), "child" + children.Count, gameObject);
+            return children[index];
+        }
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
