@@ -40,24 +40,32 @@ static class Program
                     case "wait": Wait(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "pause": Player.Pause(true); break;
                     case "resume": Player.Pause(false); break;
-                    case "quit": Environment.Exit(0); break;
+                    case "quit": stopServer(); Environment.Exit(0); break;
                     default: Console.WriteLine("commands: show, call Type.Method [args], press Name, type Name text, wait S, pause, resume, quit"); break;
                 }
             }
             catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e)); }
         }
+        stopServer();
         Environment.Exit(0);
     }
+
+    /// <summary>What quit runs: stops the in-process server, which saves its players.</summary>
+    static Action stopServer = () => { };
 
     /// <summary>The stand-in server in-process on a free loopback port; the two settings point the game at it.</summary>
     static void StartServer(string data)
     {
+        // Hook for the stand-in server (stubs/GameServer): once it is on main, reference its project in Example.csproj and
+        // replace the next four lines with
+        //     var server = new GameServer.Server(Path.Combine(data, "server"));
+        //     server.Start();
+        //     stopServer = server.Stop;
+        // and use server.Port and server.AssetsUrl below.
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
         int port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
-        // Hook for the stand-in server (stubs/GameServer): once it is on main, reference its project and start it here:
-        // new GameServer.Server(Path.Combine(data, "server"), port).Start();
         Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + port);
         Environment.SetEnvironmentVariable("GAME_ASSETS", "http://127.0.0.1:" + port);
     }
