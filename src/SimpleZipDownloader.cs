@@ -44,10 +44,11 @@ public class SimpleZipDownloader : MonoBehaviour
 
 	private void SetupUrls(string version)
 	{
-		_mapUrl = string.Format("http://assets.example/{0}/Android/MapAssetBundle.zip", version);
+		var assets = System.Environment.GetEnvironmentVariable("GAME_ASSETS") ?? "http://assets.example";
+		_mapUrl = string.Format("{1}/{0}/Android/MapAssetBundle.zip", version, assets);
 		_mapAssetSize = (int)AssetBundlesSizes.Map;
 
-		_charsUrl = string.Format("http://assets.example/{0}/Android/CharAssetBundles.zip", version);
+		_charsUrl = string.Format("{1}/{0}/Android/CharAssetBundles.zip", version, assets);
 		_charsAssetsSize = (int)AssetBundlesSizes.StandartQuality;
 	}
 
