@@ -25,18 +25,18 @@ public class CategoryMenuController : MonoBehaviour
     }
 
     /// <summary>
-    /// A click selects the button's category, or deselects it when already selected; no more than
-    /// three can be selected.
+    /// A click selects the category, or deselects it when already selected; no more than three can
+    /// be selected.
     /// </summary>
-    public void OnCategoryButtonClicked(CategoryButton button)
+    public void OnCategoryClicked(Category category)
     {
-        if (_selectedCategories.Contains(button.Category))
+        if (_selectedCategories.Contains(category))
         {
-            _selectedCategories.Remove(button.Category);
+            _selectedCategories.Remove(category);
         }
         else if (_selectedCategories.Count < CategoriesToSelect)
         {
-            _selectedCategories.Add(button.Category);
+            _selectedCategories.Add(category);
         }
         _confirmButton.interactable = _selectedCategories.Count == CategoriesToSelect;
     }
