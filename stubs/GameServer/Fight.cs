@@ -29,6 +29,7 @@ namespace GameServer
 		public bool Over;
 		public readonly Dictionary<Session, int> Watchers = new Dictionary<Session, int>();
 		readonly HashSet<string> _used = new HashSet<string>();
+		readonly List<int> _wrong = new List<int>();
 		int _step, _round, _asked, _curTurn, _qType, _correct, _right;
 		bool _chosen, _resolved;
 		string _category;
@@ -53,6 +54,7 @@ namespace GameServer
 		Side SideOf(Session s) { return Sides.FirstOrDefault(x => x.S == s) ?? throw new Refusal(20, "notInFight"); }
 		Side Chooser { get { return Sides.First(x => x.Turn == _curTurn % 2); } }
 		bool Vinci { get { return Type == 3; } }
+		int[] Left { get { return Enumerable.Range(0, 4).Except(_wrong).ToArray(); } }
 
 		static readonly HashSet<string> Private = new HashSet<string> { "gemsReward", "expReward", "offerRematch", "challengeAccepted" };
 
@@ -153,13 +155,7 @@ namespace GameServer
 			pool = pool.Length > 0 ? pool : fresh.Length > 0 ? fresh : all;
 			_q = pool[_srv.Rnd.Next(pool.Length)];
 			_used.Add(_q.id);
-			_resolved = false;
-			foreach (var side in Sides)
-			{
-				side.Answer = null;
-				side.Final = false;
-				side.AnsweredAt = long.MaxValue;
-			}
+			_wrong.Clear();
 			var question = O(("text", S(_q.text)), ("id", S(_q.id)), ("type", N(_qType)), ("category", N(Array.IndexOf(Data.Categories, _q.category))));
 			if (_qType == 0)
 			{
@@ -172,6 +168,19 @@ namespace GameServer
 			int step = ++_step;
 			long end = _srv.In(_qType == 2 ? 25000 : 15000);
 			EmitAll("question", question, N(step), N(end), N(_curTurn));
+			Open(step, end);
+		}
+
+		/// <summary>Takes answers for the step until its end (or until every side has answered).</summary>
+		void Open(int step, long end)
+		{
+			_resolved = false;
+			foreach (var side in Sides)
+			{
+				side.Answer = null;
+				side.Final = false;
+				side.AnsweredAt = long.MaxValue;
+			}
 			foreach (var bot in Sides.Where(x => x.Bot))
 				_srv.At(_srv.In(_srv.Rnd.Next(3000, 9000)), () => { if (step == _step && !_resolved) Record(bot, BotAnswer()); });
 			_srv.At(end, () => Resolve(step));
@@ -181,7 +190,7 @@ namespace GameServer
 		{
 			var rnd = _srv.Rnd;
 			if (_qType == 0)
-				return N(rnd.Next(10) < 6 ? _correct : rnd.Next(4));
+				return N(rnd.Next(10) < 6 ? _correct : Left[rnd.Next(Left.Length)]);
 			if (_qType == 1)
 				return N(Math.Round(_q.answer * (0.85 + rnd.NextDouble() * 0.3)));
 			var (x, y) = Miller(_q.lat + rnd.Next(-15, 16), _q.lon + rnd.Next(-25, 26));
@@ -229,6 +238,19 @@ namespace GameServer
 				return;
 			_resolved = true;
 			var winner = Sides.Where(x => x.P != null && Miss(x) != null).OrderBy(x => Miss(x)).ThenBy(x => x.AnsweredAt).FirstOrDefault();
+			if (_qType == 0 && winner == null && Sides.Any(x => x.Answer != null))
+			{
+				_wrong.AddRange(Sides.Where(x => x.Answer != null).Select(x => (int)(JSNumber)x.Answer));
+				if (Left.Length >= 2)
+				{
+					// Both missed: the simple round goes on with the answers nobody has picked yet.
+					int next = ++_step;
+					long end = _srv.In(10000);
+					EmitAll("continueFirstRound", Ints(Left), N(next), N(end));
+					Open(next, end);
+					return;
+				}
+			}
 			var (cx, cy) = Miller(_q.lat, _q.lon);
 			int category = Array.IndexOf(Data.Categories, _q.category);
 			foreach (var me in Sides)
