@@ -278,6 +278,7 @@ namespace GameServer
 				f.Friends.Add(s.P.Id);
 				Achieve(s.P, 3, s.P.Friends.Count, true);
 				Achieve(f, 3, f.Friends.Count, true);
+				Then(() => PushContext(f));
 			}
 			return Ok(N(s.P.Requests.Count));
 		}
@@ -355,7 +356,7 @@ namespace GameServer
 			if (cell < 0 || name == "")
 				throw new Refusal(15, "badItem");
 			var part = Data.Items[name].BodyPart;
-			var worn = p.Equipped.FirstOrDefault(e => Data.Items[e].BodyPart == part || part == 4 && Data.Items[e].BodyPart is 2 or 3 || Data.Items[e].BodyPart == 4 && part is 2 or 3);
+			var worn = p.Equipped.FirstOrDefault(e => Data.Items[e].BodyPart == part);
 			p.Inventory[cell] = "";
 			p.Equipped.Add(name);
 			if (worn != null)

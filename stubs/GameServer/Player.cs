@@ -29,7 +29,7 @@ namespace GameServer
 		public int[] Progress = new int[15], Stars = new int[15], Fresh = new int[15];
 		public List<string> Equipped = new List<string>(), Inventory = Enumerable.Repeat("", 8).ToList();
 		public List<string> Devices = new List<string>(), FbFriends = new List<string>(), Friends = new List<string>(), Requests = new List<string>(), Muted = new List<string>(), Invited = new List<string>();
-		public bool ResetSkillsUsed, ResetCharUsed, Bot;
+		public bool ResetSkillsUsed, ResetCharUsed;
 		public int Energy, Games = 5, BonusId, BonusType;
 		public long EnergyTimer, BonusAt;
 		public List<Study> Studies = new List<Study> { new Study { Category = "history" } };

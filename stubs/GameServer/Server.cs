@@ -289,14 +289,14 @@ namespace GameServer
 		/// <summary>A 1x1 transparent PNG: the blank placeholder for every sprite in the bundles.</summary>
 		static readonly byte[] Blank = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
-		/// <summary>CharAssetBundles/char{N}/{asset}.png for every asset name the game loads, MapAssetBundle/map-{0,1}.png.</summary>
+		/// <summary>CharAssetBundles/char{N}/{asset}.png for every asset name the game loads, MapAssetBundle/map/{left,right}.png (a bundle is a folder, an asset its name + .png).</summary>
 		byte[] Zip(string name)
 		{
 			if (_zips.TryGetValue(name, out var zip))
 				return zip;
 			var names = new List<string>();
 			if (name == "MapAssetBundle")
-				names.AddRange(new[] { "MapAssetBundle/map-0.png", "MapAssetBundle/map-1.png" });
+				names.AddRange(new[] { "MapAssetBundle/map/left.png", "MapAssetBundle/map/right.png" });
 			else
 				foreach (var c in Enumerable.Range(0, 15).Append(30))
 				{
