@@ -228,7 +228,11 @@ namespace GameServer
 				if (s.P == null && !_open.Contains(packet.PayloadIdentifier))
 					throw new Refusal(401, "notSignedIn");
 				_after = after;
+				var player = s.P;
+				var stars = player?.Stars.Sum();
 				var result = handler(s, args);
+				if (player != null && player.Stars.Sum() != stars)
+					after.Add(() => PushContext(player));
 				if (result != null)
 					Send(s, new Packet(packet.Index, Packet.PacketKind.Callback, null, "ok", result));
 			}

@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Threading;
+using JSTP;
+using JSTP.Types;
+using Xunit;
+
+/// <summary>The stand-in game server, reached through the game's own ConnectionController on a loopback port.</summary>
+[Collection("ConnectionController")]
+public class GameServerTests : IDisposable
+{
+    private static readonly ConnectionController Controller = ConnectionController.Instance;
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-server-" + Guid.NewGuid().ToString("N"));
+    private readonly GameServer.Server _server;
+
+    public GameServerTests()
+    {
+        _server = new GameServer.Server(_dir) {Pace = 0.02};
+        _server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
+        Controller.Init(new[] {"unused.example"}, 1);
+        var connected = false;
+        Controller.Connect(() => connected = true, error => { });
+        PumpUntil(() => connected);
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        Directory.Delete(_dir, true);
+    }
+
+    private static void PumpUntil(Func<bool> done, int seconds = 5)
+    {
+        for (var i = 0; i < seconds * 100 && !done(); i++)
+        {
+            Controller.DispatchPending();
+            Thread.Sleep(10);
+        }
+        Assert.True(done());
+    }
+
+    private static (JSArray Args, JSTPError Error) Call(Action<Callback> call)
+    {
+        (JSArray, JSTPError)? reply = null;
+        call((args, error) => reply = (args, error));
+        PumpUntil(() => reply != null);
+        return reply.Value;
+    }
+
+    private static JSObject UserContext()
+    {
+        var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];
+        return (JSObject) context["userContext"];
+    }
+
+    /// <summary>Registers a new player and waits for the runMain that the client needs to go on.</summary>
+    private static string SignUp()
+    {
+        var runMain = false;
+        Action handler = () => runMain = true;
+        Controller.OnRunMainEvent += handler;
+        var registration = new JSObject
+        {
+            ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
+            ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
+        };
+        var objectId = (JSString) Call(cb => Controller.SignUp(registration, cb)).Args[0];
+        PumpUntil(() => runMain);
+        Controller.OnRunMainEvent -= handler;
+        return objectId;
+    }
+
+    [Fact]
+    public void SignUpThenSignInRunsMainWithAContextTheGameParses()
+    {
+        var objectId = SignUp();
+        var runMain = false;
+        Action handler = () => runMain = true;
+        Controller.OnRunMainEvent += handler;
+        var signIn = Call(cb => Controller.SignIn(new JSString(objectId), new JSString("device"), new JSString("model"), null, cb));
+        PumpUntil(() => runMain);
+        Controller.OnRunMainEvent -= handler;
+        Assert.Null(signIn.Error);
+
+        var player = new CommonPlayerContext();
+        player.ParseCommonContext(UserContext());
+        Assert.Equal("Ada", player.PlayerName);
+        Assert.Equal(3, player.GeniusIndex);
+        Assert.Equal(new[] {"history", "art", "sport"}, player.Categories);
+        Assert.Equal(1, player.Level);
+        Assert.Equal(3, player.Attacks.Length);
+    }
+
+    [Fact]
+    public void BuyingAnItemTakesItsPriceAndWithoutEnoughGemsIsRefused()
+    {
+        SignUp();
+        var gems = (int) (JSNumber) UserContext()["gems"];
+        var cheap = _server.Data.Items["strengthHead-1"];
+        var dear = _server.Data.Items["narcissismLegs-2"];
+        Assert.True(cheap.Price <= gems && dear.Price > gems - cheap.Price);
+
+        var bought = Call(cb => Controller.BuyItem(new JSString(cheap.Name), cb));
+        Assert.Null(bought.Error);
+        var reply = (JSObject) bought.Args[0];
+        Assert.Equal(gems - cheap.Price, (int) (JSNumber) reply["gems"]);
+        Assert.Contains(cheap.Name, ((JSArray) ((JSObject) reply["equipment"])["inventory"]).ToStringArray());
+
+        var refused = Call(cb => Controller.BuyItem(new JSString(dear.Name), cb));
+        Assert.Equal(1, refused.Error.Code);
+        Assert.Equal(gems - cheap.Price, (int) (JSNumber) UserContext()["gems"]);
+    }
+
+    [Fact]
+    public void AFightAgainstTheBotIsPlayedToItsEnd()
+    {
+        SignUp();
+        int turn = -1, myHealth = -1, enemyHealth = -1, gems = 0;
+        JSObject result = null;
+        Action<JSArray, bool> context = (args, watching) => turn = (JSNumber) ((JSObject) args[0])["turn"];
+        Action<JSArray> category = args =>
+        {
+            if ((int) (JSNumber) args[0] % 2 == turn)
+                Controller.CategorySelect(new JSNumber(0), (JSNumber) args[1], null);
+        };
+        Action<JSArray> question = args =>
+        {
+            var type = (int) (JSNumber) ((JSObject) args[0])["type"];
+            if (type == 2)
+                Controller.AnswerSelect(new JSArray(new JSNumber(0), new JSNumber(0)), (JSNumber) args[1], null);
+            else
+                Controller.AnswerSelect(new JSNumber(type == 0 ? 0 : 1000), (JSNumber) args[1], null);
+        };
+        Action<JSArray> mine = args => myHealth = (JSNumber) args[0];
+        Action<JSArray> enemy = args => enemyHealth = (JSNumber) args[0];
+        Action<JSArray> reward = args => gems = (JSNumber) args[0];
+        Action<JSArray> rematch = args => result = (JSObject) args[0];
+        Controller.OnFightContextEvent += context;
+        Controller.OnCategoryEvent += category;
+        Controller.OnQuestionEvent += question;
+        Controller.OnUpdatePlayerHealthEvent += mine;
+        Controller.OnUpdateEnemyHealthEvent += enemy;
+        Controller.OnGemsRewardEvent += reward;
+        Controller.OnRematchSceneEvent += rematch;
+        try
+        {
+            Assert.Null(Call(cb => Controller.StartOpponentSearching(cb)).Error);
+            PumpUntil(() => result != null, 30);
+        }
+        finally
+        {
+            Controller.OnFightContextEvent -= context;
+            Controller.OnCategoryEvent -= category;
+            Controller.OnQuestionEvent -= question;
+            Controller.OnUpdatePlayerHealthEvent -= mine;
+            Controller.OnUpdateEnemyHealthEvent -= enemy;
+            Controller.OnGemsRewardEvent -= reward;
+            Controller.OnRematchSceneEvent -= rematch;
+        }
+
+        var won = (bool) (JSBool) result["playerIsWinner"];
+        Assert.True(won ? myHealth >= enemyHealth : myHealth <= enemyHealth);
+        Assert.Equal(won ? 10 : 0, (int) (JSNumber) result["playerCups"]);
+        Assert.True(gems > 0);
+        var statistics = (JSObject) UserContext()["statistics"];
+        Assert.Equal(won ? 1 : 0, (int) (JSNumber) statistics["wins"]);
+        Assert.Equal(won ? 0 : 1, (int) (JSNumber) statistics["losses"]);
+    }
+}
