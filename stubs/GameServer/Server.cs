@@ -46,6 +46,7 @@ namespace GameServer
 		readonly List<(long At, Action Do)> _timers = new List<(long, Action)>();
 		readonly Dictionary<string, byte[]> _zips = new Dictionary<string, byte[]>();
 		TcpListener _listener;
+		Thread _timerThread;
 		volatile bool _running;
 		bool _dirty;
 
@@ -73,13 +74,15 @@ namespace GameServer
 			Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
 			_running = true;
 			new Thread(AcceptLoop) { IsBackground = true }.Start();
-			new Thread(TimerLoop) { IsBackground = true }.Start();
+			_timerThread = new Thread(TimerLoop) { IsBackground = true };
+			_timerThread.Start();
 		}
 
 		public void Stop()
 		{
 			_running = false;
 			_listener.Stop();
+			_timerThread.Join();
 			lock (Gate)
 			{
 				foreach (var s in _sessions.ToArray())

@@ -5,8 +5,10 @@ using JSTP;
 using JSTP.Types;
 using Xunit;
 
+// The tests that use the ConnectionController singleton must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>The stand-in game server, reached through the game's own ConnectionController on a loopback port.</summary>
-[Collection("ConnectionController")]
 public class GameServerTests : IDisposable
 {
     private static readonly ConnectionController Controller = ConnectionController.Instance;
