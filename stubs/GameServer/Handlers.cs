@@ -166,6 +166,7 @@ namespace GameServer
 
 		void Enter(Session s, Player p)
 		{
+			Refresh(p, null);
 			s.P = p;
 			Then(() =>
 			{

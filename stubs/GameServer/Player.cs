@@ -232,33 +232,37 @@ namespace GameServer
 		void Tick()
 		{
 			foreach (var s in Online.ToList())
+				Refresh(s.P, s);
+		}
+
+		/// <summary>Applies the timers that ran out, telling the session (none while signing in: the context follows).</summary>
+		public void Refresh(Player p, Session s)
+		{
+			while (p.EnergyTimer > 0 && p.EnergyTimer <= Now)
 			{
-				var p = s.P;
-				if (p.EnergyTimer > 0 && p.EnergyTimer <= Now)
+				p.Games = Math.Min(p.Games + 1, MaxGames(p));
+				p.EnergyTimer = p.Games < MaxGames(p) ? p.EnergyTimer + Data.Setting("fillOneTime").GetInt32() : 0;
+				Emit(s, "energyInfo", EnergyInfo(p));
+				Changed();
+			}
+			for (int i = 0; i < p.Studies.Count; i++)
+				if (p.Studies[i].Category == null && p.Studies[i].TimerEnd <= Now)
 				{
-					p.Games = Math.Min(p.Games + 1, MaxGames(p));
-					p.EnergyTimer = p.Games < MaxGames(p) ? p.EnergyTimer + Data.Setting("fillOneTime").GetInt32() : 0;
-					Emit(s, "energyInfo", EnergyInfo(p));
+					p.Studies[i].Category = Data.Categories[Rnd.Next(5)];
+					Emit(s, "endStudy", N(i), O(("category", S(p.Studies[i].Category))));
 					Changed();
 				}
-				for (int i = 0; i < p.Studies.Count; i++)
-					if (p.Studies[i].Category == null && p.Studies[i].TimerEnd <= Now)
-					{
-						p.Studies[i].Category = Data.Categories[Rnd.Next(5)];
-						Emit(s, "endStudy", N(i), O(("category", S(p.Studies[i].Category))));
-						Changed();
-					}
-				if (p.BonusAt > 0 && p.BonusAt <= Now)
-				{
-					p.BonusAt = 0;
-					Emit(s, "newBonus", Bonus(p));
-					Changed();
-				}
-				if (p.Boosts.RemoveAll(b => b.TimerEnd <= Now) > 0)
-				{
+			if (p.BonusAt > 0 && p.BonusAt <= Now)
+			{
+				p.BonusAt = 0;
+				Emit(s, "newBonus", Bonus(p));
+				Changed();
+			}
+			if (p.Boosts.RemoveAll(b => b.TimerEnd <= Now) > 0)
+			{
+				if (s != null)
 					PushContext(p);
-					Changed();
-				}
+				Changed();
 			}
 		}
 	}
