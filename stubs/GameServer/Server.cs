@@ -132,6 +132,7 @@ namespace GameServer
 				{
 					var due = _timers.Where(t => t.At <= Now).ToList();
 					_timers.RemoveAll(t => t.At <= Now);
+					_dirty |= due.Count > 0;
 					foreach (var t in due)
 						try
 						{
