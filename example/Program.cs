@@ -56,18 +56,11 @@ static class Program
     /// <summary>The stand-in server in-process on a free loopback port; the two settings point the game at it.</summary>
     static void StartServer(string data)
     {
-        // Hook for the stand-in server (stubs/GameServer): once it is on main, reference its project in Example.csproj and
-        // replace the next four lines with
-        //     var server = new GameServer.Server(Path.Combine(data, "server"));
-        //     server.Start();
-        //     stopServer = server.Stop;
-        // and use server.Port and server.AssetsUrl below.
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + port);
-        Environment.SetEnvironmentVariable("GAME_ASSETS", "http://127.0.0.1:" + port);
+        var server = new GameServer.Server(Path.Combine(data, "server"));
+        server.Start();
+        stopServer = server.Stop;
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + server.Port);
+        Environment.SetEnvironmentVariable("GAME_ASSETS", server.AssetsUrl);
     }
 
     /// <summary>S seconds of frames, at 60 frames a second of real time, so that the network keeps pace.</summary>
