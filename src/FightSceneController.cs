@@ -292,13 +292,13 @@ public class FightSceneController : MonoBehaviour
     {
         DisableAnswering();
         playerAnswerText.text = AnswerText(fightComponent.PlayerAnswer);
-        MarkAnswer(fightComponent.PlayerAnswer, fightComponent.EnemyAnswer, SlideAnimations.Player, playerAnswerSprite);
+        MarkAnswer(fightComponent.PlayerAnswer, fightComponent.EnemyAnswer, SlideAnimations.FromLeft, playerAnswerSprite);
     }
 
     public void FightEnemyAnswered()
     {
         enemyAnswerText.text = AnswerText(fightComponent.EnemyAnswer);
-        MarkAnswer(fightComponent.EnemyAnswer, fightComponent.PlayerAnswer, SlideAnimations.Enemy, enemyAnswerSprite);
+        MarkAnswer(fightComponent.EnemyAnswer, fightComponent.PlayerAnswer, SlideAnimations.FromRight, enemyAnswerSprite);
     }
 
     public void FightCorrectAnswer()
@@ -355,8 +355,7 @@ public class FightSceneController : MonoBehaviour
     public void UpdatePlayersAttacks(int[] left, int[] right)
     {
         leftAttacksText.text = string.Join(" ", fightComponent.LeftPlayer.Attacks);
-        // The study round's opponent has no attacks.
-        rightAttacksText.text = fightComponent.VinciRound ? "" : string.Join(" ", fightComponent.RightPlayer.Attacks);
+        rightAttacksText.text = string.Join(" ", fightComponent.RightPlayer.Attacks);
     }
 
     public void UpdatePlayerHealth(int newHealth)
