@@ -156,6 +156,7 @@ public class FightSceneController : MonoBehaviour
             case RoundType.PreFight:
                 SetPlayers();
                 MusicManager.Instance.Found();
+                MusicManager.Instance.BattleMusic();
                 break;
             case RoundType.Countdown:
                 countdown.Init(fightComponent, this,
