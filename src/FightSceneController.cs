@@ -20,10 +20,10 @@ public class FightSceneController : MonoBehaviour
     private ConcentrationPanel concentrationPanel;
 
     [SerializeField]
-    private PlayerProgress leftProgress;
+    private GameObject leftProgressBar;
 
     [SerializeField]
-    private PlayerProgress rightProgress;
+    private GameObject rightProgressBar;
 
     [SerializeField]
     private GameObject answerA;
@@ -117,12 +117,16 @@ public class FightSceneController : MonoBehaviour
 
     public FightComponent fightComponent;
     private GameObject[] _answers;
+    private PlayerProgress _leftProgress;
+    private PlayerProgress _rightProgress;
     private RematchStatus _rematchStatus;
 
     void Awake()
     {
         fightComponent = GameController.Instance.FightComponent;
         _answers = new[] { answerA, answerB, answerC, answerD };
+        _leftProgress = leftProgressBar.GetComponent<PlayerProgress>();
+        _rightProgress = rightProgressBar.GetComponent<PlayerProgress>();
     }
 
     void Start()
@@ -177,9 +181,9 @@ public class FightSceneController : MonoBehaviour
     {
         var left = fightComponent.LeftPlayer;
         var right = fightComponent.RightPlayer;
-        leftProgress.SetPlayerProgress(left.PlayerName, fightComponent.NewLeftHealth, left.MaxHealth,
+        _leftProgress.SetPlayerProgress(left.PlayerName, fightComponent.NewLeftHealth, left.MaxHealth,
             left.SumSkills, left.ExploredSkillsSum, left.Attacks, true);
-        rightProgress.SetPlayerProgress(right.PlayerName, fightComponent.NewRightHealth, right.MaxHealth,
+        _rightProgress.SetPlayerProgress(right.PlayerName, fightComponent.NewRightHealth, right.MaxHealth,
             right.SumSkills, right.ExploredSkillsSum, right.Attacks, false);
         leftLevelText.text = left.Level.ToString();
         rightLevelText.text = right.Level.ToString();
@@ -362,13 +366,13 @@ public class FightSceneController : MonoBehaviour
     public void UpdatePlayerHealth(int newHealth)
     {
         MusicManager.Instance.HpBurn();
-        leftProgress.ChangeHealth(newHealth, fightComponent.LeftPlayer.MaxHealth);
+        _leftProgress.ChangeHealth(newHealth, fightComponent.LeftPlayer.MaxHealth);
     }
 
     public void UpdateEnemyHealth(int newHealth)
     {
         MusicManager.Instance.HpBurn();
-        rightProgress.ChangeHealth(newHealth, fightComponent.RightPlayer.MaxHealth);
+        _rightProgress.ChangeHealth(newHealth, fightComponent.RightPlayer.MaxHealth);
     }
 
     public void UpdateVinciRewards(int gems, int exp)

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Fight events from a peer on the loopback reach FightComponent through ConnectionController, and
+/// FightComponent hands them to the Fight scene's controller.
+/// </summary>
+public class FightSceneTests
+{
+    private static FightSceneController _scene;
+    private static Stream _peer;
+
+    private static string Player(string name, int cups)
+    {
+        return ("{playerId:'N',name:'N',character:1,countryCode:'UA',cups:" + cups + ",categories:['history','art','sport']," +
+                "levelInfo:{lvl:3,exp:0,maxExp:100},maxHealth:100,attacks:[30,20,10],sumSkills:[0,0,0,0,0,0,0,0]," +
+                "exploredSkills:[0,0,0,0,0,0,0,0],equipment:{equipped:[],inventory:[]},statistics:{wins:0,losses:0," +
+                "winStreak:0,currentStreak:0,strongCharacterHistogram:[],weakCharacterHistogram:[]," +
+                "strongCategoryHistogram:[],weakCategoryHistogram:[]}}").Replace("'N'", "'" + name + "'");
+    }
+
+    /// <summary>The scene, the game and the connection are made once; the fight context comes first.</summary>
+    private static FightSceneController Scene()
+    {
+        if (_scene != null)
+            return _scene;
+        new GameObject("MusicManager").AddComponent<MusicManager>();
+        new GameObject("GameController").AddComponent<GameController>();
+        var peer = new TcpListener(IPAddress.Loopback, 0);
+        peer.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
+        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
+        ConnectionController.Instance.Connect(() => { }, error => { });
+        _peer = peer.AcceptTcpClient().GetStream();
+        _scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
+        Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
+        Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
+        return _scene;
+    }
+
+    private static void Send(string events)
+    {
+        foreach (var e in events.Split('|'))
+            _peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game']," + e + "}\0"));
+    }
+
+    /// <summary>The next call the game sent, skipping the server-time call.</summary>
+    private static string Call()
+    {
+        var bytes = new MemoryStream();
+        int b;
+        while ((b = _peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
+        var call = Encoding.UTF8.GetString(bytes.ToArray());
+        return call.Contains("getServerTime") || call.Contains("handshake") ? Call() : call;
+    }
+
+    private static void Pump(Func<bool> done)
+    {
+        for (var i = 0; i < 500 && !done(); i++)
+        {
+            ConnectionController.Instance.DispatchPending();
+            Thread.Sleep(10);
+        }
+        Assert.True(done());
+    }
+
+    private static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    private static string Text(string name)
+    {
+        return Field<TextMeshProUGUI>(_scene, name).text;
+    }
+
+    [Fact]
+    public void SimpleRoundShowsQuestionAnswersCorrectAnswerWinnerAndHealth()
+    {
+        var scene = Scene();
+        Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
+        Pump(() => Text("questionText") == "Who?");
+        var answerB = Field<GameObject>(scene, "answerB");
+        Assert.Equal("Bo", answerB.GetComponentInChildren<TextMeshProUGUI>().text);
+        Assert.True(answerB.GetComponent<Button>().interactable);
+
+        scene.SelectAnswer(1);
+        Assert.EndsWith("answerSelect:[1,7]}", Call());
+        Assert.False(answerB.GetComponent<Button>().interactable);
+
+        Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
+        Pump(() => Text("winnerText") != "");
+        Assert.Equal("Bo", Text("playerAnswerText"));
+        Assert.Equal("Cy", Text("enemyAnswerText"));
+        Assert.Equal("Bo", Text("correctAnswerText"));
+        Assert.Equal("Ann", Text("winnerText"));
+        Pump(() => Field<Text>(Field<PlayerProgress>(scene, "rightProgress"), "health").text == "70/100");
+    }
+
+    [Fact]
+    public void RematchSceneShowsScoreCupsAndTheRematchChoice()
+    {
+        var scene = Scene();
+        Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
+             "enemyStreak:1,rematchStatus:0,timerEnd:" + (TimeGetter.SystemTime + 15000) + "}]");
+        Pump(() => Text("scoreText") == "3 : 1");
+        Assert.Equal("Bob", Text("winnerText"));
+        Assert.Equal("-5", Text("leftCupsText"));
+        Assert.Equal("+10", Text("rightCupsText"));
+        Assert.True(Field<GameObject>(scene, "offerRematchButton").activeSelf);
+        Assert.False(Field<GameObject>(scene, "acceptRematchButton").activeSelf);
+        Assert.True(Field<GameObject>(scene, "backButton").activeSelf);
+
+        Send("offerRematch:[]");
+        Pump(() => Field<GameObject>(scene, "acceptRematchButton").activeSelf);
+        Assert.False(Field<GameObject>(scene, "offerRematchButton").activeSelf);
+    }
+}
