@@ -14,10 +14,55 @@ using Xunit;
 /// Fight events from a peer on the loopback reach FightComponent through ConnectionController, and
 /// FightComponent hands them to the Fight scene's controller.
 /// </summary>
-public class FightSceneTests
+[Collection("ConnectionController")]
+public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
 {
-    private static FightSceneController _scene;
-    private static Stream _peer;
+    /// <summary>
+    /// The game, its Fight scene controller and the peer; the fight context comes first. Afterwards
+    /// the game stops listening to the shared ConnectionController, so later tests meet it bare.
+    /// </summary>
+    public class Fight : IDisposable
+    {
+        public readonly FightSceneController Scene;
+        public readonly Stream Peer;
+
+        public Fight()
+        {
+            new GameObject("MusicManager").AddComponent<MusicManager>();
+            new GameObject("GameController").AddComponent<GameController>();
+            var peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
+            ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
+            ConnectionController.Instance.Connect(() => { }, error => { });
+            Peer = peer.AcceptTcpClient().GetStream();
+            peer.Stop();
+            Scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
+            Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
+            Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
+        }
+
+        public void Send(string events)
+        {
+            foreach (var e in events.Split('|'))
+                Peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game']," + e + "}\0"));
+        }
+
+        public void Dispose()
+        {
+            foreach (var field in typeof(ConnectionController).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    field.SetValue(ConnectionController.Instance, null);
+            Peer.Dispose();
+        }
+    }
+
+    private readonly Fight _fight;
+
+    public FightSceneTests(Fight fight)
+    {
+        _fight = fight;
+    }
 
     private static string Player(string name, int cups)
     {
@@ -28,37 +73,12 @@ public class FightSceneTests
                 "strongCategoryHistogram:[],weakCategoryHistogram:[]}}").Replace("'N'", "'" + name + "'");
     }
 
-    /// <summary>The scene, the game and the connection are made once; the fight context comes first.</summary>
-    private static FightSceneController Scene()
-    {
-        if (_scene != null)
-            return _scene;
-        new GameObject("MusicManager").AddComponent<MusicManager>();
-        new GameObject("GameController").AddComponent<GameController>();
-        var peer = new TcpListener(IPAddress.Loopback, 0);
-        peer.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
-        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
-        ConnectionController.Instance.Connect(() => { }, error => { });
-        _peer = peer.AcceptTcpClient().GetStream();
-        _scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
-        Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
-        Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
-        return _scene;
-    }
-
-    private static void Send(string events)
-    {
-        foreach (var e in events.Split('|'))
-            _peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game']," + e + "}\0"));
-    }
-
-    /// <summary>The next call the game sent, skipping the server-time call.</summary>
-    private static string Call()
+    /// <summary>The next call the game sent, after the handshake and the server-time call.</summary>
+    private string Call()
     {
         var bytes = new MemoryStream();
         int b;
-        while ((b = _peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
+        while ((b = _fight.Peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
         var call = Encoding.UTF8.GetString(bytes.ToArray());
         return call.Contains("getServerTime") || call.Contains("handshake") ? Call() : call;
     }
@@ -78,16 +98,16 @@ public class FightSceneTests
         return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
-    private static string Text(string name)
+    private string Text(string name)
     {
-        return Field<TextMeshProUGUI>(_scene, name).text;
+        return Field<TextMeshProUGUI>(_fight.Scene, name).text;
     }
 
     [Fact]
     public void SimpleRoundShowsQuestionAnswersCorrectAnswerWinnerAndHealth()
     {
-        var scene = Scene();
-        Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
+        var scene = _fight.Scene;
+        _fight.Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
         Pump(() => Text("questionText") == "Who?");
         var answerB = Field<GameObject>(scene, "answerB");
         Assert.Equal("Bo", answerB.GetComponentInChildren<TextMeshProUGUI>().text);
@@ -97,20 +117,20 @@ public class FightSceneTests
         Assert.EndsWith("answerSelect:[1,7]}", Call());
         Assert.False(answerB.GetComponent<Button>().interactable);
 
-        Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
+        _fight.Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
         Pump(() => Text("winnerText") != "");
         Assert.Equal("Bo", Text("playerAnswerText"));
         Assert.Equal("Cy", Text("enemyAnswerText"));
         Assert.Equal("Bo", Text("correctAnswerText"));
         Assert.Equal("Ann", Text("winnerText"));
-        Pump(() => Field<Text>(Field<PlayerProgress>(scene, "rightProgress"), "health").text == "70/100");
+        Pump(() => Field<Text>(Field<GameObject>(scene, "rightProgressBar").GetComponent<PlayerProgress>(), "health").text == "70/100");
     }
 
     [Fact]
     public void RematchSceneShowsScoreCupsAndTheRematchChoice()
     {
-        var scene = Scene();
-        Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
+        var scene = _fight.Scene;
+        _fight.Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
              "enemyStreak:1,rematchStatus:0,timerEnd:" + (TimeGetter.SystemTime + 15000) + "}]");
         Pump(() => Text("scoreText") == "3 : 1");
         Assert.Equal("Bob", Text("winnerText"));
@@ -120,7 +140,7 @@ public class FightSceneTests
         Assert.False(Field<GameObject>(scene, "acceptRematchButton").activeSelf);
         Assert.True(Field<GameObject>(scene, "backButton").activeSelf);
 
-        Send("offerRematch:[]");
+        _fight.Send("offerRematch:[]");
         Pump(() => Field<GameObject>(scene, "acceptRematchButton").activeSelf);
         Assert.False(Field<GameObject>(scene, "offerRematchButton").activeSelf);
     }
