@@ -56,16 +56,16 @@ public class FightSceneController : MonoBehaviour
     private TMP_InputField numberInput;
 
     [SerializeField]
-    private GameObject confirmNumberButton;
+    private Button confirmNumberButton;
 
     [SerializeField]
-    private GameObject offerRematchButton;
+    private Button offerRematchButton;
 
     [SerializeField]
-    private GameObject acceptRematchButton;
+    private Button acceptRematchButton;
 
     [SerializeField]
-    private GameObject backButton;
+    private Button backButton;
 
     [SerializeField]
     private GameObject backPanel;
@@ -148,12 +148,12 @@ public class FightSceneController : MonoBehaviour
         foreach (var answer in _answers)
             answer.SetActive(roundType == RoundType.Simple);
         numberInput.gameObject.SetActive(roundType == RoundType.Numbers);
-        confirmNumberButton.SetActive(roundType == RoundType.Numbers && !fightComponent.IsWatching);
+        confirmNumberButton.gameObject.SetActive(roundType == RoundType.Numbers && !fightComponent.IsWatching);
         questionImage.gameObject.SetActive(false);
         questionText.text = numbersCounterText.text = playerAnswerText.text = enemyAnswerText.text =
-            correctAnswerText.text = winnerText.text = "";
+            correctAnswerText.text = winnerText.text = scoreText.text = leftCupsText.text = rightCupsText.text = "";
         SetRematchButtons(RematchStatus.NotAvailable);
-        backButton.SetActive(roundType == RoundType.Rematch);
+        backButton.gameObject.SetActive(roundType == RoundType.Rematch);
 
         switch (roundType)
         {
@@ -259,7 +259,7 @@ public class FightSceneController : MonoBehaviour
     {
         foreach (var answer in _answers)
             answer.GetComponent<Button>().interactable = false;
-        confirmNumberButton.SetActive(false);
+        confirmNumberButton.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -429,8 +429,8 @@ public class FightSceneController : MonoBehaviour
     private void SetRematchButtons(RematchStatus status)
     {
         _rematchStatus = status;
-        offerRematchButton.SetActive(status == RematchStatus.None);
-        acceptRematchButton.SetActive(status == RematchStatus.Enemy);
+        offerRematchButton.gameObject.SetActive(status == RematchStatus.None);
+        acceptRematchButton.gameObject.SetActive(status == RematchStatus.Enemy);
     }
 
     public void RematchChallengeOffered()

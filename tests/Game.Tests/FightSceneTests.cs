@@ -136,12 +136,12 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
         Assert.Equal("Bob", Text("winnerText"));
         Assert.Equal("-5", Text("leftCupsText"));
         Assert.Equal("+10", Text("rightCupsText"));
-        Assert.True(Field<GameObject>(scene, "offerRematchButton").activeSelf);
-        Assert.False(Field<GameObject>(scene, "acceptRematchButton").activeSelf);
-        Assert.True(Field<GameObject>(scene, "backButton").activeSelf);
+        Assert.True(Field<Button>(scene, "offerRematchButton").gameObject.activeSelf);
+        Assert.False(Field<Button>(scene, "acceptRematchButton").gameObject.activeSelf);
+        Assert.True(Field<Button>(scene, "backButton").gameObject.activeSelf);
 
         _fight.Send("offerRematch:[]");
-        Pump(() => Field<GameObject>(scene, "acceptRematchButton").activeSelf);
-        Assert.False(Field<GameObject>(scene, "offerRematchButton").activeSelf);
+        Pump(() => Field<Button>(scene, "acceptRematchButton").gameObject.activeSelf);
+        Assert.False(Field<Button>(scene, "offerRematchButton").gameObject.activeSelf);
     }
 }
