@@ -19,7 +19,7 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
 {
     /// <summary>
     /// The game, its Fight scene controller and the peer; the fight context comes first. Afterwards
-    /// the game stops listening to the shared ConnectionController, so later tests meet it bare.
+    /// the game stops: it no longer listens to the shared ConnectionController nor runs in frames.
     /// </summary>
     public class Fight : IDisposable
     {
@@ -28,8 +28,10 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
 
         public Fight()
         {
-            new GameObject("MusicManager").AddComponent<MusicManager>();
-            new GameObject("GameController").AddComponent<GameController>();
+            if (MusicManager.Instance == null)
+                new GameObject("MusicManager").AddComponent<MusicManager>();
+            if (GameController.Instance == null)
+                new GameObject("GameController").AddComponent<GameController>();
             var peer = new TcpListener(IPAddress.Loopback, 0);
             peer.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
@@ -53,6 +55,11 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
             foreach (var field in typeof(ConnectionController).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
                 if (typeof(Delegate).IsAssignableFrom(field.FieldType))
                     field.SetValue(ConnectionController.Instance, null);
+            foreach (var game in new[] {Scene.gameObject, GameController.Instance.gameObject, MusicManager.Instance.gameObject})
+            {
+                game.SetActive(false);
+                UnityEngine.Object.Destroy(game);
+            }
             Peer.Dispose();
         }
     }
