@@ -321,7 +321,7 @@ public class FightSceneController : MonoBehaviour
                          (fightComponent.EnemyAnswer != null && AnswerOf(fightComponent.EnemyAnswer) == i);
             if (i == correct)
                 _answers[i].GetComponent<AnswerImageAnimator>().StartBlinkAnimation(BlinkAnimations.CorrectAnswer, correctAnswerSprite, null);
-            else if (chosen)
+            else if (chosen && _answers[i].activeSelf)
                 _answers[i].GetComponent<AnswerImageAnimator>().StartBlinkAnimation(BlinkAnimations.WrongAnswer, wrongAnswerSprite, null);
         }
     }
