@@ -139,8 +139,7 @@ public class FightSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows only the parts of the given round; the answers, winner and timer of the previous round
-    /// are cleared.
+    /// Shows only the parts of the given round; the texts of the previous round are cleared.
     /// </summary>
     public void SetRoundOfType(RoundType roundType)
     {
