@@ -59,7 +59,13 @@ static class Scenes
         Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
         Scene("Credits", "TextMover");
 
-        Prefab("DialogBox", "DialogBox");
+        Player.Prefabs["DialogBox"] = () =>
+        {
+            var box = Add("DialogBox", null, "DialogBox");
+            foreach (var button in new[] { "firstButton", "secondButton", "closeButton" })
+                Add(box, button, null, "UnityEngine.UI.Button", "TMPro.TextMeshProUGUI").SetActive(button != "closeButton");
+            return box;
+        };
         Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
         Prefab("Settings Window", "SettingsInputHandler");
         Prefab("Achievements Window", "AchievementsController", "AchievementsInputHandler");
