@@ -75,7 +75,7 @@ static class Program
         }
     }
 
-    /// <summary>The stand-in renderer: the active scene, then each active object's text and whether it holds a Button.</summary>
+    /// <summary>The stand-in renderer: the active scene, then each active object's text, whether it holds a Button, and a running loading indicator.</summary>
     static void Show()
     {
         Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -91,8 +91,9 @@ static class Program
             .Concat(go.components.OfType<InputField>().Select(f => f.text))
             .Concat(go.components.OfType<TMP_InputField>().Select(f => f.text)).FirstOrDefault(t => t.Length > 0);
         var button = go.components.OfType<Button>().FirstOrDefault();
-        if (text != null || button != null)
-            Console.WriteLine(path + (text != null ? ": " + text.Replace("\n", " / ") : "") + (button == null ? "" : button.interactable ? " [button]" : " [button, off]"));
+        var loading = go.components.OfType<LoadingIndicator>().Any();
+        if (text != null || button != null || loading)
+            Console.WriteLine(path + (text != null ? ": " + text.Replace("\n", " / ") : "") + (button == null ? "" : button.interactable ? " [button]" : " [button, off]") + (loading ? " [loading]" : ""));
         foreach (var child in go.transform.children.ToArray()) Show(child.gameObject, path);
     }
 

@@ -17,7 +17,9 @@ static class Scenes
             Add("MusicManager", null, "MusicManager");
             Add("InteractionBlocker", null, "InteractionBlocker");
             Add("LevelChanger", null, "LevelChanger");
-            Add("ReconnectingBlocker", null, "ReconnectingBlocker");
+            var blocker = Add("ReconnectingBlocker", null, "ReconnectingBlocker");
+            Add(blocker, "screenshotPanel", null, "UnityEngine.UI.Image").GetComponent<UnityEngine.UI.Image>().enabled = false;
+            Add(blocker, "loadingIndicator", null, "LoadingIndicator", "UnityEngine.Animator").SetActive(false);
             Add("UIObjectsScaler", null, "UIObjectsScaler");
             Add("BWF", "BWF", "Crosstales.BWF.Manager.BadWordManager");
             Add("GameController", null, "GameController");

@@ -178,7 +178,7 @@ namespace UnityEngine
 
         static string Bare(string name) => name.TrimStart('_').ToLowerInvariant();
 
-        /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (in the
+        /// <summary>A field of a game class gets a live one, a GameObject or component field a live object named after it (in the
         /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object). A null
         /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
@@ -200,8 +200,8 @@ namespace UnityEngine
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
                 else if (ft.Assembly != typeof(Object).Assembly && typeof(Component).IsAssignableFrom(ft)
                     && (value = scope.SelectMany(g => g.components).FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
-                else if ((ft == typeof(GameObject) || typeof(Transform).IsAssignableFrom(ft))
-                    && (value = scope.FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
+                else if ((ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) && (value = scope.FirstOrDefault(g =>
+                    g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name) && (ft == typeof(GameObject) || g.GetComponent(ft) != null))) != null)
                     value = ft == typeof(GameObject) ? value : ((GameObject)value).GetComponent(ft);
                 else value = Placeholder(ft, f.Name, owner);
                 if (value != null) f.SetValue(component, value);
