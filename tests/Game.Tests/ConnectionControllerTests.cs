@@ -7,7 +7,7 @@ using System.Threading;
 using JSTP.Types;
 using Xunit;
 
-[Collection("ConnectionController")]
+[Collection("Game")]
 public class ConnectionControllerTests
 {
     private static readonly ConnectionController Controller = ConnectionController.Instance;

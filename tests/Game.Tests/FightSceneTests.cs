@@ -14,61 +14,39 @@ using Xunit;
 /// Fight events from a peer on the loopback reach FightComponent through ConnectionController, and
 /// FightComponent hands them to the Fight scene's controller.
 /// </summary>
-[Collection("ConnectionController")]
-public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
+[Collection("Game")]
+public class FightSceneTests : IDisposable
 {
-    /// <summary>
-    /// The game, its Fight scene controller and the peer; the fight context comes first. Afterwards
-    /// the game stops: it no longer listens to the shared ConnectionController nor runs in frames.
-    /// </summary>
-    public class Fight : IDisposable
+    private readonly FightSceneController _scene;
+    private readonly Stream _peer;
+
+    /// <summary>The game, its Fight scene controller and the peer; the fight context comes first.</summary>
+    public FightSceneTests()
     {
-        public readonly FightSceneController Scene;
-        public readonly Stream Peer;
-
-        public Fight()
-        {
-            if (MusicManager.Instance == null)
-                new GameObject("MusicManager").AddComponent<MusicManager>();
-            if (GameController.Instance == null)
-                new GameObject("GameController").AddComponent<GameController>();
-            var peer = new TcpListener(IPAddress.Loopback, 0);
-            peer.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
-            ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
-            ConnectionController.Instance.Connect(() => { }, error => { });
-            Peer = peer.AcceptTcpClient().GetStream();
-            peer.Stop();
-            Scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
-            Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
-            Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
-        }
-
-        public void Send(string events)
-        {
-            foreach (var e in events.Split('|'))
-                Peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game']," + e + "}\0"));
-        }
-
-        public void Dispose()
-        {
-            foreach (var field in typeof(ConnectionController).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
-                if (typeof(Delegate).IsAssignableFrom(field.FieldType))
-                    field.SetValue(ConnectionController.Instance, null);
-            foreach (var game in new[] {Scene.gameObject, GameController.Instance.gameObject, MusicManager.Instance.gameObject})
-            {
-                game.SetActive(false);
-                UnityEngine.Object.Destroy(game);
-            }
-            Peer.Dispose();
-        }
+        new GameObject("MusicManager").AddComponent<MusicManager>();
+        new GameObject("GameController").AddComponent<GameController>();
+        var peer = new TcpListener(IPAddress.Loopback, 0);
+        peer.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
+        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
+        ConnectionController.Instance.Connect(() => { }, error => { });
+        _peer = peer.AcceptTcpClient().GetStream();
+        peer.Stop();
+        _scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
+        Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
+        Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
     }
 
-    private readonly Fight _fight;
-
-    public FightSceneTests(Fight fight)
+    public void Dispose()
     {
-        _fight = fight;
+        Game.Stop();
+        _peer.Dispose();
+    }
+
+    private void Send(string events)
+    {
+        foreach (var e in events.Split('|'))
+            _peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game']," + e + "}\0"));
     }
 
     private static string Player(string name, int cups)
@@ -85,7 +63,7 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
     {
         var bytes = new MemoryStream();
         int b;
-        while ((b = _fight.Peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
+        while ((b = _peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
         var call = Encoding.UTF8.GetString(bytes.ToArray());
         return call.Contains("getServerTime") || call.Contains("handshake") ? Call() : call;
     }
@@ -107,48 +85,46 @@ public class FightSceneTests : IClassFixture<FightSceneTests.Fight>
 
     private string Text(string name)
     {
-        return Field<TextMeshProUGUI>(_fight.Scene, name).text;
+        return Field<TextMeshProUGUI>(_scene, name).text;
     }
 
     [Fact]
     public void SimpleRoundShowsQuestionAnswersCorrectAnswerWinnerAndHealth()
     {
-        var scene = _fight.Scene;
-        _fight.Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
+        Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
         Pump(() => Text("questionText") == "Who?");
-        var answerB = Field<GameObject>(scene, "answerB");
+        var answerB = Field<GameObject>(_scene, "answerB");
         Assert.Equal("Bo", answerB.GetComponentInChildren<TextMeshProUGUI>().text);
         Assert.True(answerB.GetComponent<Button>().interactable);
 
-        scene.SelectAnswer(1);
+        _scene.SelectAnswer(1);
         Assert.EndsWith("answerSelect:[1,7]}", Call());
         Assert.False(answerB.GetComponent<Button>().interactable);
 
-        _fight.Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
+        Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
         Pump(() => Text("winnerText") != "");
         Assert.Equal("Bo", Text("playerAnswerText"));
         Assert.Equal("Cy", Text("enemyAnswerText"));
         Assert.Equal("Bo", Text("correctAnswerText"));
         Assert.Equal("Ann", Text("winnerText"));
-        Pump(() => Field<Text>(Field<GameObject>(scene, "rightProgressBar").GetComponent<PlayerProgress>(), "health").text == "70/100");
+        Pump(() => Field<Text>(Field<GameObject>(_scene, "rightProgressBar").GetComponent<PlayerProgress>(), "health").text == "70/100");
     }
 
     [Fact]
     public void RematchSceneShowsScoreCupsAndTheRematchChoice()
     {
-        var scene = _fight.Scene;
-        _fight.Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
+        Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
              "enemyStreak:1,rematchStatus:0,timerEnd:" + (TimeGetter.SystemTime + 15000) + "}]");
         Pump(() => Text("scoreText") == "3 : 1");
         Assert.Equal("Bob", Text("winnerText"));
         Assert.Equal("-5", Text("leftCupsText"));
         Assert.Equal("+10", Text("rightCupsText"));
-        Assert.True(Field<Button>(scene, "offerRematchButton").gameObject.activeSelf);
-        Assert.False(Field<Button>(scene, "acceptRematchButton").gameObject.activeSelf);
-        Assert.True(Field<Button>(scene, "backButton").gameObject.activeSelf);
+        Assert.True(Field<Button>(_scene, "offerRematchButton").gameObject.activeSelf);
+        Assert.False(Field<Button>(_scene, "acceptRematchButton").gameObject.activeSelf);
+        Assert.True(Field<Button>(_scene, "backButton").gameObject.activeSelf);
 
-        _fight.Send("offerRematch:[]");
-        Pump(() => Field<Button>(scene, "acceptRematchButton").gameObject.activeSelf);
-        Assert.False(Field<Button>(scene, "offerRematchButton").gameObject.activeSelf);
+        Send("offerRematch:[]");
+        Pump(() => Field<Button>(_scene, "acceptRematchButton").gameObject.activeSelf);
+        Assert.False(Field<Button>(_scene, "offerRematchButton").gameObject.activeSelf);
     }
 }

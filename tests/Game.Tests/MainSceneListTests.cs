@@ -1,11 +1,14 @@
+using System;
 using JSTP.Rs;
 using JSTP.Types;
 using UnityEngine;
 using Xunit;
 
-[Collection("ConnectionController")]
-public class MainSceneListTests
+[Collection("Game")]
+public class MainSceneListTests : IDisposable
 {
+    public void Dispose() => Game.Stop();
+
     [Fact]
     public void FriendsListDrawsOneCellPerFriendAndReusesThem()
     {

@@ -7,9 +7,11 @@ using JSTP.Rs;
 using JSTP.Types;
 using Xunit;
 
-[Collection("ConnectionController")]
-public class MainSceneTests
+[Collection("Game")]
+public class MainSceneTests : IDisposable
 {
+    public void Dispose() => Game.Stop();
+
     private static EnergyComponent Energy(string energyInfo)
     {
         var energy = new EnergyComponent();
