@@ -59,14 +59,17 @@ public class ConnectionControllerTests
         peer.Start();
         TcpClient client;
         var stream = Connect(peer, out client);
-        string reply = null;
+        string reply = null, refused = null;
         Controller.UnequipItemTo(new JSString("hat"), new JSNumber(3), (args, error) => reply = args + " " + error);
         Assert.Equal("{call:[2,'game'],unequipItemTo:['hat',3]}", Read(stream));
-        Write(stream, "{callback:[2],ok:[{gems:5}]}\0");
-        Thread.Sleep(200);
+        Controller.BuyEnergy((args, error) => refused = args + " " + error.Code + error.Message);
+        Assert.Equal("{call:[3,'game'],buyEnergy:[]}", Read(stream));
+        Write(stream, "{callback:[3],error:[1,'notEnoughGems']}\0{callback:[2],ok:[{gems:5}]}\0{ping:[7]}\0");
+        Assert.Equal("{pong:[7]}", Read(stream));
         Assert.Null(reply);
-        PumpUntil(() => reply != null);
+        PumpUntil(() => reply != null && refused != null);
         Assert.Equal("[{gems:5}] ", reply);
+        Assert.Equal(" 1notEnoughGems", refused);
         client.Close();
         peer.Stop();
     }

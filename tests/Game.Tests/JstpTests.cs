@@ -1,8 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using JSTP;
 using JSTP.Rs;
@@ -53,51 +49,5 @@ public class JstpTests
 		Assert.Equal ("runMain", packets [1].PayloadIdentifier);
 		Assert.Equal (Packet.PacketKind.Ping, packets [2].Kind);
 		Assert.Equal (7, packets [2].Index);
-	}
-
-	private class Listener : IConnectionDelegate
-	{
-		public void ConnectionDidConnect(Connection connection) { }
-		public void ConnectionDidFailWithError(Connection connection, SocketError error) { }
-		public void ConnectionDidDisconnect(Connection connection) { }
-	}
-
-	private static string Read(Stream stream)
-	{
-		var bytes = new MemoryStream ();
-		int b;
-		while ((b = stream.ReadByte ()) > 0) {
-			bytes.WriteByte ((byte)b);
-		}
-		return Encoding.UTF8.GetString (bytes.ToArray ());
-	}
-
-	[Fact]
-	public void ConnectionCallsAndReceives()
-	{
-		var server = new TcpListener (IPAddress.Loopback, 0);
-		server.Start ();
-		var connection = new Connection (new Configuration { Hosts = new[] { "127.0.0.1" }, Port = ((IPEndPoint)server.LocalEndpoint).Port }, new Listener ());
-		var results = new BlockingCollection<string> ();
-		connection.EventReceived = (name, args) => results.Add (name + args);
-		Func<string> next = () => { string s; results.TryTake (out s, 5000); return s; };
-		connection.Connect ();
-		using (var client = server.AcceptTcpClient ()) {
-			client.ReceiveTimeout = 5000;
-			var stream = client.GetStream ();
-			Assert.Equal ("{handshake:[0,'game']}", Read (stream));
-			connection.Call ("buyItem", new JSArray (new JSString ("hat")), (args, error) => results.Add ("ok" + args));
-			Assert.Equal ("{call:[1,'game'],buyItem:['hat']}", Read (stream));
-			connection.Call ("buySkill", new JSArray (), (args, error) => results.Add (error.Code + error.Message));
-			Assert.Equal ("{call:[2,'game'],buySkill:[]}", Read (stream));
-			var replies = "{callback:[2],error:[1,'notEnoughGems']}\0{callback:[1],ok:[5]}\0{event:[-1,'game'],runMain:[{a:1}]}\0{ping:[3]}\0";
-			stream.Write (Encoding.UTF8.GetBytes (replies));
-			Assert.Equal ("{pong:[3]}", Read (stream));
-			Assert.Equal ("1notEnoughGems", next ());
-			Assert.Equal ("ok[5]", next ());
-			Assert.Equal ("runMain[{a:1}]", next ());
-		}
-		connection.Disconnect ();
-		server.Stop ();
 	}
 }
