@@ -1,10 +1,7 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,16 +22,10 @@ public class FightSceneTests : IDisposable
     {
         new GameObject("MusicManager").AddComponent<MusicManager>();
         new GameObject("GameController").AddComponent<GameController>();
-        var peer = new TcpListener(IPAddress.Loopback, 0);
-        peer.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
-        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
-        ConnectionController.Instance.Connect(() => { }, error => { });
-        _peer = peer.AcceptTcpClient().GetStream();
-        peer.Stop();
+        _peer = Game.Connect();
         _scene = new GameObject("Fight Scene") {tag = "Fight Scene Controller"}.AddComponent<FightSceneController>();
         Send("fightContext:[{type:0,player:" + Player("Ann", 100) + ",enemy:" + Player("Bob", 100) + ",turn:0,numberRoundMaxSteps:1}]");
-        Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
+        Game.Pump(() => GameController.Instance.FightComponent.RightPlayer != null);
     }
 
     public void Dispose()
@@ -61,21 +52,8 @@ public class FightSceneTests : IDisposable
     /// <summary>The next call the game sent, after the handshake and the server-time call.</summary>
     private string Call()
     {
-        var bytes = new MemoryStream();
-        int b;
-        while ((b = _peer.ReadByte()) > 0) bytes.WriteByte((byte)b);
-        var call = Encoding.UTF8.GetString(bytes.ToArray());
+        var call = Game.Read(_peer);
         return call.Contains("getServerTime") || call.Contains("handshake") ? Call() : call;
-    }
-
-    private static void Pump(Func<bool> done)
-    {
-        for (var i = 0; i < 500 && !done(); i++)
-        {
-            ConnectionController.Instance.DispatchPending();
-            Thread.Sleep(10);
-        }
-        Assert.True(done());
     }
 
     private static T Field<T>(object owner, string name)
@@ -92,7 +70,7 @@ public class FightSceneTests : IDisposable
     public void SimpleRoundShowsQuestionAnswersCorrectAnswerWinnerAndHealth()
     {
         Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
-        Pump(() => Text("questionText") == "Who?");
+        Game.Pump(() => Text("questionText") == "Who?");
         var answerB = Field<GameObject>(_scene, "answerB");
         Assert.Equal("Bo", answerB.GetComponentInChildren<TextMeshProUGUI>().text);
         Assert.True(answerB.GetComponent<Button>().interactable);
@@ -102,12 +80,12 @@ public class FightSceneTests : IDisposable
         Assert.False(answerB.GetComponent<Button>().interactable);
 
         Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:2},7]|correctAnswer:[{answer:1},7]|markupWinner:[0,7]|updateEnemyHealth:[70]");
-        Pump(() => Text("winnerText") != "");
+        Game.Pump(() => Text("winnerText") != "");
         Assert.Equal("Bo", Text("playerAnswerText"));
         Assert.Equal("Cy", Text("enemyAnswerText"));
         Assert.Equal("Bo", Text("correctAnswerText"));
         Assert.Equal("Ann", Text("winnerText"));
-        Pump(() => Field<Text>(Field<GameObject>(_scene, "rightProgressBar").GetComponent<PlayerProgress>(), "health").text == "70/100");
+        Game.Pump(() => Field<Text>(Field<GameObject>(_scene, "rightProgressBar").GetComponent<PlayerProgress>(), "health").text == "70/100");
     }
 
     [Fact]
@@ -115,7 +93,7 @@ public class FightSceneTests : IDisposable
     {
         Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
              "enemyStreak:1,rematchStatus:0,timerEnd:" + (TimeGetter.SystemTime + 15000) + "}]");
-        Pump(() => Text("scoreText") == "3 : 1");
+        Game.Pump(() => Text("scoreText") == "3 : 1");
         Assert.Equal("Bob", Text("winnerText"));
         Assert.Equal("-5", Text("leftCupsText"));
         Assert.Equal("+10", Text("rightCupsText"));
@@ -124,7 +102,7 @@ public class FightSceneTests : IDisposable
         Assert.True(Field<Button>(_scene, "backButton").gameObject.activeSelf);
 
         Send("offerRematch:[]");
-        Pump(() => Field<Button>(_scene, "acceptRematchButton").gameObject.activeSelf);
+        Game.Pump(() => Field<Button>(_scene, "acceptRematchButton").gameObject.activeSelf);
         Assert.False(Field<Button>(_scene, "offerRematchButton").gameObject.activeSelf);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using JSTP;
 using JSTP.Types;
 using Xunit;
@@ -21,7 +20,7 @@ public class GameServerTests : IDisposable
         Controller.Init(new[] {"unused.example"}, 1);
         var connected = false;
         Controller.Connect(() => connected = true, error => { });
-        PumpUntil(() => connected);
+        Game.Pump(() => connected);
     }
 
     public void Dispose()
@@ -31,21 +30,11 @@ public class GameServerTests : IDisposable
         Directory.Delete(_dir, true);
     }
 
-    private static void PumpUntil(Func<bool> done)
-    {
-        for (var i = 0; i < 500 && !done(); i++)
-        {
-            Controller.DispatchPending();
-            Thread.Sleep(10);
-        }
-        Assert.True(done());
-    }
-
     private static (JSArray Args, JSTPError Error) Call(Action<Callback> call)
     {
         (JSArray, JSTPError)? reply = null;
         call((args, error) => reply = (args, error));
-        PumpUntil(() => reply != null);
+        Game.Pump(() => reply != null);
         return reply.Value;
     }
 
@@ -60,9 +49,9 @@ public class GameServerTests : IDisposable
             ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
         };
         var objectId = (JSString) Call(cb => Controller.SignUp(registration, cb)).Args[0];
-        PumpUntil(() => runMain == 1);
+        Game.Pump(() => runMain == 1);
         var signIn = Call(cb => Controller.SignIn(objectId, new JSString("device"), new JSString("model"), null, cb));
-        PumpUntil(() => runMain == 2);
+        Game.Pump(() => runMain == 2);
         Assert.Null(signIn.Error);
 
         var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];

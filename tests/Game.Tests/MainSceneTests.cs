@@ -1,8 +1,5 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using JSTP.Rs;
 using JSTP.Types;
 using Xunit;
@@ -51,25 +48,13 @@ public class MainSceneTests : IDisposable
         var chat = new ChatComponent();
         var arrived = 0;
         chat.NewMessageArivedEvent += (count, post) => arrived = count;
-        var peer = new TcpListener(IPAddress.Loopback, 0);
-        peer.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port);
-        var controller = ConnectionController.Instance;
-        controller.Init(new[] {"unused.example"}, 1);
-        controller.Connect(() => { }, error => { });
-        using (var client = peer.AcceptTcpClient())
+        using (var peer = Game.Connect())
         {
-            client.GetStream().Write(Encoding.UTF8.GetBytes("{event:[-1,'game'],chatPosts:[[" +
+            peer.Write(Encoding.UTF8.GetBytes("{event:[-1,'game'],chatPosts:[[" +
                 "{name:'Ann',playerId:'p1',level:3,character:2,message:'hi',time:0}," +
                 "{name:'Bob',playerId:'p2',level:7,character:5,message:'hello',time:60000}]]}\0"));
-            for (var i = 0; i < 500 && chat.Posts.Count < 2; i++)
-            {
-                controller.DispatchPending();
-                Thread.Sleep(10);
-            }
+            Game.Pump(() => chat.Posts.Count == 2);
         }
-        peer.Stop();
-        Assert.Equal(2, chat.Posts.Count);
         Assert.Equal(2, chat.NewMessagesCounter);
         Assert.Equal(2, arrived);
         var post = chat.Posts[1];
