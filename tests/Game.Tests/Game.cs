@@ -23,7 +23,7 @@ public class Game : ICollectionFixture<Game>, IDisposable
 
     public Game()
     {
-        Application.persistentDataPath = _data;
+        Application.persistentDataPath = Directory.CreateDirectory(_data).FullName;
     }
 
     public void Dispose()
