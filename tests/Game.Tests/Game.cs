@@ -54,10 +54,10 @@ public class Game : ICollectionFixture<Game>, IDisposable
         return Encoding.UTF8.GetString(bytes.ToArray());
     }
 
-    /// <summary>Runs the ConnectionController's queued replies and events until done, 5 s at most.</summary>
-    public static void Pump(Func<bool> done)
+    /// <summary>Runs the ConnectionController's queued replies and events until done, 5 s at most unless told.</summary>
+    public static void Pump(Func<bool> done, int seconds = 5)
     {
-        for (var i = 0; i < 500 && !done(); i++)
+        for (var i = 0; i < seconds * 100 && !done(); i++)
         {
             ConnectionController.Instance.DispatchPending();
             Thread.Sleep(10);

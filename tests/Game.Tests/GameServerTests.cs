@@ -4,7 +4,7 @@ using JSTP;
 using JSTP.Types;
 using Xunit;
 
-/// <summary>Sign-up and sign-in through the game's own ConnectionController, against the stand-in server the start runs.</summary>
+/// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
 [Collection("Game")]
 public class GameServerTests : IDisposable
 {
@@ -14,7 +14,7 @@ public class GameServerTests : IDisposable
 
     public GameServerTests()
     {
-        _server = new GameServer.Server(_dir);
+        _server = new GameServer.Server(_dir) {Pace = 0.02};
         _server.Start();
         Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
         Controller.Init(new[] {"unused.example"}, 1);
@@ -36,6 +36,22 @@ public class GameServerTests : IDisposable
         call((args, error) => reply = (args, error));
         Game.Pump(() => reply != null);
         return reply.Value;
+    }
+
+    private static JSObject UserContext()
+    {
+        var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];
+        return (JSObject) context["userContext"];
+    }
+
+    private static void SignUp()
+    {
+        var registration = new JSObject
+        {
+            ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
+            ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
+        };
+        Assert.Null(Call(cb => Controller.SignUp(registration, cb)).Error);
     }
 
     [Fact]
@@ -62,5 +78,68 @@ public class GameServerTests : IDisposable
         Assert.Equal(new[] {"history", "art", "sport"}, player.Categories);
         Assert.Equal(1, player.Level);
         Assert.Equal(3, player.Attacks.Length);
+    }
+
+    [Fact]
+    public void BuyingAnItemTakesItsPriceAndWithoutEnoughGemsIsRefused()
+    {
+        SignUp();
+        var gems = (int) (JSNumber) UserContext()["gems"];
+        var cheap = _server.Data.Items["strengthHead-1"];
+        var dear = _server.Data.Items["narcissismLegs-2"];
+        Assert.True(cheap.Price <= gems && dear.Price > gems - cheap.Price);
+
+        var bought = Call(cb => Controller.BuyItem(new JSString(cheap.Name), cb));
+        Assert.Null(bought.Error);
+        var reply = (JSObject) bought.Args[0];
+        Assert.Equal(gems - cheap.Price, (int) (JSNumber) reply["gems"]);
+        Assert.Contains(cheap.Name, ((JSArray) ((JSObject) reply["equipment"])["inventory"]).ToStringArray());
+
+        var refused = Call(cb => Controller.BuyItem(new JSString(dear.Name), cb));
+        Assert.Equal(1, refused.Error.Code);
+        Assert.Equal(gems - cheap.Price, (int) (JSNumber) UserContext()["gems"]);
+    }
+
+    [Fact]
+    public void AFightAgainstTheBotIsPlayedToItsEnd()
+    {
+        SignUp();
+        int turn = -1, myHealth = -1, enemyHealth = -1, gems = 0;
+        JSObject result = null;
+        Action<JSArray, bool> context = (args, watching) => turn = (JSNumber) ((JSObject) args[0])["turn"];
+        Action<JSArray> category = args =>
+        {
+            if ((int) (JSNumber) args[0] % 2 == turn)
+                Controller.CategorySelect(new JSNumber(0), (JSNumber) args[1], null);
+        };
+        Action<JSArray> question = args =>
+        {
+            var type = (int) (JSNumber) ((JSObject) args[0])["type"];
+            if (type == 2)
+                Controller.AnswerSelect(new JSArray(new JSNumber(0), new JSNumber(0)), (JSNumber) args[1], null);
+            else
+                Controller.AnswerSelect(new JSNumber(type == 0 ? 0 : 1000), (JSNumber) args[1], null);
+        };
+        Action<JSArray> mine = args => myHealth = (JSNumber) args[0];
+        Action<JSArray> enemy = args => enemyHealth = (JSNumber) args[0];
+        Action<JSArray> reward = args => gems = (JSNumber) args[0];
+        Action<JSArray> rematch = args => result = (JSObject) args[0];
+        Controller.OnFightContextEvent += context;
+        Controller.OnCategoryEvent += category;
+        Controller.OnQuestionEvent += question;
+        Controller.OnUpdatePlayerHealthEvent += mine;
+        Controller.OnUpdateEnemyHealthEvent += enemy;
+        Controller.OnGemsRewardEvent += reward;
+        Controller.OnRematchSceneEvent += rematch;
+        Assert.Null(Call(cb => Controller.StartOpponentSearching(cb)).Error);
+        Game.Pump(() => result != null, 30);
+
+        var won = (bool) (JSBool) result["playerIsWinner"];
+        Assert.True(won ? myHealth >= enemyHealth : myHealth <= enemyHealth);
+        Assert.Equal(won ? 10 : 0, (int) (JSNumber) result["playerCups"]);
+        Assert.True(gems > 0);
+        var statistics = (JSObject) UserContext()["statistics"];
+        Assert.Equal(won ? 1 : 0, (int) (JSNumber) statistics["wins"]);
+        Assert.Equal(won ? 0 : 1, (int) (JSNumber) statistics["losses"]);
     }
 }
