@@ -111,7 +111,7 @@ static class Program
         if (method == null) { Console.WriteLine("no method " + rest); return; }
         var parameters = method.GetParameters();
         if (parameters.Length == 1 && given.Length > 1) given = new[] { words[1] };
-        method.Invoke(component, parameters.Select((p, i) => Convert(given[i], p.ParameterType)).ToArray());
+        method.Invoke(component, parameters.Select((p, i) => i < given.Length ? Convert(given[i], p.ParameterType) : p.DefaultValue).ToArray());
     }
 
     static object Convert(string value, System.Type type) =>

@@ -1,6 +1,7 @@
 // The scene table and the prefab table: for each scene and Resources prefab its objects with their tags and components, a
 // stand-in for the scene files, which are not written. Serialized fields get what the engine stand-in finds or blank placeholders.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -50,10 +51,13 @@ static class Scenes
         Scene("Shop", "ShopSceneController", () =>
         {
             Add("shopInputHandler", "Shop Input Handler", "ShopInputHandler");
-            Add("shopInventoryController", "Shop Inventory Controller", "ShopInventoryController");
-            Add("shopGemsController", null, "ShopGemsController");
-            Add("shopEnergyController", null, "ShopEnergyController");
+            Add("inventoryMenu", "Shop Inventory Controller", "ShopInventoryController").SetActive(false);
+            var gems = Add("gemsMenu", null, "ShopGemsController");
+            Set(gems, "prices", Blanks<UnityEngine.UI.Text>(gems, "prices", 5));
+            gems.SetActive(false);
+            Add("energyMenu", null, "ShopEnergyController").SetActive(false);
             Add(Canvas(), "confirmButtonBackPanel", "Confirm Button Back Panel");
+            Set(GameObject.FindGameObjectWithTag("Shop Scene Controller"), "gemsSpeed", 0.5f);
         }, "Shop Scene Controller");
         Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
         Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
@@ -78,6 +82,20 @@ static class Scenes
     };
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
+
+    /// <summary>A value that the scene file gives a serialized field, on the object's component that has the field.</summary>
+    static void Set(GameObject go, string field, object value)
+    {
+        foreach (var c in go.components)
+        {
+            var f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f != null) { f.SetValue(c, value); return; }
+        }
+    }
+
+    /// <summary>So many blank objects with that component under the object, for an array field whose length the code reads.</summary>
+    static T[] Blanks<T>(GameObject go, string field, int count) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Add(go, field + "[" + i + "]", null, typeof(T).FullName).GetComponent<T>()).ToArray();
 
     static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
 
