@@ -34,7 +34,9 @@ namespace TMPro
 
         string value = "";
         public string text { get => value; set { this.value = value ?? ""; onValueChanged.Invoke(this.value); } }
-        public TMP_Text textComponent { get; set; }
+        TMP_Text shown;
+        /// <summary>The text that shows the value; one on the field's object when the scene names none.</summary>
+        public TMP_Text textComponent { get => shown != null ? shown : shown = gameObject.AddComponent<TextMeshProUGUI>(); set => shown = value; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public bool isFocused { get; set; }
     }
