@@ -120,7 +120,13 @@ static class Program
         type.IsEnum ? Enum.Parse(type, value, true) :
         System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 
-    static GameObject Named(string name) => GameObject.all.LastOrDefault(g => g.name == name && g.activeInHierarchy);
+    /// <summary>The newest active object of that name, or with "Name n" the n-th of them in the order they were made.</summary>
+    static GameObject Named(string name)
+    {
+        var words = name.Split(' ');
+        var all = GameObject.all.Where(g => g.name == words[0] && g.activeInHierarchy);
+        return words.Length > 1 ? all.ElementAtOrDefault(int.Parse(words[1]) - 1) : all.LastOrDefault();
+    }
 
     /// <summary>A button wired in code: its onClick.</summary>
     static void Press(string name)

@@ -45,7 +45,9 @@ static class Scenes
             Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
             Add(Canvas(), "genius", "Genius", "Genius");
             Add(Canvas(), "placeForWindows", null);
-            Add(Canvas(), "playerInfoPlace", "Player Info Place");
+            var infoPlace = Add(Canvas(), "playerInfoPlace", "Player Info Place");
+            Add(infoPlace, "playerInfoBackPanel", null).SetActive(false);
+            Add(infoPlace, "playerInfoWindow", null, "PlayerInfoController").SetActive(false);
             Add(Canvas(), "backPanel", "Back Panel").SetActive(false);
         }, "Main Scene");
         Scene("Shop", "ShopSceneController", () =>

@@ -219,7 +219,7 @@ namespace GameServer
 
 		public JSObject Top(Player viewer, IEnumerable<Player> players)
 		{
-			return O(("top", new JSArray(players.OrderByDescending(p => p.Cups).Take(50).Select((p, i) => (JSValue)ForTop(viewer, p, i)).ToArray())));
+			return O(("top", new JSArray(players.OrderByDescending(p => p.Cups).Take(50).Select((p, i) => (JSValue)ForTop(viewer, p, i + 1)).ToArray())));
 		}
 
 		/// <summary>Pushes the player's whole context (the client applies it in place).</summary>
