@@ -49,6 +49,7 @@ static class Scenes
             Add(infoPlace, "playerInfoBackPanel", null).SetActive(false);
             Add(infoPlace, "playerInfoWindow", null, "PlayerInfoController").SetActive(false);
             Add(Canvas(), "backPanel", "Back Panel").SetActive(false);
+            Set(GameObject.FindGameObjectWithTag("Main Scene"), "gemsSpeedOnAchievement", 2f);
         }, "Main Scene");
         Scene("Shop", "ShopSceneController", () =>
         {
@@ -68,7 +69,12 @@ static class Scenes
         Prefab("DialogBox", "DialogBox");
         Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
         Prefab("Settings Window", "SettingsInputHandler");
-        Prefab("Achievements Window", "AchievementsController", "AchievementsInputHandler");
+        Player.Prefabs["Achievements Window"] = () =>
+        {
+            var window = Add("Achievements Window", null, "AchievementsController", "AchievementsInputHandler");
+            Add(Add(window, "_achievementCell", null, "AchievementCell"), "_getRewardButton", null, "UnityEngine.UI.Button").SetActive(false);
+            return window;
+        };
         Prefab("Study Window", "StudyWindowController");
         Prefab("Book Window", "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
             "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");

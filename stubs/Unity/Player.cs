@@ -176,9 +176,9 @@ namespace UnityEngine
             else Fill(component);
         }
 
-        static string Bare(string name) => name.TrimStart('_').ToLowerInvariant();
+        static string Bare(string name) => name.TrimStart('_').Replace(" ", "").ToLowerInvariant();
 
-        /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (in the
+        /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (spaces aside; in the
         /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object). A null
         /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
