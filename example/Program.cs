@@ -111,7 +111,7 @@ static class Program
         if (method == null) { Console.WriteLine("no method " + rest); return; }
         var parameters = method.GetParameters();
         if (parameters.Length == 1 && given.Length > 1) given = new[] { words[1] };
-        method.Invoke(component, parameters.Select((p, i) => i < given.Length ? Convert(given[i], p.ParameterType) : p.DefaultValue).ToArray());
+        method.Invoke(component, parameters.Select((p, i) => i < given.Length ? Convert(given[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray());
     }
 
     static object Convert(string value, System.Type type) =>
@@ -123,16 +123,21 @@ static class Program
     /// <summary>The newest active object of that name, or with "Name n" the n-th of them in the order they were made.</summary>
     static GameObject Named(string name)
     {
-        var words = name.Split(' ');
-        var all = GameObject.all.Where(g => g.name == words[0] && g.activeInHierarchy);
-        return words.Length > 1 ? all.ElementAtOrDefault(int.Parse(words[1]) - 1) : all.LastOrDefault();
+        int at = name.LastIndexOf(' '), n = 0;
+        if (at > 0 && int.TryParse(name.Substring(at + 1), out n)) name = name.Substring(0, at);
+        var all = GameObject.all.Where(g => g.name == name && g.activeInHierarchy);
+        return n > 0 ? all.ElementAtOrDefault(n - 1) : all.LastOrDefault();
     }
 
-    /// <summary>A button wired in code: its onClick.</summary>
+    /// <summary>A button wired in code: its onClick, or the click entries of an EventTrigger.</summary>
     static void Press(string name)
     {
-        var button = Named(name)?.components.OfType<Button>().FirstOrDefault();
-        if (button == null) Console.WriteLine("no button " + name);
+        var go = Named(name);
+        var button = go?.components.OfType<Button>().FirstOrDefault();
+        var trigger = go?.components.OfType<UnityEngine.EventSystems.EventTrigger>().FirstOrDefault();
+        if (button == null && trigger != null)
+            foreach (var entry in trigger.triggers.Where(e => e.eventID == UnityEngine.EventSystems.EventTriggerType.PointerClick).ToArray()) entry.callback.Invoke(null);
+        else if (button == null) Console.WriteLine("no button " + name);
         else if (!button.interactable || !button.enabled) Console.WriteLine("button " + name + " is off");
         else button.onClick.Invoke();
     }

@@ -76,8 +76,17 @@ static class Scenes
             return window;
         };
         Prefab("Study Window", "StudyWindowController");
-        Prefab("Book Window", "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
-            "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");
+        Player.Prefabs["Book Window"] = () =>
+        {
+            var book = Add("Book Window", null, "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
+                "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");
+            Set(book, "_inventoryCellPrefab", Resources.Load<GameObject>("Inventory Cell"));
+            var tabs = Blanks<GameObject>(book, "tabContents", 3);
+            foreach (var tab in tabs) tab.SetActive(false);
+            Set(book, "tabContents", tabs);
+            return book;
+        };
+        Player.Prefabs["Inventory Cell"] = () => Add("Inventory Cell", "Inventory Cell", "InventoryCell", "UnityEngine.EventSystems.EventTrigger", "UnityEngine.UI.Image");
     }
 
     /// <summary>A scene: the camera, the canvas that dialogs go on, the controller on a root object, then the rest.</summary>
@@ -101,9 +110,10 @@ static class Scenes
         }
     }
 
-    /// <summary>So many blank objects with that component under the object, for an array field whose length the code reads.</summary>
-    static T[] Blanks<T>(GameObject go, string field, int count) where T : Component =>
-        Enumerable.Range(0, count).Select(i => Add(go, field + "[" + i + "]", null, typeof(T).FullName).GetComponent<T>()).ToArray();
+    /// <summary>So many blank objects (with that component) under the object, for an array field whose length the code reads.</summary>
+    static T[] Blanks<T>(GameObject go, string field, int count) where T : Object =>
+        Enumerable.Range(0, count).Select(i => Add(go, field + "[" + i + "]", null, typeof(T) == typeof(GameObject) ? new string[0] : new[] { typeof(T).FullName }))
+            .Select(g => g as T ?? g.GetComponent(typeof(T)) as T).ToArray();
 
     static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
 

@@ -442,7 +442,7 @@ public class InventoryLogicHandler : MonoBehaviour {
         InventoryItem gameObject = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
         CloseItemInfo();
 
-        if (gameObject != null) {
+        if ((object)gameObject != null) { // the genius keeps the data of items whose objects are destroyed
             ItemData itemData = gameObject.ItemData;
 
             putOffButton.SetActive(true);
@@ -463,7 +463,7 @@ public class InventoryLogicHandler : MonoBehaviour {
     private void EquippedItemDragingProcess(int partIndex) {
         if (_dragingItemFromGenius == null) {
             InventoryItem gameObject = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
-            if (gameObject != null) {
+            if ((object)gameObject != null) {
                 ItemData itemData = gameObject.ItemData;
                 _dragingItemFromGenius = Instantiate(_inventoryItemPrefab, inventoryCellPutOff.transform);
 
