@@ -67,6 +67,7 @@ static class Scenes
         Scene("Credits", "TextMover");
 
         Prefab("DialogBox", "DialogBox");
+        Prefab("Quick Notification", "QuickNotificationManager");
         Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
         Prefab("Settings Window", "SettingsInputHandler");
         Player.Prefabs["Achievements Window"] = () =>
@@ -84,6 +85,10 @@ static class Scenes
             var tabs = Blanks<GameObject>(book, "tabContents", 3);
             foreach (var tab in tabs) tab.SetActive(false);
             Set(book, "tabContents", tabs);
+            Set(book, "skillNameKeys", Enumerable.Range(0, 8).Select(i => "skillName" + i).ToArray());
+            Set(book, "skillDescriptionKeys", Enumerable.Range(0, 8).Select(i => "skillDescription" + i).ToArray());
+            Set(book, "pies", Blanks<UnityEngine.UI.Image>(book, "pies", 5).Select(pie => pie.gameObject).ToArray());
+            Set(book, "_pieAnimationSpeed", 2f);
             return book;
         };
         Player.Prefabs["Inventory Cell"] = () => Add("Inventory Cell", "Inventory Cell", "InventoryCell", "UnityEngine.EventSystems.EventTrigger", "UnityEngine.UI.Image");
