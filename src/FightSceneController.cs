@@ -139,8 +139,7 @@ public class FightSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows only the parts of the given round; the answers, winner and timer of the previous round
-    /// are cleared.
+    /// Shows only the parts of the given round; the texts of the previous round are cleared.
     /// </summary>
     public void SetRoundOfType(RoundType roundType)
     {
@@ -321,7 +320,7 @@ public class FightSceneController : MonoBehaviour
                          (fightComponent.EnemyAnswer != null && AnswerOf(fightComponent.EnemyAnswer) == i);
             if (i == correct)
                 _answers[i].GetComponent<AnswerImageAnimator>().StartBlinkAnimation(BlinkAnimations.CorrectAnswer, correctAnswerSprite, null);
-            else if (chosen)
+            else if (chosen && _answers[i].activeSelf)
                 _answers[i].GetComponent<AnswerImageAnimator>().StartBlinkAnimation(BlinkAnimations.WrongAnswer, wrongAnswerSprite, null);
         }
     }
