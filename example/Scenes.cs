@@ -68,7 +68,12 @@ static class Scenes
 
         Prefab("DialogBox", "DialogBox");
         Prefab("Quick Notification", "QuickNotificationManager");
-        Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
+        Player.Prefabs["Cups Window"] = () =>
+        {
+            var cups = Add("Cups Window", null, "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
+            Set(cups, "findField", Add(cups, "findField", null, "UnityEngine.UI.InputField").GetComponent<UnityEngine.UI.InputField>());
+            return cups;
+        };
         Prefab("Settings Window", "SettingsInputHandler");
         Player.Prefabs["Achievements Window"] = () =>
         {
@@ -105,14 +110,11 @@ static class Scenes
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
 
-    /// <summary>A value that the scene file gives a serialized field, on the object's component that has the field.</summary>
+    /// <summary>A value that the scene file gives a serialized field, on each of the object's components that has the field.</summary>
     static void Set(GameObject go, string field, object value)
     {
         foreach (var c in go.components)
-        {
-            var f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) { f.SetValue(c, value); return; }
-        }
+            c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(c, value);
     }
 
     /// <summary>So many blank objects (with that component) under the object, for an array field whose length the code reads.</summary>
