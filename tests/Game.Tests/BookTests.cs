@@ -1,15 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
 
-[Collection("Engine")]
-public class BookTests
+[Collection("Game")]
+public class BookTests : IDisposable
 {
+	public void Dispose() => Game.Stop();
+
 	[Fact]
 	public void AnEquippedPartIsOfferedToPutOff()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "book-tests");
 		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "CharAssetBundles", "char0"));
 		ItemsInfo.Items = new Dictionary<string, ItemData> { ["healthLegs-1"] = new ItemData { Name = "healthLegs-1", BodyPart = BodyPart.Legs, Level = 1, Value = 2 } };
 		new GameObject("GameController").AddComponent<GameController>().MyPlayerContext.Equipped = new[] { "healthLegs-1" };
@@ -21,7 +23,7 @@ public class BookTests
 		var input = book.AddComponent<InventoryInputHandler>();
 		book.AddComponent<InventoryLogicHandler>();
 		input.ChooseEquippedItem((int)BodyPart.Legs);
-		var putOff = System.Array.Find(book.GetComponentsInChildren<Transform>(true), t => t.name == "putOffButton").gameObject;
+		var putOff = Array.Find(book.GetComponentsInChildren<Transform>(true), t => t.name == "putOffButton").gameObject;
 		Assert.True(putOff.activeSelf);
 		Assert.Equal("+2", putOff.transform.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
 	}
