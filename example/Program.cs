@@ -97,14 +97,15 @@ static class Program
         foreach (var child in go.transform.children.ToArray()) Show(child.gameObject, path);
     }
 
-    /// <summary>A button wired in the inspector: the public method on the newest live component of that type; an argument for a
+    /// <summary>A button wired in the inspector: the public method on the newest live component of that type (Type#n: the n-th); an argument for a
     /// GameObject or component parameter names the active object.</summary>
     static void Call(string rest)
     {
         var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var name = words[0].Split('.');
-        var component = GameObject.all.AsEnumerable().Reverse().SelectMany(g => g.components)
-            .FirstOrDefault(c => c.GetType().Name == name[0] || c.GetType().FullName == name[0]);
+        var nth = name[0].Split('#');
+        var live = GameObject.all.SelectMany(g => g.components).Where(c => c.GetType().Name == nth[0] || c.GetType().FullName == nth[0]);
+        var component = nth.Length > 1 ? live.ElementAtOrDefault(int.Parse(nth[1]) - 1) : live.LastOrDefault();
         if (component == null) { Console.WriteLine("no live " + name[0]); return; }
         var methods = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name[1]).ToArray();
         var given = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
@@ -112,7 +113,7 @@ static class Program
         if (method == null) { Console.WriteLine("no method " + rest); return; }
         var parameters = method.GetParameters();
         if (parameters.Length == 1 && given.Length > 1) given = new[] { words[1] };
-        method.Invoke(component, parameters.Select((p, i) => Convert(given[i], p.ParameterType)).ToArray());
+        method.Invoke(component, parameters.Select((p, i) => i < given.Length ? Convert(given[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray());
     }
 
     static object Convert(string value, System.Type type) =>
@@ -121,13 +122,24 @@ static class Program
         type.IsEnum ? Enum.Parse(type, value, true) :
         System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 
-    static GameObject Named(string name) => GameObject.all.LastOrDefault(g => g.name == name && g.activeInHierarchy);
+    /// <summary>The newest active object of that name, or with "Name n" the n-th of them in the order they were made.</summary>
+    static GameObject Named(string name)
+    {
+        int at = name.LastIndexOf(' '), n = 0;
+        if (at > 0 && int.TryParse(name.Substring(at + 1), out n)) name = name.Substring(0, at);
+        var all = GameObject.all.Where(g => g.name == name && g.activeInHierarchy);
+        return n > 0 ? all.ElementAtOrDefault(n - 1) : all.LastOrDefault();
+    }
 
-    /// <summary>A button wired in code: its onClick.</summary>
+    /// <summary>A button wired in code: its onClick, or the click entries of an EventTrigger.</summary>
     static void Press(string name)
     {
-        var button = Named(name)?.components.OfType<Button>().FirstOrDefault();
-        if (button == null) Console.WriteLine("no button " + name);
+        var go = Named(name);
+        var button = go?.components.OfType<Button>().FirstOrDefault();
+        var trigger = go?.components.OfType<UnityEngine.EventSystems.EventTrigger>().FirstOrDefault();
+        if (button == null && trigger != null)
+            foreach (var entry in trigger.triggers.Where(e => e.eventID == UnityEngine.EventSystems.EventTriggerType.PointerClick).ToArray()) entry.callback.Invoke(null);
+        else if (button == null) Console.WriteLine("no button " + name);
         else if (!button.interactable || !button.enabled) Console.WriteLine("button " + name + " is off");
         else button.onClick.Invoke();
     }

@@ -1,6 +1,7 @@
 // The scene table and the prefab table: for each scene and Resources prefab its objects with their tags and components, a
 // stand-in for the scene files, which are not written. Serialized fields get what the engine stand-in finds or blank placeholders.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -18,7 +19,9 @@ static class Scenes
             Add("InteractionBlocker", null, "InteractionBlocker");
             Add("LevelChanger", null, "LevelChanger");
             var blocker = Add("ReconnectingBlocker", null, "ReconnectingBlocker");
-            Add(blocker, "screenshotPanel", null, "UnityEngine.UI.Image").GetComponent<UnityEngine.UI.Image>().enabled = false;
+            var panel = Add(blocker, "screenshotPanel", null, "UnityEngine.UI.Image").GetComponent<UnityEngine.UI.Image>();
+            panel.enabled = false;
+            Set(blocker, "_screenshotPanel", panel);
             Add(blocker, "loadingIndicator", null, "LoadingIndicator", "UnityEngine.Animator").SetActive(false);
             Add("UIObjectsScaler", null, "UIObjectsScaler");
             Add("BWF", "BWF", "Crosstales.BWF.Manager.BadWordManager");
@@ -46,16 +49,22 @@ static class Scenes
             Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
             Add(Canvas(), "genius", "Genius", "Genius");
             Add(Canvas(), "placeForWindows", null);
-            Add(Canvas(), "playerInfoPlace", "Player Info Place");
+            var infoPlace = Add(Canvas(), "playerInfoPlace", "Player Info Place");
+            Add(infoPlace, "playerInfoBackPanel", null).SetActive(false);
+            Add(infoPlace, "playerInfoWindow", null, "PlayerInfoController").SetActive(false);
             Add(Canvas(), "backPanel", "Back Panel").SetActive(false);
+            Set(GameObject.FindGameObjectWithTag("Main Scene"), "gemsSpeedOnAchievement", 2f);
         }, "Main Scene");
         Scene("Shop", "ShopSceneController", () =>
         {
             Add("shopInputHandler", "Shop Input Handler", "ShopInputHandler");
-            Add("shopInventoryController", "Shop Inventory Controller", "ShopInventoryController");
-            Add("shopGemsController", null, "ShopGemsController");
-            Add("shopEnergyController", null, "ShopEnergyController");
+            Add("inventoryMenu", "Shop Inventory Controller", "ShopInventoryController").SetActive(false);
+            var gems = Add("gemsMenu", null, "ShopGemsController");
+            Set(gems, "prices", Blanks<UnityEngine.UI.Text>(gems, "prices", 5));
+            gems.SetActive(false);
+            Add("energyMenu", null, "ShopEnergyController").SetActive(false);
             Add(Canvas(), "confirmButtonBackPanel", "Confirm Button Back Panel");
+            Set(GameObject.FindGameObjectWithTag("Shop Scene Controller"), "gemsSpeed", 0.5f);
         }, "Shop Scene Controller");
         Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
         Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
@@ -68,12 +77,36 @@ static class Scenes
                 Add(box, button, null, "UnityEngine.UI.Button", "TMPro.TextMeshProUGUI").SetActive(button != "closeButton");
             return box;
         };
-        Prefab("Cups Window", "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
+        Prefab("Quick Notification", "QuickNotificationManager");
+        Player.Prefabs["Cups Window"] = () =>
+        {
+            var cups = Add("Cups Window", null, "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
+            Set(cups, "findField", Add(cups, "findField", null, "UnityEngine.UI.InputField").GetComponent<UnityEngine.UI.InputField>());
+            return cups;
+        };
         Prefab("Settings Window", "SettingsInputHandler");
-        Prefab("Achievements Window", "AchievementsController", "AchievementsInputHandler");
+        Player.Prefabs["Achievements Window"] = () =>
+        {
+            var window = Add("Achievements Window", null, "AchievementsController", "AchievementsInputHandler");
+            Add(Add(window, "_achievementCell", null, "AchievementCell"), "_getRewardButton", null, "UnityEngine.UI.Button").SetActive(false);
+            return window;
+        };
         Prefab("Study Window", "StudyWindowController");
-        Prefab("Book Window", "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
-            "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");
+        Player.Prefabs["Book Window"] = () =>
+        {
+            var book = Add("Book Window", null, "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
+                "InventoryLogicHandler", "InventoryInputHandler", "StatisticsLogicHandler", "StaticticsInputHandler");
+            Set(book, "_inventoryCellPrefab", Resources.Load<GameObject>("Inventory Cell"));
+            var tabs = Blanks<GameObject>(book, "tabContents", 3);
+            foreach (var tab in tabs) tab.SetActive(false);
+            Set(book, "tabContents", tabs);
+            Set(book, "skillNameKeys", Enumerable.Range(0, 8).Select(i => "skillName" + i).ToArray());
+            Set(book, "skillDescriptionKeys", Enumerable.Range(0, 8).Select(i => "skillDescription" + i).ToArray());
+            Set(book, "pies", Blanks<UnityEngine.UI.Image>(book, "pies", 5).Select(pie => pie.gameObject).ToArray());
+            Set(book, "_pieAnimationSpeed", 2f);
+            return book;
+        };
+        Player.Prefabs["Inventory Cell"] = () => Add("Inventory Cell", "Inventory Cell", "InventoryCell", "UnityEngine.EventSystems.EventTrigger", "UnityEngine.UI.Image");
     }
 
     /// <summary>A scene: the camera, the canvas that dialogs go on, the controller on a root object, then the rest.</summary>
@@ -86,6 +119,18 @@ static class Scenes
     };
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
+
+    /// <summary>A value that the scene file gives a serialized field, on each of the object's components that has the field.</summary>
+    static void Set(GameObject go, string field, object value)
+    {
+        foreach (var c in go.components)
+            c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(c, value);
+    }
+
+    /// <summary>So many blank objects (with that component) under the object, for an array field whose length the code reads.</summary>
+    static T[] Blanks<T>(GameObject go, string field, int count) where T : Object =>
+        Enumerable.Range(0, count).Select(i => Add(go, field + "[" + i + "]", null, typeof(T) == typeof(GameObject) ? new string[0] : new[] { typeof(T).FullName }))
+            .Select(g => g as T ?? g.GetComponent(typeof(T)) as T).ToArray();
 
     static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
 

@@ -1,14 +1,11 @@
 using System;
 using System.IO;
-using System.Threading;
 using JSTP;
 using JSTP.Types;
 using Xunit;
 
-// The tests that use the ConnectionController singleton must not run at the same time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-/// <summary>The stand-in game server, reached through the game's own ConnectionController on a loopback port.</summary>
+/// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
+[Collection("Game")]
 public class GameServerTests : IDisposable
 {
     private static readonly ConnectionController Controller = ConnectionController.Instance;
@@ -23,30 +20,21 @@ public class GameServerTests : IDisposable
         Controller.Init(new[] {"unused.example"}, 1);
         var connected = false;
         Controller.Connect(() => connected = true, error => { });
-        PumpUntil(() => connected);
+        Game.Pump(() => connected);
     }
 
     public void Dispose()
     {
+        Game.Stop();
         _server.Stop();
         Directory.Delete(_dir, true);
-    }
-
-    private static void PumpUntil(Func<bool> done, int seconds = 5)
-    {
-        for (var i = 0; i < seconds * 100 && !done(); i++)
-        {
-            Controller.DispatchPending();
-            Thread.Sleep(10);
-        }
-        Assert.True(done());
     }
 
     private static (JSArray Args, JSTPError Error) Call(Action<Callback> call)
     {
         (JSArray, JSTPError)? reply = null;
         call((args, error) => reply = (args, error));
-        PumpUntil(() => reply != null);
+        Game.Pump(() => reply != null);
         return reply.Value;
     }
 
@@ -56,37 +44,35 @@ public class GameServerTests : IDisposable
         return (JSObject) context["userContext"];
     }
 
-    /// <summary>Registers a new player and waits for the runMain that the client needs to go on.</summary>
-    private static string SignUp()
+    private static void SignUp()
     {
-        var runMain = false;
-        Action handler = () => runMain = true;
-        Controller.OnRunMainEvent += handler;
+        var registration = new JSObject
+        {
+            ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
+            ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
+        };
+        Assert.Null(Call(cb => Controller.SignUp(registration, cb)).Error);
+    }
+
+    [Fact]
+    public void SignUpThenSignInRunsMainWithAContextTheGameParses()
+    {
+        var runMain = 0;
+        Controller.OnRunMainEvent += () => runMain++;
         var registration = new JSObject
         {
             ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
             ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
         };
         var objectId = (JSString) Call(cb => Controller.SignUp(registration, cb)).Args[0];
-        PumpUntil(() => runMain);
-        Controller.OnRunMainEvent -= handler;
-        return objectId;
-    }
-
-    [Fact]
-    public void SignUpThenSignInRunsMainWithAContextTheGameParses()
-    {
-        var objectId = SignUp();
-        var runMain = false;
-        Action handler = () => runMain = true;
-        Controller.OnRunMainEvent += handler;
-        var signIn = Call(cb => Controller.SignIn(new JSString(objectId), new JSString("device"), new JSString("model"), null, cb));
-        PumpUntil(() => runMain);
-        Controller.OnRunMainEvent -= handler;
+        Game.Pump(() => runMain == 1);
+        var signIn = Call(cb => Controller.SignIn(objectId, new JSString("device"), new JSString("model"), null, cb));
+        Game.Pump(() => runMain == 2);
         Assert.Null(signIn.Error);
 
+        var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];
         var player = new CommonPlayerContext();
-        player.ParseCommonContext(UserContext());
+        player.ParseCommonContext((JSObject) context["userContext"]);
         Assert.Equal("Ada", player.PlayerName);
         Assert.Equal(3, player.GeniusIndex);
         Assert.Equal(new[] {"history", "art", "sport"}, player.Categories);
@@ -145,21 +131,8 @@ public class GameServerTests : IDisposable
         Controller.OnUpdateEnemyHealthEvent += enemy;
         Controller.OnGemsRewardEvent += reward;
         Controller.OnRematchSceneEvent += rematch;
-        try
-        {
-            Assert.Null(Call(cb => Controller.StartOpponentSearching(cb)).Error);
-            PumpUntil(() => result != null, 30);
-        }
-        finally
-        {
-            Controller.OnFightContextEvent -= context;
-            Controller.OnCategoryEvent -= category;
-            Controller.OnQuestionEvent -= question;
-            Controller.OnUpdatePlayerHealthEvent -= mine;
-            Controller.OnUpdateEnemyHealthEvent -= enemy;
-            Controller.OnGemsRewardEvent -= reward;
-            Controller.OnRematchSceneEvent -= rematch;
-        }
+        Assert.Null(Call(cb => Controller.StartOpponentSearching(cb)).Error);
+        Game.Pump(() => result != null, 30);
 
         var won = (bool) (JSBool) result["playerIsWinner"];
         Assert.True(won ? myHealth >= enemyHealth : myHealth <= enemyHealth);
