@@ -56,7 +56,14 @@ static class Scenes
             Add(Canvas(), "confirmButtonBackPanel", "Confirm Button Back Panel");
         }, "Shop Scene Controller");
         Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
-        Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
+        Scene("Map", "MapPlayersController", () =>
+        {
+            Add("map", null, "MapInfo");
+            GameObject.FindGameObjectWithTag("MainCamera").AddComponent(game.GetType("CameraLikeGoogle"));
+            var pointer = Add("answerPointer", null, "Pointer", "UnityEngine.SpriteRenderer");
+            Set(pointer, "Pointer", "_spriteRenderer", Sprite(pointer));
+            Sprite(Add("dash", null, "UnityEngine.SpriteRenderer"));
+        });
         Scene("Credits", "TextMover");
 
         Prefab("DialogBox", "DialogBox");
@@ -78,6 +85,18 @@ static class Scenes
     };
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
+
+    /// <summary>A serialized field's value, as the scene file holds it.</summary>
+    static void Set(GameObject go, string component, string field, object value) =>
+        game.GetType(component).GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(go.GetComponent(game.GetType(component)), value);
+
+    /// <summary>The object's SpriteRenderer with blank art, as the scene file gives it.</summary>
+    static SpriteRenderer Sprite(GameObject go)
+    {
+        var renderer = go.GetComponent<SpriteRenderer>();
+        renderer.sprite = Resources.Load<Sprite>(go.name);
+        return renderer;
+    }
 
     static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
 

@@ -736,7 +736,7 @@ public class FightComponent
             RightPlayer = new CommonPlayerContext
             {
                 PlayerName = "Leonardo", GeniusIndex = 30, MaxHealth = 100, Level = 80,
-                SumSkills = new int[0], ExploredSkillsSum = 0
+                SumSkills = new int[0], ExploredSkillsSum = 0, Categories = new string[3]
             };
             MusicManager.Instance.StopMenuMusic();
             MusicManager.Instance.StopBattleMusic();

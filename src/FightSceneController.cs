@@ -217,11 +217,11 @@ public class FightSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Simple round: one of the four answers, by index. Spectators cannot answer.
+    /// Simple round: one of the four answers, by index, while it is on the board. Spectators cannot answer.
     /// </summary>
     public void SelectAnswer(int answer)
     {
-        if (fightComponent.IsWatching)
+        if (fightComponent.IsWatching || !_answers[answer].activeSelf)
             return;
 
         MusicManager.Instance.Click();

@@ -87,6 +87,8 @@ namespace GameServer
 			{
 				_category = Sides[0].P.Studies[Slot].Category;
 				_curTurn = Sides[0].Turn;
+				Emit(Sides[0], "updatePlayerHealth", N(Sides[0].Health));
+				Emit(Sides[0], "updateEnemyHealth", N(Sides[1].Health));
 				_srv.At(_srv.In(2000), Ask);
 				return;
 			}
@@ -200,7 +202,7 @@ namespace GameServer
 		public JSArray Answer(Session s, JSValue answer, int step, bool final)
 		{
 			var side = SideOf(s);
-			if (Over || step != _step || _resolved || side.Final || (_qType == 2 ? !(answer is JSArray a && a.Length == 2) : !(answer is JSNumber)))
+			if (Over || step != _step || _resolved || side.Final || (_qType == 2 ? !(answer is JSArray a && a.Length == 2) : !(answer is JSNumber n) || _qType == 0 && !Left.Contains((int)n)))
 				throw new Refusal(7, "badStep");
 			Record(side, answer, final);
 			return new JSArray();
