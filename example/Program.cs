@@ -96,16 +96,15 @@ static class Program
         foreach (var child in go.transform.children.ToArray()) Show(child.gameObject, path);
     }
 
-    /// <summary>A button wired in the inspector: the public method on the newest live component of that type (`Type[N]`: the Nth
-    /// live one, oldest first, for copies of one prefab); an argument for a
+    /// <summary>A button wired in the inspector: the public method on the newest live component of that type (Type#n: the n-th); an argument for a
     /// GameObject or component parameter names the active object.</summary>
     static void Call(string rest)
     {
         var words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var name = words[0].Split('.');
-        var type = name[0].Split('[', ']');
-        var live = GameObject.all.SelectMany(g => g.components).Where(c => c.GetType().Name == type[0] || c.GetType().FullName == type[0]).ToArray();
-        var component = type.Length > 1 ? live.ElementAtOrDefault(int.Parse(type[1])) : live.LastOrDefault();
+        var nth = name[0].Split('#');
+        var live = GameObject.all.SelectMany(g => g.components).Where(c => c.GetType().Name == nth[0] || c.GetType().FullName == nth[0]);
+        var component = nth.Length > 1 ? live.ElementAtOrDefault(int.Parse(nth[1]) - 1) : live.LastOrDefault();
         if (component == null) { Console.WriteLine("no live " + name[0]); return; }
         var methods = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name[1]).ToArray();
         var given = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
