@@ -60,9 +60,12 @@ static class Scenes
         {
             Add("map", null, "MapInfo");
             GameObject.FindGameObjectWithTag("MainCamera").AddComponent(game.GetType("CameraLikeGoogle"));
+            // The pointer and dash prefabs that CameraLikeGoogle copies, with blank art in their sprite renderers.
             var pointer = Add("answerPointer", null, "Pointer", "UnityEngine.SpriteRenderer");
-            Set(pointer, "Pointer", "_spriteRenderer", Sprite(pointer));
-            Sprite(Add("dash", null, "UnityEngine.SpriteRenderer"));
+            var icon = pointer.GetComponent<SpriteRenderer>();
+            icon.sprite = Resources.Load<Sprite>("answerPointer");
+            game.GetType("Pointer").GetField("_spriteRenderer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pointer.GetComponent(game.GetType("Pointer")), icon);
+            Add("dash", null, "UnityEngine.SpriteRenderer").GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("dash");
         });
         Scene("Credits", "TextMover");
 
@@ -85,18 +88,6 @@ static class Scenes
     };
 
     static void Prefab(string path, params string[] components) => Player.Prefabs[path] = () => Add(path, null, components);
-
-    /// <summary>A serialized field's value, as the scene file holds it.</summary>
-    static void Set(GameObject go, string component, string field, object value) =>
-        game.GetType(component).GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(go.GetComponent(game.GetType(component)), value);
-
-    /// <summary>The object's SpriteRenderer with blank art, as the scene file gives it.</summary>
-    static SpriteRenderer Sprite(GameObject go)
-    {
-        var renderer = go.GetComponent<SpriteRenderer>();
-        renderer.sprite = Resources.Load<Sprite>(go.name);
-        return renderer;
-    }
 
     static GameObject Canvas() => GameObject.FindGameObjectWithTag("UI Canvas");
 
