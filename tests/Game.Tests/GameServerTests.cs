@@ -169,4 +169,36 @@ public class GameServerTests : IDisposable
         Assert.Equal(won ? 1 : 0, (int) (JSNumber) statistics["wins"]);
         Assert.Equal(won ? 0 : 1, (int) (JSNumber) statistics["losses"]);
     }
+    [Fact]
+    public void AStudyRoundSendsHealthBeforeItsFirstQuestionAndRefusesAnAnswerTheRoundRemoved()
+    {
+        SignUp();
+        int health = -1, healthAtQuestion = -1;
+        JSArray question = null, goesOn = null;
+        Action<JSArray> mine = args => health = (JSNumber) args[0];
+        Action<JSArray> asked = args => { question = question ?? args; healthAtQuestion = health; };
+        Action<JSArray> continued = args => goesOn = args;
+        Controller.OnUpdatePlayerHealthEvent += mine;
+        Controller.OnQuestionEvent += asked;
+        Controller.OnContinueFirstRoundEvent += continued;
+        try
+        {
+            Assert.Null(Call(cb => Controller.StartVinciRound(new JSNumber(0), cb)).Error);
+            PumpUntil(() => question != null, 10);
+            Assert.Equal(100, healthAtQuestion);
+            var shown = (JSObject) question[0];
+            var id = (string) (JSString) shown["id"];
+            var right = Array.Find(_server.Data.Questions["simple"], q => q.id == id).answers[0];
+            var wrong = Array.FindIndex(((JSArray) shown["answers"]).ToStringArray(), a => a != right);
+            Assert.Null(Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) question[1], cb)).Error);
+            PumpUntil(() => goesOn != null, 10);
+            Assert.Equal(7, Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) goesOn[1], cb)).Error.Code);
+        }
+        finally
+        {
+            Controller.OnUpdatePlayerHealthEvent -= mine;
+            Controller.OnQuestionEvent -= asked;
+            Controller.OnContinueFirstRoundEvent -= continued;
+        }
+    }
 }
