@@ -39,6 +39,10 @@ static class Scenes
             Add("inputHandler", "Input Handler", "InputHandler");
             Add("adsController", "Ads Controller", "AdsController");
             Add("rewardsController", null, "RewardsController");
+            // The cloud that brings a fight's or a study's rewards in, with its animation speeds.
+            var cloud = Add(Canvas(), "rewardsCloud", null, "RewardsCloud");
+            foreach (var f in new[] { "_rewardInAnimationSpeed", "_rewardInSlowAnimationSpeed", "_rewardOutAnimationSpeed", "_countBonusAnimationSpeed" })
+                game.GetType("RewardsCloud").GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cloud.GetComponent(game.GetType("RewardsCloud")), 2f);
             Add("championshipBanner", null, "ChampionshipBanner");
             Add(Canvas(), "backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager");
             Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
