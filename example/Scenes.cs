@@ -42,8 +42,8 @@ static class Scenes
             Add("rewardsController", null, "RewardsController");
             // The cloud that brings a fight's or a study's rewards in, with its animation speeds.
             var cloud = Add(Canvas(), "rewardsCloud", null, "RewardsCloud");
-            foreach (var f in new[] { "_rewardInAnimationSpeed", "_rewardInSlowAnimationSpeed", "_rewardOutAnimationSpeed", "_countBonusAnimationSpeed" })
-                game.GetType("RewardsCloud").GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cloud.GetComponent(game.GetType("RewardsCloud")), 2f);
+            foreach (var speed in new[] { "_rewardInAnimationSpeed", "_rewardInSlowAnimationSpeed", "_rewardOutAnimationSpeed", "_countBonusAnimationSpeed" })
+                Set(cloud, speed, 2f);
             Add("championshipBanner", null, "ChampionshipBanner");
             Add(Canvas(), "backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager");
             Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
@@ -75,7 +75,7 @@ static class Scenes
             var pointer = Add("answerPointer", null, "Pointer", "UnityEngine.SpriteRenderer");
             var icon = pointer.GetComponent<SpriteRenderer>();
             icon.sprite = Resources.Load<Sprite>("answerPointer");
-            game.GetType("Pointer").GetField("_spriteRenderer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pointer.GetComponent(game.GetType("Pointer")), icon);
+            Set(pointer, "_spriteRenderer", icon);
             Add("dash", null, "UnityEngine.SpriteRenderer").GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("dash");
         });
         Scene("Credits", "TextMover");
