@@ -157,14 +157,14 @@ public class GameServerTests : IDisposable
         try
         {
             Assert.Null(Call(cb => Controller.StartVinciRound(new JSNumber(0), cb)).Error);
-            PumpUntil(() => question != null, 10);
+            Game.Pump(() => question != null, 10);
             Assert.Equal(100, healthAtQuestion);
             var shown = (JSObject) question[0];
             var id = (string) (JSString) shown["id"];
             var right = Array.Find(_server.Data.Questions["simple"], q => q.id == id).answers[0];
             var wrong = Array.FindIndex(((JSArray) shown["answers"]).ToStringArray(), a => a != right);
             Assert.Null(Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) question[1], cb)).Error);
-            PumpUntil(() => goesOn != null, 10);
+            Game.Pump(() => goesOn != null, 10);
             Assert.Equal(7, Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) goesOn[1], cb)).Error.Code);
         }
         finally
