@@ -44,6 +44,10 @@ static class Scenes
             Add("inputHandler", "Input Handler", "InputHandler");
             Add("adsController", "Ads Controller", "AdsController");
             Add("rewardsController", null, "RewardsController");
+            // The cloud that brings a fight's or a study's rewards in, with its animation speeds.
+            var cloud = Add(Canvas(), "rewardsCloud", null, "RewardsCloud");
+            foreach (var speed in new[] { "_rewardInAnimationSpeed", "_rewardInSlowAnimationSpeed", "_rewardOutAnimationSpeed", "_countBonusAnimationSpeed" })
+                Set(cloud, speed, 2f);
             Add("championshipBanner", null, "ChampionshipBanner");
             Add(Canvas(), "backgroundObject", "Background", "UnityEngine.UI.Image", "GeographyObjectsManager", "ArtObjectsManager");
             Add(Canvas(), "iphoneXGeniusHolder", "IphoneX Genius Holder");
@@ -67,7 +71,17 @@ static class Scenes
             Set(GameObject.FindGameObjectWithTag("Shop Scene Controller"), "gemsSpeed", 0.5f);
         }, "Shop Scene Controller");
         Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
-        Scene("Map", "MapPlayersController", () => Add("map", null, "MapInfo", "CameraLikeGoogle"));
+        Scene("Map", "MapPlayersController", () =>
+        {
+            Add("map", null, "MapInfo");
+            GameObject.FindGameObjectWithTag("MainCamera").AddComponent(game.GetType("CameraLikeGoogle"));
+            // The pointer and dash prefabs that CameraLikeGoogle copies, with blank art in their sprite renderers.
+            var pointer = Add("answerPointer", null, "Pointer", "UnityEngine.SpriteRenderer");
+            var icon = pointer.GetComponent<SpriteRenderer>();
+            icon.sprite = Resources.Load<Sprite>("answerPointer");
+            Set(pointer, "_spriteRenderer", icon);
+            Add("dash", null, "UnityEngine.SpriteRenderer").GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("dash");
+        });
         Scene("Credits", "TextMover");
 
         Player.Prefabs["DialogBox"] = () =>
