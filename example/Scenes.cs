@@ -70,7 +70,12 @@ static class Scenes
             Add(Canvas(), "confirmButtonBackPanel", "Confirm Button Back Panel");
             Set(GameObject.FindGameObjectWithTag("Shop Scene Controller"), "gemsSpeed", 0.5f);
         }, "Shop Scene Controller");
-        Scene("Fight", "FightSceneController", null, "Fight Scene Controller");
+        Scene("Fight", "FightSceneController", () =>
+        {
+            var countdown = Add("countdown", null, "Countdown", "UnityEngine.CanvasGroup");
+            foreach (var speed in new[] { "_turnAlphaSpeed", "_turnMoveSpeed", "_categoriesAnimationSpeed" }) Set(countdown, speed, 2f);
+            Set(countdown, "_categoryButtons", Blanks<UnityEngine.UI.Button>(countdown, "_categoryButtons", 5).Select(b => b.gameObject).ToArray());
+        }, "Fight Scene Controller");
         Scene("Map", "MapPlayersController", () =>
         {
             Add("map", null, "MapInfo");
