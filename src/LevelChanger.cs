@@ -6,28 +6,12 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Persistent singleton that fades the screen out before a scene load and back in after it.
 /// </summary>
-public class LevelChanger : MonoBehaviour
+public class LevelChanger : Singleton<LevelChanger>
 {
     private const float FadeTime = 0.3f;
 
-    public static LevelChanger Instance { get; private set; }
-
     [SerializeField]
     private CanvasGroup _fadePanel;
-
-    private void Awake()
-    {
-        if (Instance == null)
-        {
-            Instance = this;
-        }
-        else if (Instance != this)
-        {
-            Destroy(gameObject);
-        }
-
-        DontDestroyOnLoad(gameObject);
-    }
 
     /// <summary>
     /// lastBreath runs after the fade-out, while the old scene still exists, just before the load.

@@ -5,27 +5,12 @@ using UnityEngine.UI;
 /// Persistent singleton that, while the game reconnects after a pause, covers the screen with the
 /// last frame taken before the pause and runs a loading indicator over it.
 /// </summary>
-public class ReconnectingBlocker : MonoBehaviour
+public class ReconnectingBlocker : Singleton<ReconnectingBlocker>
 {
-    public static ReconnectingBlocker Instance { get; private set; }
     [SerializeField]
     private Image _screenshotPanel;
     [SerializeField]
     private LoadingIndicator _loadingIndicator;
-
-    private void Awake()
-    {
-        if (Instance == null)
-        {
-            Instance = this;
-        }
-        else if (Instance != this)
-        {
-            Destroy(gameObject);
-        }
-
-        DontDestroyOnLoad(gameObject);
-    }
 
     public void MakeScreenshot()
     {

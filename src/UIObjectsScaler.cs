@@ -6,23 +6,8 @@ using UnityEngine;
 /// Persistent singleton that plays the scale animations of windows and buttons and calls back when
 /// one ends.
 /// </summary>
-public class UIObjectsScaler : MonoBehaviour
+public class UIObjectsScaler : Singleton<UIObjectsScaler>
 {
-    public static UIObjectsScaler Instance { get; private set; }
-
-    private void Awake()
-    {
-        if (Instance == null)
-        {
-            Instance = this;
-        }
-        else if (Instance != this)
-        {
-            Destroy(gameObject);
-        }
-
-        DontDestroyOnLoad(gameObject);
-    }
 
     /// <summary>
     /// Window mode: Up pops the object past its size and settles at full size; Down swells it a
