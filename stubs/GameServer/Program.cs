@@ -4,23 +4,23 @@ using System.Threading;
 
 namespace GameServer
 {
-	public static class Program
-	{
-		public static void Main(string[] args)
-		{
-			int port = 6004;
-			string data = "server-data";
-			for (int i = 0; i + 1 < args.Length; i += 2)
-			{
-				if (args[i] == "--port")
-					port = int.Parse(args[i + 1]);
-				else if (args[i] == "--data")
-					data = args[i + 1];
-			}
-			var server = new Server(data, port);
-			server.Start();
-			Console.WriteLine("Game server on 127.0.0.1:" + server.Port + ", assets at " + server.AssetsUrl);
-			Thread.Sleep(Timeout.Infinite);
-		}
-	}
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            int port = 6004;
+            string data = "server-data";
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--port")
+                    port = int.Parse(args[i + 1]);
+                else if (args[i] == "--data")
+                    data = args[i + 1];
+            }
+            var server = new Server(data, port);
+            server.Start();
+            Console.WriteLine("Game server on 127.0.0.1:" + server.Port + ", assets at " + server.AssetsUrl);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
 }

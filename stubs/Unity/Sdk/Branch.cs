@@ -5,22 +5,22 @@ public delegate void BranchCallbackWithUrl(string url, string error);
 
 public class BranchUniversalObject
 {
-	public int contentIndexMode;
-	public string title;
-	public string contentDescription;
+    public int contentIndexMode;
+    public string title;
+    public string contentDescription;
 }
 
 public class BranchLinkProperties
 {
-	public string feature;
-	public string channel;
-	public Dictionary<string, string> controlParams = new Dictionary<string, string>();
+    public string feature;
+    public string channel;
+    public Dictionary<string, string> controlParams = new Dictionary<string, string>();
 }
 
 public static class Branch
 {
-	public static void registerView(BranchUniversalObject universalObject) { }
+    public static void registerView(BranchUniversalObject universalObject) { }
 
-	public static void getShortURL(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, BranchCallbackWithUrl callback) =>
-		callback(null, "No link service");
+    public static void getShortURL(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, BranchCallbackWithUrl callback) =>
+        callback(null, "No link service");
 }

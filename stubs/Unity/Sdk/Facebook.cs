@@ -6,113 +6,113 @@ using UnityEngine;
 
 namespace Facebook.Unity
 {
-	public delegate void InitDelegate();
+    public delegate void InitDelegate();
 
-	public delegate void HideUnityDelegate(bool isUnityShown);
+    public delegate void HideUnityDelegate(bool isUnityShown);
 
-	public delegate void FacebookDelegate<T>(T result) where T : IResult;
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-	public enum HttpMethod { GET }
+    public enum HttpMethod { GET }
 
-	public interface IResult
-	{
-		string Error { get; }
-		IDictionary<string, object> ResultDictionary { get; }
-		string RawResult { get; }
-		bool Cancelled { get; }
-	}
+    public interface IResult
+    {
+        string Error { get; }
+        IDictionary<string, object> ResultDictionary { get; }
+        string RawResult { get; }
+        bool Cancelled { get; }
+    }
 
-	public interface ILoginResult : IResult { }
+    public interface ILoginResult : IResult { }
 
-	public interface IGraphResult : IResult { }
+    public interface IGraphResult : IResult { }
 
-	public interface IAppInviteResult : IResult { }
+    public interface IAppInviteResult : IResult { }
 
-	public class AccessToken
-	{
-		internal AccessToken(string userId) => UserId = userId;
+    public class AccessToken
+    {
+        internal AccessToken(string userId) => UserId = userId;
 
-		public static AccessToken CurrentAccessToken { get; internal set; }
-		public string UserId { get; }
-	}
+        public static AccessToken CurrentAccessToken { get; internal set; }
+        public string UserId { get; }
+    }
 
-	public static class FB
-	{
-		/// <summary>Set by a test: the id of the Facebook account on this machine. Unset, every login is cancelled.</summary>
-		public static string AccountId;
+    public static class FB
+    {
+        /// <summary>Set by a test: the id of the Facebook account on this machine. Unset, every login is cancelled.</summary>
+        public static string AccountId;
 
-		/// <summary>Set by a test: the graph's answers by path ("/me", "/me/friends"); a path missing here answers an error.</summary>
-		public static readonly Dictionary<string, Dictionary<string, object>> Graph = new Dictionary<string, Dictionary<string, object>>();
+        /// <summary>Set by a test: the graph's answers by path ("/me", "/me/friends"); a path missing here answers an error.</summary>
+        public static readonly Dictionary<string, Dictionary<string, object>> Graph = new Dictionary<string, Dictionary<string, object>>();
 
-		public static bool IsInitialized { get; private set; }
-		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
+        public static bool IsInitialized { get; private set; }
+        public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
-		{
-			IsInitialized = true;
-			onInitComplete?.Invoke();
-		}
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
+        }
 
-		public static void ActivateApp() { }
+        public static void ActivateApp() { }
 
-		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-		{
-			if (AccountId != null)
-			{
-				AccessToken.CurrentAccessToken = new AccessToken(AccountId);
-			}
-			callback?.Invoke(new Result { Cancelled = AccountId == null });
-		}
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        {
+            if (AccountId != null)
+            {
+                AccessToken.CurrentAccessToken = new AccessToken(AccountId);
+            }
+            callback?.Invoke(new Result { Cancelled = AccountId == null });
+        }
 
-		public static void LogOut() => AccessToken.CurrentAccessToken = null;
+        public static void LogOut() => AccessToken.CurrentAccessToken = null;
 
-		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
-		{
-			var path = query.Split('?')[0];
-			var result = new Result();
-			if (!IsLoggedIn)
-			{
-				result.Error = "Not logged in";
-			}
-			else if (Graph.TryGetValue(path, out var answer))
-			{
-				result.ResultDictionary = answer;
-				result.RawResult = JsonSerializer.Serialize(answer);
-			}
-			else
-			{
-				result.Error = "Unknown path " + path;
-			}
-			callback?.Invoke(result);
-		}
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        {
+            var path = query.Split('?')[0];
+            var result = new Result();
+            if (!IsLoggedIn)
+            {
+                result.Error = "Not logged in";
+            }
+            else if (Graph.TryGetValue(path, out var answer))
+            {
+                result.ResultDictionary = answer;
+                result.RawResult = JsonSerializer.Serialize(answer);
+            }
+            else
+            {
+                result.Error = "Unknown path " + path;
+            }
+            callback?.Invoke(result);
+        }
 
-		public static class Mobile
-		{
-			public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null) =>
-				callback?.Invoke(new Result { Cancelled = true });
-		}
+        public static class Mobile
+        {
+            public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null) =>
+                callback?.Invoke(new Result { Cancelled = true });
+        }
 
-		private class Result : ILoginResult, IGraphResult, IAppInviteResult
-		{
-			public string Error { get; set; }
-			public IDictionary<string, object> ResultDictionary { get; set; }
-			public string RawResult { get; set; }
-			public bool Cancelled { get; set; }
-		}
-	}
+        private class Result : ILoginResult, IGraphResult, IAppInviteResult
+        {
+            public string Error { get; set; }
+            public IDictionary<string, object> ResultDictionary { get; set; }
+            public string RawResult { get; set; }
+            public bool Cancelled { get; set; }
+        }
+    }
 
-	/// <summary>The Facebook samples' helper for profile pictures.</summary>
-	public static class GraphUtil
-	{
-		/// <summary>The "picture.data.url" of a graph user object, or null.</summary>
-		public static string DeserializePictureURL(object userObject) =>
-			userObject is IDictionary<string, object> user && user.TryGetValue("picture", out var picture)
-			&& picture is IDictionary<string, object> pictureObject && pictureObject.TryGetValue("data", out var data)
-			&& data is IDictionary<string, object> dataObject && dataObject.TryGetValue("url", out var url)
-				? url as string
-				: null;
+    /// <summary>The Facebook samples' helper for profile pictures.</summary>
+    public static class GraphUtil
+    {
+        /// <summary>The "picture.data.url" of a graph user object, or null.</summary>
+        public static string DeserializePictureURL(object userObject) =>
+            userObject is IDictionary<string, object> user && user.TryGetValue("picture", out var picture)
+            && picture is IDictionary<string, object> pictureObject && pictureObject.TryGetValue("data", out var data)
+            && data is IDictionary<string, object> dataObject && dataObject.TryGetValue("url", out var url)
+                ? url as string
+                : null;
 
-		/// <summary>No picture server here: every picture answers null, as a failed download does.</summary>
-		public static void LoadImgFromURL(string url, Action<Texture2D> callback) => callback(null);
-	}
+        /// <summary>No picture server here: every picture answers null, as a failed download does.</summary>
+        public static void LoadImgFromURL(string url, Action<Texture2D> callback) => callback(null);
+    }
 }

@@ -5,59 +5,59 @@ using System.Threading.Tasks;
 
 namespace Firebase
 {
-	public enum DependencyStatus { Available, UnavailableOther }
+    public enum DependencyStatus { Available, UnavailableOther }
 
-	public class FirebaseApp
-	{
-		public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
-	}
+    public class FirebaseApp
+    {
+        public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
+    }
 }
 
 namespace Firebase.Messaging
 {
-	public class TokenReceivedEventArgs : EventArgs
-	{
-		public TokenReceivedEventArgs(string token) => Token = token;
+    public class TokenReceivedEventArgs : EventArgs
+    {
+        public TokenReceivedEventArgs(string token) => Token = token;
 
-		public string Token { get; }
-	}
+        public string Token { get; }
+    }
 
-	public class FirebaseMessage
-	{
-		public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
-	}
+    public class FirebaseMessage
+    {
+        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
+    }
 
-	public class MessageReceivedEventArgs : EventArgs
-	{
-		public FirebaseMessage Message { get; } = new FirebaseMessage();
-	}
+    public class MessageReceivedEventArgs : EventArgs
+    {
+        public FirebaseMessage Message { get; } = new FirebaseMessage();
+    }
 
-	public static class FirebaseMessaging
-	{
-		private static string token;
-		private static EventHandler<TokenReceivedEventArgs> tokenReceived;
+    public static class FirebaseMessaging
+    {
+        private static string token;
+        private static EventHandler<TokenReceivedEventArgs> tokenReceived;
 
-		/// <summary>A handler added after the token came gets it at once, as with the SDK.</summary>
-		public static event EventHandler<TokenReceivedEventArgs> TokenReceived
-		{
-			add
-			{
-				tokenReceived += value;
-				if (token != null)
-				{
-					value(null, new TokenReceivedEventArgs(token));
-				}
-			}
-			remove => tokenReceived -= value;
-		}
+        /// <summary>A handler added after the token came gets it at once, as with the SDK.</summary>
+        public static event EventHandler<TokenReceivedEventArgs> TokenReceived
+        {
+            add
+            {
+                tokenReceived += value;
+                if (token != null)
+                {
+                    value(null, new TokenReceivedEventArgs(token));
+                }
+            }
+            remove => tokenReceived -= value;
+        }
 
-		public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+        public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
 
-		/// <summary>Called by a test: the messaging service hands this registration token.</summary>
-		public static void ReceiveToken(string value)
-		{
-			token = value;
-			tokenReceived?.Invoke(null, new TokenReceivedEventArgs(value));
-		}
-	}
+        /// <summary>Called by a test: the messaging service hands this registration token.</summary>
+        public static void ReceiveToken(string value)
+        {
+            token = value;
+            tokenReceived?.Invoke(null, new TokenReceivedEventArgs(value));
+        }
+    }
 }

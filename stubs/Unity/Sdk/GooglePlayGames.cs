@@ -6,88 +6,88 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-	public class PlayGamesLocalUser : ILocalUser
-	{
-		public PlayGamesLocalUser(string id, string userName)
-		{
-			this.id = id;
-			this.userName = userName;
-		}
+    public class PlayGamesLocalUser : ILocalUser
+    {
+        public PlayGamesLocalUser(string id, string userName)
+        {
+            this.id = id;
+            this.userName = userName;
+        }
 
-		public string id { get; }
-		public string userName { get; }
-	}
+        public string id { get; }
+        public string userName { get; }
+    }
 
-	public class PlayGamesPlatform : ISocialPlatform
-	{
-		private static PlayGamesPlatform instance;
+    public class PlayGamesPlatform : ISocialPlatform
+    {
+        private static PlayGamesPlatform instance;
 
-		/// <summary>Set by a test: the Play Games account on this machine. Unset, every sign-in fails.</summary>
-		public static PlayGamesLocalUser Account;
+        /// <summary>Set by a test: the Play Games account on this machine. Unset, every sign-in fails.</summary>
+        public static PlayGamesLocalUser Account;
 
-		public static bool DebugLogEnabled { get; set; }
+        public static bool DebugLogEnabled { get; set; }
 
-		public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
+        public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
 
-		public ILocalUser localUser { get; private set; }
+        public ILocalUser localUser { get; private set; }
 
-		public static void InitializeInstance(PlayGamesClientConfiguration configuration) => instance = new PlayGamesPlatform();
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration) => instance = new PlayGamesPlatform();
 
-		public static PlayGamesPlatform Activate()
-		{
-			Social.Active = Instance;
-			return Instance;
-		}
+        public static PlayGamesPlatform Activate()
+        {
+            Social.Active = Instance;
+            return Instance;
+        }
 
-		public bool IsAuthenticated() => localUser != null;
+        public bool IsAuthenticated() => localUser != null;
 
-		public void Authenticate(Action<bool> callback, bool silent)
-		{
-			localUser = Account;
-			callback(localUser != null);
-		}
+        public void Authenticate(Action<bool> callback, bool silent)
+        {
+            localUser = Account;
+            callback(localUser != null);
+        }
 
-		public void SignOut() => localUser = null;
-	}
+        public void SignOut() => localUser = null;
+    }
 }
 
 namespace GooglePlayGames.BasicApi
 {
-	public struct PlayGamesClientConfiguration
-	{
-		public class Builder
-		{
-			public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration();
-		}
-	}
+    public struct PlayGamesClientConfiguration
+    {
+        public class Builder
+        {
+            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration();
+        }
+    }
 
-	public enum ResponseStatus { }
+    public enum ResponseStatus { }
 
-	public enum CommonStatusCodes { }
+    public enum CommonStatusCodes { }
 
-	public class PlayerStats { }
+    public class PlayerStats { }
 }
 
 namespace GooglePlayGames.BasicApi.Events
 {
-	public interface IEvent { }
+    public interface IEvent { }
 }
 
 namespace GooglePlayGames.BasicApi.Multiplayer
 {
-	public class Invitation { }
+    public class Invitation { }
 
-	public class TurnBasedMatch { }
+    public class TurnBasedMatch { }
 }
 
 namespace GooglePlayGames.BasicApi.Nearby
 {
-	public struct EndpointDetails { }
+    public struct EndpointDetails { }
 }
 
 namespace GooglePlayGames.Native.PInvoke
 {
-	public class PlatformConfiguration { }
+    public class PlatformConfiguration { }
 
-	public class TokenClient { }
+    public class TokenClient { }
 }

@@ -3,6 +3,6 @@ using UnityEngine;
 
 public static class NativeShare
 {
-	public static void Share(string body, string filePath = null, string url = null, string subject = "", string mimeType = "text/html", bool chooser = false, string chooserText = "Select sharing app") =>
-		Debug.Log("NativeShare: " + body);
+    public static void Share(string body, string filePath = null, string url = null, string subject = "", string mimeType = "text/html", bool chooser = false, string chooserText = "Select sharing app") =>
+        Debug.Log("NativeShare: " + body);
 }

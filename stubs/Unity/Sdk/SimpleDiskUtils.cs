@@ -5,13 +5,13 @@ using UnityEngine;
 
 namespace SimpleDiskUtils
 {
-	public static class DiskUtils
-	{
-		/// <summary>Free megabytes; internal and external storage are the same drive here.</summary>
-		public static int CheckAvailableSpace(bool isExternalStorage = true)
-		{
-			var drive = new DriveInfo(Path.GetFullPath(string.IsNullOrEmpty(Application.persistentDataPath) ? "." : Application.persistentDataPath));
-			return (int)Math.Min(int.MaxValue, drive.AvailableFreeSpace / (1024 * 1024));
-		}
-	}
+    public static class DiskUtils
+    {
+        /// <summary>Free megabytes; internal and external storage are the same drive here.</summary>
+        public static int CheckAvailableSpace(bool isExternalStorage = true)
+        {
+            var drive = new DriveInfo(Path.GetFullPath(string.IsNullOrEmpty(Application.persistentDataPath) ? "." : Application.persistentDataPath));
+            return (int)Math.Min(int.MaxValue, drive.AvailableFreeSpace / (1024 * 1024));
+        }
+    }
 }
