@@ -302,7 +302,7 @@ public class FightSceneController : MonoBehaviour
     public void FightEnemyAnswered()
     {
         enemyAnswerText.text = AnswerText(fightComponent.EnemyAnswer);
-        MarkAnswer(fightComponent.EnemyAnswer, fightComponent.PlayerAnswer, SlideAnimations.FromRight, enemyAnswerSprite);
+        MarkAnswer(fightComponent.EnemyAnswer, fightComponent.PlayerAnswer, SlideAnimations.Enemy, enemyAnswerSprite);
     }
 
     public void FightCorrectAnswer()

@@ -442,7 +442,7 @@ public class InventoryLogicHandler : MonoBehaviour {
         InventoryItem gameObject = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
         CloseItemInfo();
 
-        if ((object)gameObject != null) { // the genius keeps the data of items whose objects are destroyed
+        if ((object)gameObject != null) {
             ItemData itemData = gameObject.ItemData;
 
             putOffButton.SetActive(true);

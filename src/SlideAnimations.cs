@@ -1,5 +1,6 @@
 public enum SlideAnimations
 {
 	FromLeft,
-	FromRight
+	Player,
+	Enemy
 }
