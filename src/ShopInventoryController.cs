@@ -26,6 +26,7 @@ public class ShopInventoryController : MonoBehaviour
     private GameObject _genius;
     private GameObject _selectedBox;
     private GameObject _draggingBox;
+    private GameObject _confirmBackPanel;
     private int _category;
 
     private void Awake()
@@ -141,6 +142,14 @@ public class ShopInventoryController : MonoBehaviour
             .OrderBy(line => line.Key)
             .Select(line => line.OrderBy(item => item.Level).ToList());
         float boxHeight = shopInventoryBoxPrefab.GetComponent<RectTransform>().sizeDelta.y;
+        // The boxes find the confirm back panel by its tag, which sees only active objects: it is
+        // kept from the first setup and shown while they are set up, then given its state back.
+        if (_confirmBackPanel == null)
+        {
+            _confirmBackPanel = GameObject.FindGameObjectWithTag("Confirm Button Back Panel");
+        }
+        bool panelActive = _confirmBackPanel.activeSelf;
+        _confirmBackPanel.SetActive(true);
         foreach (var line in lines)
         {
             int lastOwned = line.FindLastIndex(item => owned.Contains(item.Name));
@@ -157,6 +166,7 @@ public class ShopInventoryController : MonoBehaviour
                 shown, line[shown], isLast);
             _boxes.Add(box);
         }
+        _confirmBackPanel.SetActive(panelActive);
         boxesContent.sizeDelta = new Vector2(boxesContent.sizeDelta.x, _boxes.Count * (boxHeight + boxOffset));
     }
 
