@@ -329,6 +329,7 @@ public class InventoryLogicHandler : MonoBehaviour {
         yield return null; //waiting if the item is dropped to DropArea
         if (!_itemFromInventoryPlaced) {
             action();
+            _dragingItemFromInventory = null;
         }
         else {
             _itemFromInventoryPlaced = false;
