@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using JSTP;
 using JSTP.Types;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
@@ -98,6 +101,43 @@ public class GameServerTests : IDisposable
         var refused = Call(cb => Controller.BuyItem(new JSString(dear.Name), cb));
         Assert.Equal(1, refused.Error.Code);
         Assert.Equal(gems - cheap.Price, (int) (JSNumber) UserContext()["gems"]);
+    }
+
+    [Fact]
+    public void TwoItemsBoughtInOneShopVisitBothReachTheGemLabelAndTheInventory()
+    {
+        // The shop scene's parts the purchase reaches: the inventory menu is opened after the scene's first frame.
+        var runMain = false;
+        Controller.OnRunMainEvent += () => runMain = true;
+        SignUp();
+        Game.Pump(() => runMain);
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "items.json"), _server.Data.Read("items.json"));
+        ItemsInfo.LoadData();
+        Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "CharAssetBundles", "char3"));
+        new GameObject("MusicManager").AddComponent<MusicManager>();
+        new GameObject("LocalizationManager").AddComponent<Localization.LocalizationManager>();
+        var controller = new GameObject("GameController");
+        controller.AddComponent<GameController>().MyPlayerContext.ParseMyContext(UserContext());
+        controller.SetActive(false); // Awake only: its Start would load the first scenes
+        var shop = new GameObject("shop") {tag = "Shop Scene Controller"}.AddComponent<ShopSceneController>();
+        typeof(ShopSceneController).GetField("gemsSpeed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shop, 1f);
+        new GameObject("panel") {tag = "Confirm Button Back Panel"};
+        var inventory = new GameObject("inventoryMenu") {tag = "Shop Inventory Controller"};
+        inventory.SetActive(false);
+        inventory.AddComponent<ShopInventoryController>();
+        Player.Frame();
+        inventory.SetActive(true);
+        foreach (var n in new[] {1, 2})
+        {
+            Player.Frame();
+            var box = inventory.GetComponentsInChildren<ShopInventoryBox>()[n - 1];
+            box.BuyItem();
+            box.ConfirmPurchase();
+            Game.Pump(() => GameController.Instance.MyPlayerContext.Gems == 100 - 15 * n);
+        }
+        for (var i = 0; i < 120; i++) Player.Frame();
+        Assert.Equal(new[] {"healthHead-1", "healthLeftHand-1"}, GameController.Instance.MyPlayerContext.Inventory.Where(i => i != "").ToArray());
+        Assert.Equal("70", Array.Find(shop.gameObject.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.name == "gemsNumber").text);
     }
 
     [Fact]
