@@ -1,5 +1,6 @@
-// A plain stand-in for Unity Ads (UnityEngine.Advertisements): no ad network here, so no ad is ready and every show fails, unless a test's own call sets them.
+// A plain stand-in for Unity Ads (UnityEngine.Advertisements): no ad network here, so an ad loads at once with nothing to fetch, is ready once loaded, and showing it ends Finished (nothing is shown).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -12,13 +13,17 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        /// <summary>Set by a test: whether an ad is ready, and how showing it ends.</summary>
-        public static bool AdReady;
-        public static ShowResult AdResult = ShowResult.Failed;
+        /// <summary>The placements whose ad has loaded; asking for one loads it.</summary>
+        private static readonly HashSet<string> loaded = new HashSet<string>();
 
-        public static bool IsReady(string placementId) => AdReady;
+        public static bool IsReady(string placementId)
+        {
+            loaded.Add(placementId);
+            return true;
+        }
 
+        /// <summary>A loaded ad plays to its end; one not loaded fails.</summary>
         public static void Show(string placementId, ShowOptions showOptions) =>
-            showOptions?.resultCallback?.Invoke(AdReady ? AdResult : ShowResult.Failed);
+            showOptions?.resultCallback?.Invoke(loaded.Contains(placementId) ? ShowResult.Finished : ShowResult.Failed);
     }
 }

@@ -1,4 +1,4 @@
-// A plain stand-in for the Facebook SDK (Facebook.Unity) and its samples' GraphUtil: login answers cancelled unless a test sets an account, the graph answers what the test gives.
+// A plain stand-in for the Facebook SDK (Facebook.Unity) and its samples' GraphUtil: login gives this machine's account (its id made from the device id); the graph answers /me with its name and /me/friends with no friends.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -38,11 +38,8 @@ namespace Facebook.Unity
 
     public static class FB
     {
-        /// <summary>Set by a test: the id of the Facebook account on this machine. Unset, every login is cancelled.</summary>
-        public static string AccountId;
-
-        /// <summary>Set by a test: the graph's answers by path ("/me", "/me/friends"); a path missing here answers an error.</summary>
-        public static readonly Dictionary<string, Dictionary<string, object>> Graph = new Dictionary<string, Dictionary<string, object>>();
+        /// <summary>The Facebook account on this machine: its id made from the device id, its name from the machine's user and name.</summary>
+        private static readonly string AccountId = "fb-" + SystemInfo.deviceUniqueIdentifier;
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -57,11 +54,8 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            if (AccountId != null)
-            {
-                AccessToken.CurrentAccessToken = new AccessToken(AccountId);
-            }
-            callback?.Invoke(new Result { Cancelled = AccountId == null });
+            AccessToken.CurrentAccessToken = new AccessToken(AccountId);
+            callback?.Invoke(new Result());
         }
 
         public static void LogOut() => AccessToken.CurrentAccessToken = null;
@@ -74,10 +68,12 @@ namespace Facebook.Unity
             {
                 result.Error = "Not logged in";
             }
-            else if (Graph.TryGetValue(path, out var answer))
+            else if (path == "/me" || path == "/me/friends")
             {
-                result.ResultDictionary = answer;
-                result.RawResult = JsonSerializer.Serialize(answer);
+                result.ResultDictionary = path == "/me"
+                    ? new Dictionary<string, object> { ["id"] = AccountId, ["first_name"] = Environment.UserName, ["last_name"] = Environment.MachineName }
+                    : new Dictionary<string, object> { ["data"] = new List<object>() };
+                result.RawResult = JsonSerializer.Serialize(result.ResultDictionary);
             }
             else
             {

@@ -1,4 +1,4 @@
-// A plain stand-in for Firebase (Firebase, Firebase.Messaging): dependencies are available and no push token comes, unless a test's own call hands one.
+// A plain stand-in for Firebase (Firebase, Firebase.Messaging): dependencies are available, and messaging issues this run's registration token to each handler once it is added (after init).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -34,30 +34,16 @@ namespace Firebase.Messaging
 
     public static class FirebaseMessaging
     {
-        private static string token;
-        private static EventHandler<TokenReceivedEventArgs> tokenReceived;
+        /// <summary>The registration token the messaging service issued to this run.</summary>
+        private static readonly string token = Guid.NewGuid().ToString("N");
 
-        /// <summary>A handler added after the token came gets it at once, as with the SDK.</summary>
+        /// <summary>Adding the first handler starts messaging, as with the SDK; each handler gets the token at once.</summary>
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived
         {
-            add
-            {
-                tokenReceived += value;
-                if (token != null)
-                {
-                    value(null, new TokenReceivedEventArgs(token));
-                }
-            }
-            remove => tokenReceived -= value;
+            add => value(null, new TokenReceivedEventArgs(token));
+            remove { }
         }
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
-
-        /// <summary>Called by a test: the messaging service hands this registration token.</summary>
-        public static void ReceiveToken(string value)
-        {
-            token = value;
-            tokenReceived?.Invoke(null, new TokenReceivedEventArgs(value));
-        }
     }
 }

@@ -1,4 +1,4 @@
-// A plain stand-in for the Google Play Games plugin (GooglePlayGames): sign-in fails unless a test sets an account; the types the plugin's files in src name but do not declare.
+// A plain stand-in for the Google Play Games plugin (GooglePlayGames): sign-in gives this machine's account (its id made from the device id); the types the plugin's files in src name but do not declare.
 using System;
 using GooglePlayGames.BasicApi;
 using UnityEngine;
@@ -22,8 +22,8 @@ namespace GooglePlayGames
     {
         private static PlayGamesPlatform instance;
 
-        /// <summary>Set by a test: the Play Games account on this machine. Unset, every sign-in fails.</summary>
-        public static PlayGamesLocalUser Account;
+        /// <summary>The Play Games account on this machine: its id made from the device id, its name the machine's user.</summary>
+        private static readonly PlayGamesLocalUser Account = new PlayGamesLocalUser("g-" + SystemInfo.deviceUniqueIdentifier, Environment.UserName);
 
         public static bool DebugLogEnabled { get; set; }
 
@@ -44,7 +44,7 @@ namespace GooglePlayGames
         public void Authenticate(Action<bool> callback, bool silent)
         {
             localUser = Account;
-            callback(localUser != null);
+            callback(true);
         }
 
         public void SignOut() => localUser = null;
