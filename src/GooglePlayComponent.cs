@@ -310,6 +310,6 @@ public class GooglePlayComponent
                 callback(false);
             }
         });
-        GooglePlay.LogOut();
+        GooglePlay.Init(inited => GooglePlay.LogOut());
     }
 }

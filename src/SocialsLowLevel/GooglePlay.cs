@@ -139,7 +139,7 @@ namespace SocialsLowLevel
         {
             Debug.Log("GooglePlayController: LogOut");
 
-            // Throws if Init has not run. LogIn calls this only after its own init check.
+            // Throws if Init has not run; its callers run Init first.
             if (!IsInitialized)
             {
                 throw new Exception("GooglePlayController: has not been initialized");
