@@ -1,13 +1,94 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using JSTP.Rs;
 using JSTP.Types;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [Collection("Game")]
 public class MainSceneTests : IDisposable
 {
-    public void Dispose() => Game.Stop();
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "main-scene-" + Guid.NewGuid().ToString("N"));
+    private GameServer.Server _server;
+
+    public void Dispose()
+    {
+        Game.Stop();
+        if (_server == null) return;
+        _server.Stop();
+        Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+        PlayerPrefs.DeleteKey("objectId");
+        PlayerPrefs.DeleteKey("notificationsReady");
+        Directory.Delete(_dir, true);
+    }
+
+    /// <summary>The start as example/ plays it, for a returning player the stand-in server keeps, up to the Main Scene.</summary>
+    private GameServer.Player Start()
+    {
+        var player = new GameServer.Player {Id = "ADAXXXXX", ObjectId = Guid.NewGuid().ToString("N"), Name = "Ada"};
+        _server = new GameServer.Server(_dir);
+        _server.Players[player.Id] = player;
+        _server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
+        Environment.SetEnvironmentVariable("GAME_ASSETS", _server.AssetsUrl);
+        PlayerPrefs.SetString("objectId", player.ObjectId);
+        Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
+        SceneManager.LoadScene("Start");
+        Until(() => Find<MainSceneController>() != null);
+        UnityEngine.Player.Frame();
+        return player;
+    }
+
+    /// <summary>Runs frames until done, 20 s at most.</summary>
+    private static void Until(Func<bool> done)
+    {
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
+            UnityEngine.Player.Frame();
+        Assert.True(done());
+    }
+
+    /// <summary>The newest live component of that type, or null.</summary>
+    private static T Find<T>() where T : MonoBehaviour
+    {
+        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        return all.ToArray().SelectMany(g => g.GetComponentsInChildren<T>(true).Where(c => c.gameObject == g)).LastOrDefault(c => c.isActiveAndEnabled);
+    }
+
+    [Fact]
+    public void AWatchedAdBonusPaysItsGems()
+    {
+        var player = Start();
+        Until(() => Find<MainSceneController>().BonusIsReadyToBeShown);
+        Find<BonusController>().ShowBonusWindow();
+        Find<BonusController>().WatchAd();
+        Until(() => player.Gems == 110 && GameController.Instance.MyPlayerContext.Gems == 110);
+    }
+
+    [Fact]
+    public void ThePushTokenReachesTheServerOnSignIn()
+    {
+        PlayerPrefs.SetInt("notificationsReady", 1);
+        var player = Start();
+        Until(() => player.Token != null);
+        Assert.Equal(GameController.Instance.PushNotificationComponent.Token, player.Token);
+    }
+
+    [Fact]
+    public void SettingsLinksFacebookAndTheServerStoresIt()
+    {
+        var player = Start();
+        Find<InputHandler>().ShowSettings();
+        Until(() => Find<SettingsInputHandler>() != null);
+        Find<SettingsInputHandler>().FacebookButton();
+        Until(() => player.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
+        Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, player.FbId);
+    }
 
     private static EnergyComponent Energy(string energyInfo)
     {
