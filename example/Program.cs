@@ -37,11 +37,13 @@ static class Program
                     case "call": Call(rest); break;
                     case "press": Press(rest); break;
                     case "type": Type(rest); break;
+                    case "click": Click(rest); break;
+                    case "key": Input.Press(Enum.Parse<KeyCode>(rest, true)); Player.Frame(); break;
                     case "wait": Wait(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "pause": Player.Pause(true); break;
                     case "resume": Player.Pause(false); break;
                     case "quit": stopServer(); Environment.Exit(0); break;
-                    default: Console.WriteLine("commands: show, call Type.Method [args], press Name, type Name text, wait S, pause, resume, quit"); break;
+                    default: Console.WriteLine("commands: show, call Type.Method [args], press Name, type Name text, click X Y, key Name, wait S, pause, resume, quit"); break;
                 }
             }
             catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e)); }
@@ -144,6 +146,15 @@ static class Program
         else button.onClick.Invoke();
     }
 
+    /// <summary>A tap at that screen point: down in one frame, up in the next.</summary>
+    static void Click(string rest)
+    {
+        var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        Input.Tap(new Vector2(xy[0], xy[1]));
+        Player.Frame();
+        Player.Frame();
+    }
+
     static void Type(string rest)
     {
         var words = rest.Split(' ', 2);
@@ -151,8 +162,8 @@ static class Program
         var text = words.Length > 1 ? words[1] : "";
         var field = go?.components.OfType<InputField>().FirstOrDefault();
         var tmpField = go?.components.OfType<TMP_InputField>().FirstOrDefault();
-        if (field != null) field.text = text;
-        else if (tmpField != null) tmpField.text = text;
+        if (field != null) { field.text = text; field.isFocused = true; }
+        else if (tmpField != null) { tmpField.text = text; tmpField.isFocused = true; }
         else Console.WriteLine("no input field " + words[0]);
     }
 }

@@ -35,7 +35,13 @@ static class Scenes
             Add(bar, "value", null, "UnityEngine.UI.Image");
             bar.SetActive(false);
         });
-        Scene("Login", "LoginSceneController");
+        Scene("Login", "LoginSceneController", () =>
+        {
+            // The scene's own spinner, hidden until a restore shows it.
+            var indicator = Add(Canvas(), "loadingIndicator", null, "LoadingIndicator", "UnityEngine.Animator");
+            indicator.SetActive(false);
+            Set(GameObject.all.Last(g => g.name == "loginSceneController"), "_loadingIndicator", indicator.GetComponent(game.GetType("LoadingIndicator")));
+        });
         Scene("Category Menu", "CategoryMenuController");
         Scene("Character Selection", "CharacterSelectionSceneController");
         Scene("Player Name", "PlayerNameSceneController");
@@ -57,12 +63,37 @@ static class Scenes
             Add(infoPlace, "playerInfoBackPanel", null).SetActive(false);
             Add(infoPlace, "playerInfoWindow", null, "PlayerInfoController").SetActive(false);
             Add(Canvas(), "backPanel", "Back Panel").SetActive(false);
-            Set(GameObject.FindGameObjectWithTag("Main Scene"), "gemsSpeedOnAchievement", 2f);
+            var main = GameObject.FindGameObjectWithTag("Main Scene");
+            Set(main, "gemsSpeedOnAchievement", 2f);
+            // The main screen's gem text and the level text on the book place: the cloud counts them up.
+            var gems = Add(Canvas(), "playerGems", null, "TMPro.TextMeshProUGUI").GetComponent<TMPro.TextMeshProUGUI>();
+            var bookPlace = Add(Canvas(), "bookPlace", null);
+            var level = Add(bookPlace, "playerLevel", null, "TMPro.TextMeshProUGUI").GetComponent<TMPro.TextMeshProUGUI>();
+            Set(main, "playerGems", gems);
+            Set(main, "playerLevel", level);
+            Set(cloud, "totalGems", gems);
+            Set(cloud, "bookPlace", bookPlace.transform);
+            // The exp book: its mask, its picture and its button (child 2), with the fill's numbers.
+            var book = Add(Canvas(), "bookSlot", null, "BookSlot");
+            Set(book, "_bookExpMask", Add(book, "bookExpMask", null).GetComponent<RectTransform>());
+            Add(book, "bookImage", null, "UnityEngine.UI.Image");
+            Add(book, "bookButton", null, "UnityEngine.UI.Button", "BubbleButton");
+            Set(book, "_maskMaxYSize", 300f);
+            Set(book, "_animationSpeed", 0.5f);
+            // The ad bonus button, hidden until AdsController finds an ad ready.
+            var bonusButton = Add(Canvas(), "bonusButton", null, "UnityEngine.CanvasGroup", "UnityEngine.UI.Button");
+            bonusButton.SetActive(false);
+            Set(main, "bonusButton", bonusButton.GetComponent<RectTransform>());
+            Set(Add("bonusController", null, "BonusController"), "bonusButton", bonusButton);
         }, "Main Scene");
         Scene("Shop", "ShopSceneController", () =>
         {
             Add("shopInputHandler", "Shop Input Handler", "ShopInputHandler");
-            Add("inventoryMenu", "Shop Inventory Controller", "ShopInventoryController").SetActive(false);
+            var inventory = Add("inventoryMenu", "Shop Inventory Controller", "ShopInventoryController");
+            var skillButtons = Blanks<UnityEngine.UI.Button>(inventory, "skillButtons", 8);
+            foreach (var button in skillButtons) Add(button.gameObject, "text", null, "UnityEngine.UI.Text");
+            Set(inventory, "skillButtons", skillButtons);
+            inventory.SetActive(false);
             var gems = Add("gemsMenu", null, "ShopGemsController");
             Set(gems, "prices", Blanks<UnityEngine.UI.Text>(gems, "prices", 5));
             gems.SetActive(false);
@@ -93,7 +124,11 @@ static class Scenes
         {
             var box = Add("DialogBox", null, "DialogBox");
             foreach (var button in new[] { "firstButton", "secondButton", "closeButton" })
-                Add(box, button, null, "UnityEngine.UI.Button", "TMPro.TextMeshProUGUI").SetActive(button != "closeButton");
+            {
+                var go = Add(box, button, null, "UnityEngine.UI.Button", "TMPro.TextMeshProUGUI");
+                go.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(box.GetComponent(game.GetType("DialogBox")), char.ToUpperInvariant(button[0]) + button.Substring(1) + "ClickHandler");
+                go.SetActive(button != "closeButton");
+            }
             return box;
         };
         Prefab("Quick Notification", "QuickNotificationManager");
@@ -101,6 +136,10 @@ static class Scenes
         {
             var cups = Add("Cups Window", null, "UnityEngine.CanvasGroup", "CupsLogicHandler", "CupsInputHandler");
             Set(cups, "findField", Add(cups, "findField", null, "UnityEngine.UI.InputField").GetComponent<UnityEngine.UI.InputField>());
+            // The top tab's content and the social tab's; the top one is open.
+            var tabs = new[] { Add(cups, "tabContents", null), Add(cups, "tabContents", null) };
+            tabs[1].SetActive(false);
+            Set(cups, "tabContents", tabs);
             return cups;
         };
         Prefab("Settings Window", "SettingsInputHandler");
@@ -110,7 +149,19 @@ static class Scenes
             Add(Add(window, "_achievementCell", null, "AchievementCell"), "_getRewardButton", null, "UnityEngine.UI.Button").SetActive(false);
             return window;
         };
-        Prefab("Study Window", "StudyWindowController");
+        Player.Prefabs["Study Window"] = () =>
+        {
+            var window = Add("Study Window", null, "StudyWindowController");
+            Set(window, "_scrollPrefab", Resources.Load<GameObject>("Study Scroll").GetComponent(game.GetType("StudyScroll")));
+            return window;
+        };
+        Player.Prefabs["Study Scroll"] = () =>
+        {
+            var scroll = Add("Study Scroll", null, "StudyScroll");
+            Set(scroll, "_fadeSpeed", 2f);
+            Set(scroll, "_countSpeed", 2f);
+            return scroll;
+        };
         Player.Prefabs["Book Window"] = () =>
         {
             var book = Add("Book Window", null, "UnityEngine.CanvasGroup", "TheBook", "BookController", "BookInputHandler", "SkillsLogicHandler", "SkillsInputHandler",
@@ -123,6 +174,11 @@ static class Scenes
             Set(book, "skillDescriptionKeys", Enumerable.Range(0, 8).Select(i => "skillDescription" + i).ToArray());
             Set(book, "pies", Blanks<UnityEngine.UI.Image>(book, "pies", 5).Select(pie => pie.gameObject).ToArray());
             Set(book, "_pieAnimationSpeed", 2f);
+            // The badge with the count of skill points to spend, one for the book's cover and its skills tab.
+            var badge = Add(book, "availableSkills", null);
+            Add(badge, "count", null, "UnityEngine.UI.Text");
+            badge.SetActive(false);
+            Set(book, "availableSkills", badge);
             return book;
         };
         Player.Prefabs["Inventory Cell"] = () => Add("Inventory Cell", "Inventory Cell", "InventoryCell", "UnityEngine.EventSystems.EventTrigger", "UnityEngine.UI.Image");

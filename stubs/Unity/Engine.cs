@@ -64,23 +64,36 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>No keyboard, mouse or touch screen here: nothing is ever pressed.</summary>
+    /// <summary>Only what the host presses: a tap goes down at a screen point in one frame and up in the next, as the left mouse
+    /// button and as one finger (a touch screen reports both); a key is down for one frame.</summary>
     public static class Input
     {
+        static int tapFrame = -1, keyFrame = -1;
+        static Vector2 tapAt;
+        static KeyCode key;
+
+        /// <summary>The host's click: down in the next frame, up in the one after.</summary>
+        public static void Tap(Vector2 screenPoint) { tapAt = screenPoint; tapFrame = Player.frameCount + 1; }
+        /// <summary>The host's key: down in the next frame only.</summary>
+        public static void Press(KeyCode pressed) { key = pressed; keyFrame = Player.frameCount + 1; }
+
+        static bool TapDown => Player.frameCount == tapFrame;
+        static bool TapUp => Player.frameCount == tapFrame + 1;
+
         public static bool multiTouchEnabled { get; set; }
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => tapAt;
         public static int touchCount => touches.Length;
-        public static Touch[] touches => new Touch[0];
-        public static bool anyKeyDown => false;
+        public static Touch[] touches => TapDown || TapUp ? new[] { new Touch { position = tapAt, tapCount = 1, phase = TapDown ? TouchPhase.Began : TouchPhase.Ended } } : new Touch[0];
+        public static bool anyKeyDown => TapDown || Player.frameCount == keyFrame;
 
         public static Touch GetTouch(int index) => touches[index];
         public static float GetAxis(string axisName) => 0;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetKey(KeyCode pressed) => GetKeyDown(pressed);
+        public static bool GetKeyDown(KeyCode pressed) => pressed == key && Player.frameCount == keyFrame;
+        public static bool GetKeyUp(KeyCode pressed) => pressed == key && Player.frameCount == keyFrame + 1;
+        public static bool GetMouseButton(int button) => GetMouseButtonDown(button);
+        public static bool GetMouseButtonDown(int button) => button == 0 && TapDown;
+        public static bool GetMouseButtonUp(int button) => button == 0 && TapUp;
     }
 
     /// <summary>Kept in PlayerPrefs.json under persistentDataPath, written at each change.</summary>

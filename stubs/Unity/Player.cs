@@ -27,7 +27,7 @@ namespace UnityEngine
         internal static string sceneToLoad;
         internal static AsyncOperation sceneOperation;
 
-        /// <summary>One frame: Start for new behaviours, Update, coroutines, end-of-frame coroutines, Destroy, then a requested scene load.</summary>
+        /// <summary>One frame: Start for new behaviours, Update, coroutines, OnGUI, end-of-frame coroutines, Destroy, then a requested scene load.</summary>
         public static void Frame()
         {
             frameCount++;
@@ -35,6 +35,7 @@ namespace UnityEngine
             foreach (var b in Behaviours()) if (b.live && !b.started && !b.destroyed) { b.started = true; if (Send(b, "Start") is IEnumerator e) b.StartCoroutine(e); }
             foreach (var b in Behaviours()) if (b.live && b.started && !b.destroyed) Send(b, "Update");
             foreach (var b in Behaviours()) b.RunCoroutines(false);
+            foreach (var b in Behaviours()) if (b.live && b.started && !b.destroyed) Send(b, "OnGUI");
             foreach (var b in Behaviours()) b.RunCoroutines(true);
             var doomed = destroying.ToArray();
             destroying.Clear();
@@ -176,16 +177,18 @@ namespace UnityEngine
             else Fill(component);
         }
 
+        static IEnumerable<GameObject> Tree(GameObject go) => go.transform.root.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject);
+
         static string Bare(string name) => name.TrimStart('_').Replace(" ", "").ToLowerInvariant();
 
         /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (spaces aside; in the
-        /// prefab, for a prefab); else a blank placeholder named after the field (a child of the component's object). A null
+        /// prefab, for a prefab; in its own root tree, for a placeholder); else a blank placeholder named after the field (a child of the component's object). A null
         /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
         {
             var owner = component.gameObject;
             if (Object.IsNull(owner) || owner.placeholderDepth > 2) return;
-            var scope = owner.asset ? owner.transform.root.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject) : GameObject.all;
+            var scope = owner.asset ? Tree(owner) : GameObject.all;
             foreach (var f in SerializedFields(component.GetType()))
             {
                 var ft = f.FieldType;
@@ -201,7 +204,7 @@ namespace UnityEngine
                 else if (ft.Assembly != typeof(Object).Assembly && typeof(Component).IsAssignableFrom(ft)
                     && (value = scope.SelectMany(g => g.components).FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
                 else if ((ft == typeof(GameObject) || typeof(Transform).IsAssignableFrom(ft))
-                    && (value = scope.FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
+                    && (value = (owner.placeholderDepth > 0 ? Tree(owner) : scope).FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
                     value = ft == typeof(GameObject) ? value : ((GameObject)value).GetComponent(ft);
                 else value = Placeholder(ft, f.Name, owner);
                 if (value != null) f.SetValue(component, value);
@@ -252,7 +255,8 @@ namespace UnityEngine
             {
                 if (t.Assembly != typeof(Object).Assembly) continue;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (f.Name != nameof(Transform.parent_) && !f.IsInitOnly && (f.FieldType.IsValueType || f.FieldType == typeof(string) || typeof(Object).IsAssignableFrom(f.FieldType)))
+                    if (f.GetValue(from) is Events.UnityEventBase e) f.SetValue(to, e.Copy(o => (Object)Remap(o, map)));
+                    else if (f.Name != nameof(Transform.parent_) && !f.IsInitOnly && (f.FieldType.IsValueType || f.FieldType == typeof(string) || typeof(Object).IsAssignableFrom(f.FieldType)))
                         f.SetValue(to, Remap(f.GetValue(from), map));
             }
             if (from is Behaviour b) ((Behaviour)to).enabledField = b.enabledField;
