@@ -155,6 +155,7 @@ static class Program
         Player.Frame();
     }
 
+    /// <summary>Typing into a field: its text, and focus, which the game sees from the next frame on.</summary>
     static void Type(string rest)
     {
         var words = rest.Split(' ', 2);
@@ -165,5 +166,6 @@ static class Program
         if (field != null) { field.text = text; field.isFocused = true; }
         else if (tmpField != null) { tmpField.text = text; tmpField.isFocused = true; }
         else Console.WriteLine("no input field " + words[0]);
+        Player.Frame();
     }
 }
