@@ -177,18 +177,26 @@ namespace UnityEngine
             else Fill(component);
         }
 
-        static IEnumerable<GameObject> Tree(GameObject go) => go.transform.root.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject);
+        static IEnumerable<GameObject> Tree(Transform top) => top.gameObject.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject);
+
+        /// <summary>The object a placeholder stands in for: its nearest ancestor that is no placeholder.</summary>
+        static Transform Holder(GameObject placeholder)
+        {
+            var t = placeholder.transform;
+            while (t.gameObject.placeholderDepth > 0 && t.parent != null) t = t.parent;
+            return t;
+        }
 
         static string Bare(string name) => name.TrimStart('_').Replace(" ", "").ToLowerInvariant();
 
         /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (spaces aside; in the
-        /// prefab, for a prefab; in its own root tree, for a placeholder); else a blank placeholder named after the field (a child of the component's object). A null
+        /// prefab, for a prefab; for a placeholder, under the object it stands in for); else a blank placeholder named after the field (a child of the component's object). A null
         /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
         {
             var owner = component.gameObject;
             if (Object.IsNull(owner) || owner.placeholderDepth > 2) return;
-            var scope = owner.asset ? Tree(owner) : GameObject.all;
+            var scope = owner.asset ? Tree(owner.transform.root) : GameObject.all;
             foreach (var f in SerializedFields(component.GetType()))
             {
                 var ft = f.FieldType;
@@ -204,7 +212,7 @@ namespace UnityEngine
                 else if (ft.Assembly != typeof(Object).Assembly && typeof(Component).IsAssignableFrom(ft)
                     && (value = scope.SelectMany(g => g.components).FirstOrDefault(c => c != component && ft.IsInstanceOfType(c))) != null) { }
                 else if ((ft == typeof(GameObject) || typeof(Transform).IsAssignableFrom(ft))
-                    && (value = (owner.placeholderDepth > 0 ? Tree(owner) : scope).FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
+                    && (value = (owner.placeholderDepth > 0 ? Tree(Holder(owner)) : scope).FirstOrDefault(g => g.placeholderDepth == 0 && Bare(g.name) == Bare(f.Name))) != null)
                     value = ft == typeof(GameObject) ? value : ((GameObject)value).GetComponent(ft);
                 else value = Placeholder(ft, f.Name, owner);
                 if (value != null) f.SetValue(component, value);
