@@ -190,8 +190,8 @@ namespace UnityEngine
         static string Bare(string name) => name.TrimStart('_').Replace(" ", "").ToLowerInvariant();
 
         /// <summary>A field of a game class gets a live one, a GameObject or Transform field a live object named after it (spaces aside; in the
-        /// prefab, for a prefab; for a placeholder, under the object it stands in for); else a blank placeholder named after the field (a child of the component's object). A null
-        /// array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
+        /// prefab, for a prefab; under the object it stands in for, for a placeholder); else a blank placeholder named after the field
+        /// (a child of the component's object). A null array of objects gets ten placeholders; other null arrays and lists get empty ones.</summary>
         static void Fill(Component component)
         {
             var owner = component.gameObject;
