@@ -74,6 +74,12 @@ namespace GameServer
             {
                 p.Exp -= MaxExp(p.Level);
                 p.Level++;
+                // A level-up refills energy, as the client's level-up does (EnergyComponent.Refill).
+                if (p.Games < MaxGames(p))
+                {
+                    p.Games = MaxGames(p);
+                    p.EnergyTimer = 0;
+                }
             }
             Achieve(p, 5, p.Level, true);
         }
