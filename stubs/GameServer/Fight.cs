@@ -7,7 +7,7 @@ using static GameServer.Js;
 
 namespace GameServer
 {
-    /// <summary>One side of a fight; S is null for the bot (and for Leonardo, whose P is null too).</summary>
+    /// <summary>One side of a fight; S is null for the bot (and for Leonardo, whose P is null too; he answers numbers and map questions).</summary>
     public class Side
     {
         public Session S;
@@ -183,7 +183,7 @@ namespace GameServer
                 side.Final = false;
                 side.AnsweredAt = long.MaxValue;
             }
-            foreach (var bot in Sides.Where(x => x.Bot))
+            foreach (var bot in Sides.Where(x => x.Bot && (x.P != null || _qType != 0)))
                 _srv.At(_srv.In(_srv.Rnd.Next(3000, 9000)), () => { if (step == _step && !_resolved) Record(bot, BotAnswer()); });
             _srv.At(end, () => Resolve(step));
         }
@@ -217,7 +217,7 @@ namespace GameServer
             side.Final = true;
             side.AnsweredAt = Server.Now;
             int step = _step;
-            if (Sides.All(x => x.Final || x.P == null))
+            if (Sides.All(x => x.Final || x.P == null && _qType == 0))
                 _srv.At(_srv.In(500), () => Resolve(step));
         }
 
@@ -239,7 +239,7 @@ namespace GameServer
             if (Over || step != _step || _resolved)
                 return;
             _resolved = true;
-            var winner = Sides.Where(x => x.P != null && Miss(x) != null).OrderBy(x => Miss(x)).ThenBy(x => x.AnsweredAt).FirstOrDefault();
+            var winner = Sides.Where(x => Miss(x) != null).OrderBy(x => Miss(x)).ThenBy(x => x.AnsweredAt).FirstOrDefault();
             if (_qType == 0 && winner == null && Sides.Any(x => x.Answer != null))
             {
                 _wrong.AddRange(Sides.Where(x => x.Answer != null).Select(x => (int)(JSNumber)x.Answer));
@@ -258,7 +258,7 @@ namespace GameServer
             foreach (var me in Sides)
             {
                 var other = Other(me);
-                if (other.Answer != null && other.P != null)
+                if (other.Answer != null)
                     Emit(me, "enemyAnswer", O(("answer", other.Answer)), N(step));
                 var correct = _qType == 0 ? O(("answer", N(_correct))) : _qType == 1 ? O(("answer", N(_q.answer)))
                     : O(("answer", A(N(cx), N(cy))), ("playerDist", N(Math.Round(Miss(me) ?? 20000))), ("enemyDist", N(Math.Round(Miss(other) ?? 20000))));
@@ -276,7 +276,7 @@ namespace GameServer
                 var loser = Other(winner);
                 winner.Score++;
                 loser.Health = Math.Max(0, loser.Health - (Vinci ? 100 / VinciQuestions : Damage(winner, loser)));
-                if (Vinci)
+                if (Vinci && winner == Sides[0])
                     _right++;
                 foreach (var me in Sides)
                 {
@@ -518,7 +518,7 @@ namespace GameServer
             if (slot < 0 || slot >= s.P.Studies.Count || s.P.Studies[slot].Category == null)
                 throw new Refusal(25, "studyNotReady");
             Leave(s);
-            var fight = new Fight(this, new Side { S = s, P = s.P, Turn = s.Turn }, new Side(), 3, slot);
+            var fight = new Fight(this, new Side { S = s, P = s.P, Turn = s.Turn }, new Side { Turn = 1 - s.Turn, Bot = true }, 3, slot);
             Then(fight.Start);
             return Ok();
         }
