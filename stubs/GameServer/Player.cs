@@ -213,13 +213,14 @@ namespace GameServer
             return o;
         }
 
-        /// <summary>A row of a top list (PlayerForTop); available: 0 offline, 1 fighting, 2 ready.</summary>
+        /// <summary>A row of a top list (PlayerForTop); available: 0 offline, 1 fighting, 2 ready, 3 challenged by the viewer and not answered yet.</summary>
         public JSObject ForTop(Player viewer, Player p, int position)
         {
             var s = SessionOf(p);
+            bool invited = _invites.TryGetValue((viewer.Id, p.Id), out var end) && end > Now;
             return O(("position", N(position)), ("playerId", S(p.Id)), ("name", S(p.Name)), ("character", N(p.Character)),
                 ("countryCode", S(p.CountryCode)), ("cups", N(p.Cups)), ("levelInfo", LevelInfo(p)), ("fbInfo", Social(p.FbId, p.FbName)),
-                ("gpInfo", Social(p.GpId, p.GpName)), ("available", N(s == null ? 0 : s.Fight != null && !s.Fight.Over ? 1 : 2)),
+                ("gpInfo", Social(p.GpId, p.GpName)), ("available", N(s == null ? 0 : s.Fight != null && !s.Fight.Over ? 1 : invited ? 3 : 2)),
                 ("friendStatus", N(FriendStatus(viewer, p))));
         }
 
