@@ -313,6 +313,9 @@ namespace GameServer
             _rematchEnd = _srv.In(15000);
             if (Vinci)
                 return;
+            // Alpha counts a win over a player with more cups, Regicide one over a player of the top list, as the fight found them.
+            var loser = Other(winner).P;
+            bool stronger = loser.Cups > winner.P.Cups, fromTop = _srv.MonthTop().Contains(loser);
             foreach (var me in Sides)
             {
                 var p = me.P;
@@ -340,9 +343,9 @@ namespace GameServer
                     _srv.AddExp(p, exp);
                     if (won)
                     {
-                        _srv.Achieve(p, 11, 1);
+                        _srv.Achieve(p, 11, stronger ? 1 : 0);
                         _srv.Achieve(p, 10, p.CurrentStreak, true);
-                        _srv.Achieve(p, 12, other.P.Cups > p.Cups ? 1 : 0);
+                        _srv.Achieve(p, 12, fromTop ? 1 : 0);
                         _srv.Achieve(p, 14, me.Health == _srv.MaxHealth(p) ? 1 : 0);
                         if (p.Wins == 5)
                             p.ShowReview = 1;

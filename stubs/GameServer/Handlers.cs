@@ -83,7 +83,7 @@ namespace GameServer
                 ["getCountryTop"] = (s, a) => Ok(Top(s.P, Players.Values.Where(p => p.CountryCode == s.P.CountryCode))),
                 ["getFriendsTop"] = (s, a) => Ok(Top(s.P, Players.Values.Where(p => p == s.P || FriendStatus(s.P, p) >= 3))),
                 ["getSubscribers"] = (s, a) => Ok(new JSArray(s.P.Requests.Where(Players.ContainsKey).Select((id, i) => (JSValue)ForTop(s.P, Players[id], i + 1)).ToArray())),
-                ["getChampionshipInfo"] = (s, a) => Ok(O(("previousTop", Strs(Players.Values.OrderByDescending(p => p.Cups).Take(3).Select(p => p.Name))),
+                ["getChampionshipInfo"] = (s, a) => Ok(O(("previousTop", Strs(MonthTop().Select(p => p.Name))),
                     ("endsUpTime", N(new DateTimeOffset(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1, 0, 0, 0, TimeSpan.Zero).AddMonths(1).ToUnixTimeMilliseconds())))),
                 ["postMessage"] = PostMessage,
                 ["mutePlayer"] = (s, a) => { s.P.Muted.Add(Find(Str(a, 0)).Id); return Ok(); },
@@ -196,6 +196,7 @@ namespace GameServer
             {
                 host.Invited.Add(p.Name);
                 host.Rewards["invites"] = Data.Number("InviteFriend") * host.Invited.Count;
+                Achieve(host, 5, host.Invited.Count, true);
                 PushContext(host);
             }
             Enter(s, p);

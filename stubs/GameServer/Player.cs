@@ -81,7 +81,6 @@ namespace GameServer
                     p.EnergyTimer = 0;
                 }
             }
-            Achieve(p, 5, p.Level, true);
         }
 
         /// <summary>Moves an achievement's progress on (or sets it) and gives the stars whose milestones are reached.</summary>
@@ -93,6 +92,12 @@ namespace GameServer
                 p.Stars[index]++;
                 p.Fresh[index]++;
             }
+        }
+
+        /// <summary>The top list of the championship banner (and of its month-top rewards).</summary>
+        public IEnumerable<Player> MonthTop()
+        {
+            return Players.Values.OrderByDescending(p => p.Cups).Take(3);
         }
 
         public JSObject Achievements(Player p)
