@@ -52,7 +52,7 @@ namespace GameServer
                 ["restoreWithDevice"] = (s, a) => Restore(p => p.Devices.Contains(Str(a, 0))),
                 ["restoreWithFacebook"] = (s, a) => Restore(p => p.FbId != null && p.FbId == Str(a, 0)),
                 ["restoreWithGooglePlay"] = (s, a) => Restore(p => p.GpId != null && p.GpId == Str(a, 0)),
-                ["getContext"] = (s, a) => Ok(O(("userContext", UserContext(s.P)), ("itemExp", From(Data.Setting("itemExp"))),
+                ["getContext"] = (s, a) => Ok(O(("userContext", WithMessage(s.P, UserContext(s.P))), ("itemExp", From(Data.Setting("itemExp"))),
                     ("studyRewardsInfo", From(Data.Setting("studyRewards"))), ("studyInfo", StudyInfo(s.P)), ("energyInfo", EnergyInfo(s.P)))),
                 ["getUserContext"] = (s, a) => Ok(Profile(s.P, Find(Str(a, 0)))),
                 ["reviewShowed"] = (s, a) => { s.P.ShowReview = 0; return Ok(); },
@@ -167,6 +167,7 @@ namespace GameServer
         void Enter(Session s, Player p)
         {
             Refresh(p, null);
+            MonthTopReward(p);
             s.P = p;
             Then(() =>
             {

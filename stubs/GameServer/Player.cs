@@ -21,8 +21,8 @@ namespace GameServer
 
     public class Player
     {
-        public string Id, ObjectId, Name, Language = "en", CountryCode = "GB", FbId, FbName, GpId, GpName, Token, AppVersion;
-        public int Character, Gems = 100, Cups, Level = 1, Exp, Wins, Losses, WinStreak, CurrentStreak, AcademyLevel, ShowReview, Reports;
+        public string Id, ObjectId, Name, Language = "en", CountryCode = "GB", FbId, FbName, GpId, GpName, Token, AppVersion, Message, TopMonth;
+        public int Character, Gems = 100, Cups, Level = 1, Exp, Wins, Losses, WinStreak, CurrentStreak, AcademyLevel, ShowReview, Reports, TopPosition;
         public string[] Categories = { "history", "geography", "art" };
         public int[] Skills = new int[8], Explored = { 1, 1, 1, 1, 0, 0, 0, 0 };
         public int[] StrongChars = new int[15], WeakChars = new int[15], StrongCats = new int[5], WeakCats = new int[5];
@@ -169,8 +169,33 @@ namespace GameServer
         {
             var o = new JSObject();
             foreach (var r in p.Rewards)
-                o[r.Key] = r.Key == "invites" ? O(("gems", N(r.Value)), ("users", Strs(p.Invited))) : r.Key == "monthTop" ? O(("gems", N(r.Value)), ("position", N(1))) : O(("gems", N(r.Value)));
+                o[r.Key] = r.Key == "invites" ? O(("gems", N(r.Value)), ("users", Strs(p.Invited))) : r.Key == "monthTop" ? O(("gems", N(r.Value)), ("position", N(p.TopPosition))) : O(("gems", N(r.Value)));
             return o;
+        }
+
+        /// <summary>A player of the championship's top list gets its reward for their place, once a month.</summary>
+        public void MonthTopReward(Player p)
+        {
+            int place = MonthTop().ToList().IndexOf(p) + 1;
+            var month = DateTime.UtcNow.ToString("yyyy-MM");
+            if (place > 0 && p.TopMonth != month)
+            {
+                p.TopMonth = month;
+                p.TopPosition = place;
+                p.Rewards["monthTop"] = Data.Setting("monthTopGems")[place - 1].GetInt32();
+            }
+        }
+
+        /// <summary>The message setting of server.json goes to each player once, in the context the game asks for.</summary>
+        public JSObject WithMessage(Player p, JSObject userContext)
+        {
+            var message = Data.Setting("message").GetString();
+            if (message != "" && p.Message != message)
+            {
+                userContext["serverMessage"] = S(message);
+                p.Message = message;
+            }
+            return userContext;
         }
 
         static readonly string[] BonusTypes = { "gems", "exp", "skillUp" };
