@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using JSTP.Types;
 using static GameServer.Js;
 
@@ -95,7 +96,7 @@ namespace GameServer
                 ["linkGooglePlayAccount"] = (s, a) => Link(s.P, Str(a, 0), Str(a, 1), a.Length > 2 && a[2] is JSBool f && f, false),
                 ["unlinkGooglePlayAccount"] = (s, a) => { s.P.GpId = s.P.GpName = null; return Ok(); },
 
-                ["buyGems"] = (s, a) => Ok(O(("code", N(1)))),
+                ["buyGems"] = BuyGems,
                 ["buyEnergy"] = BuyEnergy,
                 ["buyItem"] = BuyItem,
                 ["equipItem"] = (s, a) => Equip(s.P, Str(a, 0)),
@@ -316,6 +317,26 @@ namespace GameServer
                 throw new Refusal(3, "challengeCanceled");
             Then(() => StartFight(other, s, null));
             return Ok();
+        }
+
+        static readonly string[] GemPacks = { "PileOfGems", "BagOfGems", "SackOfGems", "BoxOfGems", "ChestOfGems" };
+
+        /// <summary>A store receipt {Store, TransactionID, Payload} whose Payload names the product and its purchaseState (0 paid)
+        /// credits that pack's gems (the reply is [null, gems]); any other receipt gets code 1 and nothing.</summary>
+        JSArray BuyGems(Session s, JSArray a)
+        {
+            string pack = null;
+            try
+            {
+                var payload = JsonDocument.Parse(JsonDocument.Parse(Str(a, 0) ?? "").RootElement.GetProperty("Payload").GetString()).RootElement;
+                if (payload.GetProperty("purchaseState").GetInt32() == 0)
+                    pack = GemPacks.FirstOrDefault(g => payload.GetProperty("productId").GetString() == "com.peldaria.begenius." + g.ToLowerInvariant());
+            }
+            catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException || e is ArgumentNullException) { }
+            if (pack == null)
+                return Ok(O(("code", N(1))));
+            s.P.Gems += Data.Number(pack);
+            return Ok(null, N(s.P.Gems));
         }
 
         JSArray BuyEnergy(Session s, JSArray a)

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using JSTP;
 using JSTP.Types;
+using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
@@ -98,6 +102,40 @@ public class GameServerTests : IDisposable
         var refused = Call(cb => Controller.BuyItem(new JSString(dear.Name), cb));
         Assert.Equal(1, refused.Error.Code);
         Assert.Equal(gems - cheap.Price, (int) (JSNumber) UserContext()["gems"]);
+    }
+
+    [Fact]
+    public void BuyingGemsCreditsThePackOfAPaidReceiptAndRefusesAnUnpaidOne()
+    {
+        new GameObject("GameController").AddComponent<GameController>();
+        SignUp();
+        PlayerPrefs.SetString("objectId", _server.Online.Single().P.ObjectId);
+        var loggedIn = false;
+        Controller.HandleIncomeEvents = false; // the Main Scene that runMain loads is not this job's
+        GameController.Instance.LoginComponent.LogIn(result => loggedIn = true);
+        Game.Pump(() => loggedIn);
+        var purchaser = GameController.Instance.PurchaseComponent;
+        purchaser.Initialize();
+        PurchaseResult? bought = null;
+        Func<int, string> receipt = state => JsonSerializer.Serialize(new
+        {
+            Store = "GooglePlay", TransactionID = "GPA.1",
+            Payload = JsonSerializer.Serialize(new {productId = "com.peldaria.begenius.bagofgems", purchaseState = state})
+        });
+
+        UnityPurchasing.PaidReceipt = receipt(0);
+        purchaser.BuyItem(GemPack.BagOfGems, result => bought = result);
+        Game.Pump(() => bought != null);
+        Assert.Equal(PurchaseResult.Success, bought);
+        Assert.Equal(350, GameController.Instance.MyPlayerContext.Gems);
+
+        bought = null;
+        UnityPurchasing.PaidReceipt = receipt(1);
+        purchaser.BuyItem(GemPack.BagOfGems, result => bought = result);
+        Game.Pump(() => bought != null);
+        Assert.Equal(PurchaseResult.Failed, bought);
+        Assert.Equal(350, (int) (JSNumber) UserContext()["gems"]);
+        PlayerPrefs.DeleteKey("objectId");
     }
 
     [Fact]
