@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using JSTP.Types;
 using static GameServer.Js;
 
@@ -52,7 +53,7 @@ namespace GameServer
                 ["restoreWithDevice"] = (s, a) => Restore(p => p.Devices.Contains(Str(a, 0))),
                 ["restoreWithFacebook"] = (s, a) => Restore(p => p.FbId != null && p.FbId == Str(a, 0)),
                 ["restoreWithGooglePlay"] = (s, a) => Restore(p => p.GpId != null && p.GpId == Str(a, 0)),
-                ["getContext"] = (s, a) => Ok(O(("userContext", UserContext(s.P)), ("itemExp", From(Data.Setting("itemExp"))),
+                ["getContext"] = (s, a) => Ok(O(("userContext", WithMessage(s.P, UserContext(s.P))), ("itemExp", From(Data.Setting("itemExp"))),
                     ("studyRewardsInfo", From(Data.Setting("studyRewards"))), ("studyInfo", StudyInfo(s.P)), ("energyInfo", EnergyInfo(s.P)))),
                 ["getUserContext"] = (s, a) => Ok(Profile(s.P, Find(Str(a, 0)))),
                 ["reviewShowed"] = (s, a) => { s.P.ShowReview = 0; return Ok(); },
@@ -83,7 +84,7 @@ namespace GameServer
                 ["getCountryTop"] = (s, a) => Ok(Top(s.P, Players.Values.Where(p => p.CountryCode == s.P.CountryCode))),
                 ["getFriendsTop"] = (s, a) => Ok(Top(s.P, Players.Values.Where(p => p == s.P || FriendStatus(s.P, p) >= 3))),
                 ["getSubscribers"] = (s, a) => Ok(new JSArray(s.P.Requests.Where(Players.ContainsKey).Select((id, i) => (JSValue)ForTop(s.P, Players[id], i + 1)).ToArray())),
-                ["getChampionshipInfo"] = (s, a) => Ok(O(("previousTop", Strs(Players.Values.OrderByDescending(p => p.Cups).Take(3).Select(p => p.Name))),
+                ["getChampionshipInfo"] = (s, a) => Ok(O(("previousTop", Strs(MonthTop().Select(p => p.Name))),
                     ("endsUpTime", N(new DateTimeOffset(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1, 0, 0, 0, TimeSpan.Zero).AddMonths(1).ToUnixTimeMilliseconds())))),
                 ["postMessage"] = PostMessage,
                 ["mutePlayer"] = (s, a) => { s.P.Muted.Add(Find(Str(a, 0)).Id); return Ok(); },
@@ -95,7 +96,7 @@ namespace GameServer
                 ["linkGooglePlayAccount"] = (s, a) => Link(s.P, Str(a, 0), Str(a, 1), a.Length > 2 && a[2] is JSBool f && f, false),
                 ["unlinkGooglePlayAccount"] = (s, a) => { s.P.GpId = s.P.GpName = null; return Ok(); },
 
-                ["buyGems"] = (s, a) => Ok(O(("code", N(1)))),
+                ["buyGems"] = BuyGems,
                 ["buyEnergy"] = BuyEnergy,
                 ["buyItem"] = BuyItem,
                 ["equipItem"] = (s, a) => Equip(s.P, Str(a, 0)),
@@ -167,6 +168,7 @@ namespace GameServer
         void Enter(Session s, Player p)
         {
             Refresh(p, null);
+            MonthTopReward(p);
             s.P = p;
             Then(() =>
             {
@@ -196,6 +198,7 @@ namespace GameServer
             {
                 host.Invited.Add(p.Name);
                 host.Rewards["invites"] = Data.Number("InviteFriend") * host.Invited.Count;
+                Achieve(host, 5, host.Invited.Count, true);
                 PushContext(host);
             }
             Enter(s, p);
@@ -314,6 +317,26 @@ namespace GameServer
                 throw new Refusal(3, "challengeCanceled");
             Then(() => StartFight(other, s, null));
             return Ok();
+        }
+
+        static readonly string[] GemPacks = { "PileOfGems", "BagOfGems", "SackOfGems", "BoxOfGems", "ChestOfGems" };
+
+        /// <summary>A store receipt {Store, TransactionID, Payload} whose Payload names the product and its purchaseState (0 paid)
+        /// credits that pack's gems (the reply is [null, gems]); any other receipt gets code 1 and nothing.</summary>
+        JSArray BuyGems(Session s, JSArray a)
+        {
+            string pack = null;
+            try
+            {
+                var payload = JsonDocument.Parse(JsonDocument.Parse(Str(a, 0) ?? "").RootElement.GetProperty("Payload").GetString()).RootElement;
+                if (payload.GetProperty("purchaseState").GetInt32() == 0)
+                    pack = GemPacks.FirstOrDefault(g => payload.GetProperty("productId").GetString().EndsWith("." + g.ToLowerInvariant()));
+            }
+            catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException || e is ArgumentNullException) { }
+            if (pack == null)
+                return Ok(O(("code", N(1))));
+            s.P.Gems += Data.Number(pack);
+            return Ok(null, N(s.P.Gems));
         }
 
         JSArray BuyEnergy(Session s, JSArray a)

@@ -21,8 +21,8 @@ namespace GameServer
 
     public class Player
     {
-        public string Id, ObjectId, Name, Language = "en", CountryCode = "GB", FbId, FbName, GpId, GpName, Token, AppVersion;
-        public int Character, Gems = 100, Cups, Level = 1, Exp, Wins, Losses, WinStreak, CurrentStreak, AcademyLevel, ShowReview, Reports;
+        public string Id, ObjectId, Name, Language = "en", CountryCode = "GB", FbId, FbName, GpId, GpName, Token, AppVersion, Message, TopMonth;
+        public int Character, Gems = 100, Cups, Level = 1, Exp, Wins, Losses, WinStreak, CurrentStreak, AcademyLevel, ShowReview, Reports, TopPosition;
         public string[] Categories = { "history", "geography", "art" };
         public int[] Skills = new int[8], Explored = { 1, 1, 1, 1, 0, 0, 0, 0 };
         public int[] StrongChars = new int[15], WeakChars = new int[15], StrongCats = new int[5], WeakCats = new int[5];
@@ -74,8 +74,13 @@ namespace GameServer
             {
                 p.Exp -= MaxExp(p.Level);
                 p.Level++;
+                // A level-up refills energy, as the client's level-up does (EnergyComponent.Refill).
+                if (p.Games < MaxGames(p))
+                {
+                    p.Games = MaxGames(p);
+                    p.EnergyTimer = 0;
+                }
             }
-            Achieve(p, 5, p.Level, true);
         }
 
         /// <summary>Moves an achievement's progress on (or sets it) and gives the stars whose milestones are reached.</summary>
@@ -87,6 +92,12 @@ namespace GameServer
                 p.Stars[index]++;
                 p.Fresh[index]++;
             }
+        }
+
+        /// <summary>The top list of the championship banner (and of its month-top rewards).</summary>
+        public IEnumerable<Player> MonthTop()
+        {
+            return Players.Values.OrderByDescending(p => p.Cups).Take(3);
         }
 
         public JSObject Achievements(Player p)
@@ -158,8 +169,33 @@ namespace GameServer
         {
             var o = new JSObject();
             foreach (var r in p.Rewards)
-                o[r.Key] = r.Key == "invites" ? O(("gems", N(r.Value)), ("users", Strs(p.Invited))) : r.Key == "monthTop" ? O(("gems", N(r.Value)), ("position", N(1))) : O(("gems", N(r.Value)));
+                o[r.Key] = r.Key == "invites" ? O(("gems", N(r.Value)), ("users", Strs(p.Invited))) : r.Key == "monthTop" ? O(("gems", N(r.Value)), ("position", N(p.TopPosition))) : O(("gems", N(r.Value)));
             return o;
+        }
+
+        /// <summary>A player of the championship's top list gets its reward for their place, once a month.</summary>
+        public void MonthTopReward(Player p)
+        {
+            int place = MonthTop().ToList().IndexOf(p) + 1;
+            var month = DateTime.UtcNow.ToString("yyyy-MM");
+            if (place > 0 && p.TopMonth != month)
+            {
+                p.TopMonth = month;
+                p.TopPosition = place;
+                p.Rewards["monthTop"] = Data.Setting("monthTopGems")[place - 1].GetInt32();
+            }
+        }
+
+        /// <summary>The message setting of server.json goes to each player once, in the context the game asks for.</summary>
+        public JSObject WithMessage(Player p, JSObject userContext)
+        {
+            var message = Data.Setting("message").GetString();
+            if (message != "" && p.Message != message)
+            {
+                userContext["serverMessage"] = S(message);
+                p.Message = message;
+            }
+            return userContext;
         }
 
         static readonly string[] BonusTypes = { "gems", "exp", "skillUp" };
@@ -207,13 +243,14 @@ namespace GameServer
             return o;
         }
 
-        /// <summary>A row of a top list (PlayerForTop); available: 0 offline, 1 fighting, 2 ready.</summary>
+        /// <summary>A row of a top list (PlayerForTop); available: 0 offline, 1 fighting, 2 ready, 3 challenged by the viewer and not answered yet.</summary>
         public JSObject ForTop(Player viewer, Player p, int position)
         {
             var s = SessionOf(p);
+            bool invited = _invites.TryGetValue((viewer.Id, p.Id), out var end) && end > Now;
             return O(("position", N(position)), ("playerId", S(p.Id)), ("name", S(p.Name)), ("character", N(p.Character)),
                 ("countryCode", S(p.CountryCode)), ("cups", N(p.Cups)), ("levelInfo", LevelInfo(p)), ("fbInfo", Social(p.FbId, p.FbName)),
-                ("gpInfo", Social(p.GpId, p.GpName)), ("available", N(s == null ? 0 : s.Fight != null && !s.Fight.Over ? 1 : 2)),
+                ("gpInfo", Social(p.GpId, p.GpName)), ("available", N(s == null ? 0 : s.Fight != null && !s.Fight.Over ? 1 : invited ? 3 : 2)),
                 ("friendStatus", N(FriendStatus(viewer, p))));
         }
 

@@ -65,8 +65,8 @@ public class Game : ICollectionFixture<Game>, IDisposable
         Assert.True(done());
     }
 
-    /// <summary>The ConnectionController's handlers and queued replies go, it handles events again, and every object but
-    /// its pump is destroyed.</summary>
+    /// <summary>The ConnectionController's handlers and queued replies go, it handles events again, every object but
+    /// its pump is destroyed, and the store connection that all Purchasers share goes with its listener.</summary>
     public static void Stop()
     {
         var controller = ConnectionController.Instance;
@@ -75,6 +75,7 @@ public class Game : ICollectionFixture<Game>, IDisposable
             if (typeof(Delegate).IsAssignableFrom(field.FieldType))
                 field.SetValue(controller, null);
         controller.DispatchPending();
+        typeof(Purchaser).GetField("_storeController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         foreach (var game in all.ToArray())
             if (game.name != "ConnectionController")

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using JSTP;
 using JSTP.Types;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
@@ -138,6 +141,41 @@ public class GameServerTests : IDisposable
         for (var i = 0; i < 120; i++) Player.Frame();
         Assert.Equal(new[] {"healthHead-1", "healthLeftHand-1"}, GameController.Instance.MyPlayerContext.Inventory.Where(i => i != "").ToArray());
         Assert.Equal("70", Array.Find(shop.gameObject.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.name == "gemsNumber").text);
+    }
+
+    [Fact]
+    public void BuyingGemsCreditsThePackOfAPaidReceiptAndRefusesAnUnpaidOne()
+    {
+        new GameObject("GameController").AddComponent<GameController>();
+        SignUp();
+        PlayerPrefs.SetString("objectId", _server.Online.Single().P.ObjectId);
+        var loggedIn = false;
+        Controller.HandleIncomeEvents = false; // the Main Scene that runMain loads is not this job's
+        GameController.Instance.LoginComponent.LogIn(result => loggedIn = true);
+        Game.Pump(() => loggedIn);
+        var purchaser = GameController.Instance.PurchaseComponent;
+        purchaser.Initialize();
+        var product = ((Dictionary<GemPack, string>) typeof(Purchaser).GetField("_productIDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[GemPack.BagOfGems];
+        PurchaseResult? bought = null;
+        Func<int, string> receipt = state => JsonSerializer.Serialize(new
+        {
+            Store = "GooglePlay", TransactionID = "GPA.1",
+            Payload = JsonSerializer.Serialize(new {productId = product, purchaseState = state})
+        });
+
+        UnityPurchasing.PaidReceipt = receipt(0);
+        purchaser.BuyItem(GemPack.BagOfGems, result => bought = result);
+        Game.Pump(() => bought != null);
+        Assert.Equal(PurchaseResult.Success, bought);
+        Assert.Equal(350, GameController.Instance.MyPlayerContext.Gems);
+
+        bought = null;
+        UnityPurchasing.PaidReceipt = receipt(1);
+        purchaser.BuyItem(GemPack.BagOfGems, result => bought = result);
+        Game.Pump(() => bought != null);
+        Assert.Equal(PurchaseResult.Failed, bought);
+        Assert.Equal(350, (int) (JSNumber) UserContext()["gems"]);
+        PlayerPrefs.DeleteKey("objectId");
     }
 
     [Fact]
