@@ -85,3 +85,89 @@ public class Game : ICollectionFixture<Game>, IDisposable
         Player.Frame();
     }
 }
+
+/// <summary>
+/// The start as example/ plays it: the stand-in server in-process with the players a test gives it, a new data folder, the
+/// scene table and the Start scene. Frames run while a test waits in Until; Dispose stops the game and the server.
+/// </summary>
+public sealed class Play : IDisposable
+{
+    public readonly GameServer.Server Server;
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-play-" + Guid.NewGuid().ToString("N"));
+    private readonly string _data = Application.persistentDataPath;
+
+    /// <summary>Starts the game; with a player, as that returning player (its objectId kept from an earlier run).</summary>
+    public Play(GameServer.Player player = null, params GameServer.Player[] others)
+    {
+        Server = new GameServer.Server(Path.Combine(_dir, "server")) {Pace = 0.05};
+        foreach (var p in others)
+            Server.Players[p.Id] = p;
+        if (player != null) Server.Players[player.Id] = player;
+        Server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + Server.Port);
+        Environment.SetEnvironmentVariable("GAME_ASSETS", Server.AssetsUrl);
+        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
+        Data(Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName);
+        if (player != null) PlayerPrefs.SetString("objectId", player.ObjectId);
+        Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
+        UnityEngine.Player.Frame();
+    }
+
+    /// <summary>A player the server keeps, as a test sets it up.</summary>
+    public static GameServer.Player Player(string name)
+    {
+        return new GameServer.Player {Id = name.ToUpperInvariant().PadRight(8, 'X'), ObjectId = Guid.NewGuid().ToString("N"), Name = name};
+    }
+
+    public static string Scene
+    {
+        get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+    }
+
+    /// <summary>Runs frames (a millisecond apart, so the network keeps up) until done, 20 s at most.</summary>
+    public static void Until(Func<bool> done, int seconds = 20)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            UnityEngine.Player.Frame();
+            Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>The live component of that type that was made last, or null.</summary>
+    public static T Find<T>() where T : Component
+    {
+        T found = null;
+        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        foreach (var game in all.ToArray())
+            found = Array.Find(game.GetComponentsInChildren<T>(true), c => c.gameObject == game) ?? found;
+        return found;
+    }
+
+    /// <summary>The text that the newest T shows in its field of that name (a Text or TMP text), or null.</summary>
+    public static string Text<T>(string field) where T : Component
+    {
+        var owner = Find<T>();
+        var value = owner == null ? null : typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        return value is TMPro.TMP_Text tmp ? tmp.text : (value as UnityEngine.UI.Text)?.text;
+    }
+
+    public void Dispose()
+    {
+        Game.Stop();
+        Server.Stop();
+        Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+        Data(_data);
+        Directory.Delete(_dir, true);
+    }
+
+    /// <summary>The data folder, with the PlayerPrefs kept there.</summary>
+    private static void Data(string folder)
+    {
+        Application.persistentDataPath = folder;
+        typeof(PlayerPrefs).GetField("values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+}
