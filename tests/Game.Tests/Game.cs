@@ -92,7 +92,7 @@ public class Game : ICollectionFixture<Game>, IDisposable
 /// </summary>
 public sealed class Play : IDisposable
 {
-    public readonly GameServer.Server Server;
+    public GameServer.Server Server { get; private set; }
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-play-" + Guid.NewGuid().ToString("N"));
     private readonly string _data = Application.persistentDataPath;
 
@@ -112,6 +112,30 @@ public sealed class Play : IDisposable
         Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
         UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
         UnityEngine.Player.Frame();
+    }
+
+    /// <summary>The game at the Main Scene as that returning player.</summary>
+    public static Play Main(GameServer.Player player, params GameServer.Player[] others)
+    {
+        var play = new Play(player, others);
+        try
+        {
+            Until(() => Text<MainSceneController>("playerGems") == player.Gems.ToString());
+        }
+        catch
+        {
+            play.Dispose();
+            throw;
+        }
+        return play;
+    }
+
+    /// <summary>The server goes away and comes back on the same port with the players it saved.</summary>
+    public void Restart()
+    {
+        Server.Stop();
+        Server = new GameServer.Server(Path.Combine(_dir, "server"), Server.Port) {Pace = Server.Pace};
+        Server.Start();
     }
 
     /// <summary>A player the server keeps, as a test sets it up.</summary>
@@ -137,21 +161,42 @@ public sealed class Play : IDisposable
         Assert.True(done());
     }
 
+    /// <summary>The live components of that type, oldest first.</summary>
+    public static List<T> All<T>() where T : Component
+    {
+        var found = new List<T>();
+        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        foreach (var game in all.ToArray())
+            found.AddRange(Array.FindAll(game.GetComponentsInChildren<T>(true), c => c.gameObject == game));
+        return found;
+    }
+
     /// <summary>The live component of that type that was made last, or null.</summary>
     public static T Find<T>() where T : Component
     {
-        T found = null;
-        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        foreach (var game in all.ToArray())
-            found = Array.Find(game.GetComponentsInChildren<T>(true), c => c.gameObject == game) ?? found;
-        return found;
+        var all = All<T>();
+        return all.Count == 0 ? null : all[all.Count - 1];
+    }
+
+    /// <summary>The dialog once it has popped in (a press during its animation is lost in it).</summary>
+    public static DialogBox Dialog()
+    {
+        DialogBox box = null;
+        Until(() => (box = Find<DialogBox>()) != null && Field<object>(box, "_objectScaler") != null && box.transform.localScale.x == 1f);
+        return box;
+    }
+
+    /// <summary>A field of the game's object, as the scene file sets it.</summary>
+    public static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
     }
 
     /// <summary>The text that the newest T shows in its field of that name (a Text or TMP text), or null.</summary>
     public static string Text<T>(string field) where T : Component
     {
         var owner = Find<T>();
-        var value = owner == null ? null : typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        var value = owner == null ? null : Field<object>(owner, field);
         return value is TMPro.TMP_Text tmp ? tmp.text : (value as UnityEngine.UI.Text)?.text;
     }
 
@@ -170,4 +215,42 @@ public sealed class Play : IDisposable
         Application.persistentDataPath = folder;
         typeof(PlayerPrefs).GetField("values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
+}
+
+/// <summary>Another player's device: signed in over the game's own JSTP connection, it keeps the names of the events it gets.</summary>
+public sealed class Device : JSTP.IConnectionDelegate, IDisposable
+{
+    private readonly JSTP.Connection _connection;
+    public readonly System.Collections.Concurrent.ConcurrentQueue<string> Events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+    public Device(GameServer.Server server, GameServer.Player player)
+    {
+        _connection = new JSTP.Connection(new JSTP.Configuration {Hosts = new[] {"127.0.0.1"}, Port = server.Port}, this)
+        {
+            EventReceived = (name, args) => Events.Enqueue(name)
+        };
+        _connection.Connect();
+        Call("signIn", new JSTP.Types.JSString(player.ObjectId), new JSTP.Types.JSString("other device"), new JSTP.Types.JSString("PC"), null);
+    }
+
+    /// <summary>A call and its reply, which must be no error.</summary>
+    public JSTP.Types.JSArray Call(string method, params JSTP.Types.JSValue[] args)
+    {
+        var replied = new ManualResetEventSlim();
+        JSTP.Types.JSArray reply = null;
+        JSTP.JSTPError error = null;
+        _connection.Call(method, new JSTP.Types.JSArray(args), (a, e) => { reply = a; error = e; replied.Set(); });
+        Assert.True(replied.Wait(5000));
+        Assert.Null(error);
+        return reply;
+    }
+
+    public void Dispose()
+    {
+        _connection.Disconnect();
+    }
+
+    public void ConnectionDidConnect(JSTP.Connection connection) { }
+    public void ConnectionDidFailWithError(JSTP.Connection connection, SocketError error) { }
+    public void ConnectionDidDisconnect(JSTP.Connection connection) { }
 }

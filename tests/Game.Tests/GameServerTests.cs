@@ -1,177 +1,188 @@
 using System;
-using System.IO;
-using JSTP;
+using System.Linq;
 using JSTP.Types;
+using Localization;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Sign-up and sign-in, buying and a fight through the game's own ConnectionController, against the stand-in server the start runs.</summary>
+/// <summary>The jobs of the Main Scene, the shop and fights, played from the start against the stand-in server.</summary>
 [Collection("Game")]
-public class GameServerTests : IDisposable
+public class GameServerTests
 {
-    private static readonly ConnectionController Controller = ConnectionController.Instance;
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-server-" + Guid.NewGuid().ToString("N"));
-    private readonly GameServer.Server _server;
-
-    public GameServerTests()
+    private static MyPlayerContext Me
     {
-        _server = new GameServer.Server(_dir) {Pace = 0.02};
-        _server.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
-        Controller.Init(new[] {"unused.example"}, 1);
-        var connected = false;
-        Controller.Connect(() => connected = true, error => { });
-        Game.Pump(() => connected);
-    }
-
-    public void Dispose()
-    {
-        Game.Stop();
-        _server.Stop();
-        Directory.Delete(_dir, true);
-    }
-
-    private static (JSArray Args, JSTPError Error) Call(Action<Callback> call)
-    {
-        (JSArray, JSTPError)? reply = null;
-        call((args, error) => reply = (args, error));
-        Game.Pump(() => reply != null);
-        return reply.Value;
-    }
-
-    private static JSObject UserContext()
-    {
-        var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];
-        return (JSObject) context["userContext"];
-    }
-
-    private static void SignUp()
-    {
-        var registration = new JSObject
-        {
-            ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
-            ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
-        };
-        Assert.Null(Call(cb => Controller.SignUp(registration, cb)).Error);
+        get { return GameController.Instance.MyPlayerContext; }
     }
 
     [Fact]
-    public void SignUpThenSignInRunsMainWithAContextTheGameParses()
+    public void AReturningPlayerIsSignedInAndSeesTheMainScene()
     {
-        var runMain = 0;
-        Controller.OnRunMainEvent += () => runMain++;
-        var registration = new JSObject
-        {
-            ["name"] = new JSString("Ada"), ["character"] = new JSNumber(3), ["language"] = new JSString("en"), ["inviterId"] = new JSString(""),
-            ["categories"] = new JSArray(new JSString("history"), new JSString("art"), new JSString("sport"))
-        };
-        var objectId = (JSString) Call(cb => Controller.SignUp(registration, cb)).Args[0];
-        Game.Pump(() => runMain == 1);
-        var signIn = Call(cb => Controller.SignIn(objectId, new JSString("device"), new JSString("model"), null, cb));
-        Game.Pump(() => runMain == 2);
-        Assert.Null(signIn.Error);
-
-        var context = (JSObject) Call(cb => Controller.GetContext(new JSArray(new JSString("userContext")), cb)).Args[0];
-        var player = new CommonPlayerContext();
-        player.ParseCommonContext((JSObject) context["userContext"]);
-        Assert.Equal("Ada", player.PlayerName);
-        Assert.Equal(3, player.GeniusIndex);
-        Assert.Equal(new[] {"history", "art", "sport"}, player.Categories);
-        Assert.Equal(1, player.Level);
-        Assert.Equal(3, player.Attacks.Length);
+        var ada = Play.Player("Ada");
+        ada.Level = 4;
+        ada.Cups = 35;
+        using var play = Play.Main(ada);
+        Assert.Equal("Main Scene", Play.Scene);
+        Assert.Equal("4", Play.Text<MainSceneController>("playerLevel"));
+        Assert.Equal("35", Play.Text<MainSceneController>("playerCups"));
+        Assert.Equal("Ada", Me.PlayerName);
+        Assert.Equal(LoginStatus.LoggedIn, GameController.Instance.LoginComponent.Status);
     }
 
     [Fact]
-    public void BuyingAnItemTakesItsPriceAndWithoutEnoughGemsIsRefused()
+    public void AnItemBoughtInTheShopTakesItsPriceAndTheShopOffersTheNextOne()
     {
-        SignUp();
-        var gems = (int) (JSNumber) UserContext()["gems"];
-        var cheap = _server.Data.Items["strengthHead-1"];
-        var dear = _server.Data.Items["narcissismLegs-2"];
-        Assert.True(cheap.Price <= gems && dear.Price > gems - cheap.Price);
+        using var play = Play.Main(Play.Player("Ada"));
+        Play.Find<InputHandler>().GoShopping();
+        Play.Until(() => Play.Find<ShopInputHandler>() != null);
+        Play.Find<ShopInputHandler>().InventoryMenu();
+        Play.Until(() => Play.Find<ShopInventoryBox>() != null);
+        var box = Play.Find<ShopInventoryBox>();
+        Func<string> price = () => Play.Field<GameObject>(Play.Find<ShopInventoryBox>(), "buyItemButton").transform.GetChild(0).GetComponent<Text>().text;
+        var paid = int.Parse(price());
+        var gems = Me.Gems;
 
-        var bought = Call(cb => Controller.BuyItem(new JSString(cheap.Name), cb));
-        Assert.Null(bought.Error);
-        var reply = (JSObject) bought.Args[0];
-        Assert.Equal(gems - cheap.Price, (int) (JSNumber) reply["gems"]);
-        Assert.Contains(cheap.Name, ((JSArray) ((JSObject) reply["equipment"])["inventory"]).ToStringArray());
-
-        var refused = Call(cb => Controller.BuyItem(new JSString(dear.Name), cb));
-        Assert.Equal(1, refused.Error.Code);
-        Assert.Equal(gems - cheap.Price, (int) (JSNumber) UserContext()["gems"]);
+        box.BuyItem();
+        box.ConfirmPurchase();
+        Play.Until(() => Play.Text<ShopSceneController>("gemsNumber") == (gems - paid).ToString());
+        Assert.Equal(gems - paid, Me.Gems);
+        Assert.Single(Me.Inventory, item => item != "");
+        Assert.True(int.Parse(price()) > paid);
     }
 
     [Fact]
-    public void AFightAgainstTheBotIsPlayedToItsEnd()
+    public void AFightAgainstTheBotIsPlayedToItsWinner()
     {
-        SignUp();
-        int turn = -1, myHealth = -1, enemyHealth = -1, gems = 0;
-        JSObject result = null;
-        Action<JSArray, bool> context = (args, watching) => turn = (JSNumber) ((JSObject) args[0])["turn"];
-        Action<JSArray> category = args =>
+        using var play = Play.Main(Play.Player("Ada"));
+        play.Server.Pace = 0.02;
+        var fight = GameController.Instance.FightComponent;
+        Play.Find<InputHandler>().GoFight();
+        var answered = -1;
+        Play.Until(() =>
         {
-            if ((int) (JSNumber) args[0] % 2 == turn)
-                Controller.CategorySelect(new JSNumber(0), (JSNumber) args[1], null);
-        };
-        Action<JSArray> question = args =>
-        {
-            var type = (int) (JSNumber) ((JSObject) args[0])["type"];
-            if (type == 2)
-                Controller.AnswerSelect(new JSArray(new JSNumber(0), new JSNumber(0)), (JSNumber) args[1], null);
-            else
-                Controller.AnswerSelect(new JSNumber(type == 0 ? 0 : 1000), (JSNumber) args[1], null);
-        };
-        Action<JSArray> mine = args => myHealth = (JSNumber) args[0];
-        Action<JSArray> enemy = args => enemyHealth = (JSNumber) args[0];
-        Action<JSArray> reward = args => gems = (JSNumber) args[0];
-        Action<JSArray> rematch = args => result = (JSObject) args[0];
-        Controller.OnFightContextEvent += context;
-        Controller.OnCategoryEvent += category;
-        Controller.OnQuestionEvent += question;
-        Controller.OnUpdatePlayerHealthEvent += mine;
-        Controller.OnUpdateEnemyHealthEvent += enemy;
-        Controller.OnGemsRewardEvent += reward;
-        Controller.OnRematchSceneEvent += rematch;
-        Assert.Null(Call(cb => Controller.StartOpponentSearching(cb)).Error);
-        Game.Pump(() => result != null, 30);
+            var scene = Play.Find<FightSceneController>();
+            if (scene != null && fight.Step != answered && Play.Text<FightSceneController>("questionText") == fight.Question)
+            {
+                answered = fight.Step;
+                scene.SelectAnswer(0);
+            }
+            return Play.Text<FightSceneController>("scoreText") is string score && score != "";
+        }, 60);
+        var won = Play.Text<FightSceneController>("winnerText") == "Ada";
+        Assert.Equal(won ? "Ada" : fight.RightPlayer.PlayerName, Play.Text<FightSceneController>("winnerText"));
 
-        var won = (bool) (JSBool) result["playerIsWinner"];
-        Assert.True(won ? myHealth >= enemyHealth : myHealth <= enemyHealth);
-        Assert.Equal(won ? 10 : 0, (int) (JSNumber) result["playerCups"]);
-        Assert.True(gems > 0);
-        var statistics = (JSObject) UserContext()["statistics"];
-        Assert.Equal(won ? 1 : 0, (int) (JSNumber) statistics["wins"]);
-        Assert.Equal(won ? 0 : 1, (int) (JSNumber) statistics["losses"]);
+        Play.Find<FightSceneController>().BackToMainScene();
+        Play.Until(() => Play.Text<MainSceneController>("playerCups") == Me.CupsNumber.ToString() && Me.Wins + Me.Losses == 1);
+        Assert.Equal(won ? 1 : 0, Me.Wins);
+        Assert.Equal(Math.Max(0, fight.PlayerPlusMinusCups), Me.CupsNumber);
     }
+
     [Fact]
-    public void AStudyRoundSendsHealthBeforeItsFirstQuestionAndRefusesAnAnswerTheRoundRemoved()
+    public void ASearchForAnOpponentIsShownAndCanBeCancelled()
     {
-        SignUp();
-        int health = -1, healthAtQuestion = -1;
-        JSArray question = null, goesOn = null;
-        Action<JSArray> mine = args => health = (JSNumber) args[0];
-        Action<JSArray> asked = args => { question = question ?? args; healthAtQuestion = health; };
-        Action<JSArray> continued = args => goesOn = args;
-        Controller.OnUpdatePlayerHealthEvent += mine;
-        Controller.OnQuestionEvent += asked;
-        Controller.OnContinueFirstRoundEvent += continued;
-        try
+        using var play = Play.Main(Play.Player("Ada"));
+        play.Server.Pace = 0.5;
+        var main = Play.Find<MainSceneController>();
+        Play.Find<InputHandler>().GoFight();
+        Play.Until(() => Play.Field<GameObject>(main, "searchingCloudButton").activeSelf && GameController.Instance.IsSearching);
+        Assert.False(Play.Field<GameObject>(main, "goFightButton").activeSelf);
+
+        Play.Find<InputHandler>().CancelSearching();
+        Play.Until(() => Play.Field<GameObject>(main, "goFightButton").activeSelf && !GameController.Instance.IsSearching);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Play.Until(() => clock.ElapsedMilliseconds > 2000);
+        Assert.Equal("Main Scene", Play.Scene);
+        Assert.False(Play.Field<GameObject>(main, "searchingCloudButton").activeSelf);
+    }
+
+    [Fact]
+    public void AFightOfAPlayerInTheTopIsWatched()
+    {
+        var cid = Play.Player("Cid");
+        cid.Cups = 9000;
+        using var play = Play.Main(Play.Player("Ada"), cid);
+        play.Server.Pace = 0.2;
+        using var device = new Device(play.Server, cid);
+        device.Call("startOpponentSearching");
+        Play.Find<InputHandler>().ShowCups();
+        DefaultTopListItem row = null;
+        Play.Until(() => (row = Play.All<DefaultTopListItem>().FirstOrDefault(r => r.CharName.text == "Cid" && Play.Field<GameObject>(r, "_button").activeSelf)) != null);
+        Play.Field<GameObject>(row, "_button").GetComponent<Button>().onClick.Invoke();
+
+        var fight = GameController.Instance.FightComponent;
+        Play.Until(() => Play.Scene == "Fight" && Play.Text<FightSceneController>("leftLevelText") == "1");
+        Assert.True(fight.IsWatching);
+        Assert.Equal("Cid", fight.LeftPlayer.PlayerName);
+    }
+
+    [Fact]
+    public void AFriendIsChallengedAndTheFriendsChallengeIsAccepted()
+    {
+        var ada = Play.Player("Ada");
+        var cid = Play.Player("Cid");
+        ada.Friends.Add(cid.Id);
+        cid.Friends.Add(ada.Id);
+        using var play = Play.Main(ada, cid);
+        using var device = new Device(play.Server, cid);
+        Play.Find<InputHandler>().ShowCups();
+        Play.Until(() => Play.All<DefaultTopListItem>().Any());
+        Play.Find<CupsInputHandler>().FriendsButton();
+        SocialListItem row = null;
+        Play.Until(() => (row = Play.All<SocialListItem>().FirstOrDefault(r => r.CharName.text == "Cid")) != null);
+        var challenge = Play.Field<GameObject>(row, "_secondButton").GetComponent<Button>();
+        challenge.onClick.Invoke();
+        var cancel = LocalizationManager.Instance.GetLocalizedValue("cancel");
+        Play.Until(() => challenge.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == cancel && device.Events.Contains("challengeFromFriendReceived"));
+
+        device.Call("challengePlayer", new JSString(ada.Id));
+        var invitation = Play.Dialog();
+        Assert.Contains("Cid", Play.Text<DialogBox>("_text"));
+        invitation.FirstButtonClickHandler();
+        Play.Until(() => Play.Scene == "Fight" && GameController.Instance.FightComponent.RightPlayer?.PlayerName == "Cid");
+    }
+
+    [Fact]
+    public void AStudyRoundAnsweredRightEndsWithItsReward()
+    {
+        using var play = Play.Main(Play.Player("Ada"));
+        var fight = GameController.Instance.FightComponent;
+        var gems = Me.Gems;
+        Play.Find<InputHandler>().ShowStudies();
+        Play.Until(() => Play.All<StudyScroll>().Any(s => s.IsScrollActive()));
+        Play.All<StudyScroll>().First(s => s.IsScrollActive()).Study();
+        var answered = -1;
+        Play.Until(() =>
         {
-            Assert.Null(Call(cb => Controller.StartVinciRound(new JSNumber(0), cb)).Error);
-            Game.Pump(() => question != null, 10);
-            Assert.Equal(100, healthAtQuestion);
-            var shown = (JSObject) question[0];
-            var id = (string) (JSString) shown["id"];
-            var right = Array.Find(_server.Data.Questions["simple"], q => q.id == id).answers[0];
-            var wrong = Array.FindIndex(((JSArray) shown["answers"]).ToStringArray(), a => a != right);
-            Assert.Null(Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) question[1], cb)).Error);
-            Game.Pump(() => goesOn != null, 10);
-            Assert.Equal(7, Call(cb => Controller.AnswerSelect(new JSNumber(wrong), (JSNumber) goesOn[1], cb)).Error.Code);
-        }
-        finally
-        {
-            Controller.OnUpdatePlayerHealthEvent -= mine;
-            Controller.OnQuestionEvent -= asked;
-            Controller.OnContinueFirstRoundEvent -= continued;
-        }
+            var scene = Play.Find<FightSceneController>();
+            if (scene != null && fight.Step != answered && fight.QuestionType == 0 && Play.Text<FightSceneController>("questionText") == fight.Question)
+            {
+                answered = fight.Step;
+                var right = play.Server.Data.Questions.Values.SelectMany(q => q).First(q => q.id == fight.QuestionId).answers[0];
+                scene.SelectAnswer(Array.IndexOf(fight.Answers, right));
+            }
+            return Play.Text<FightSceneController>("scoreText") is string score && score != "";
+        }, 30);
+        Assert.Equal("2 : 3", Play.Text<FightSceneController>("scoreText"));
+
+        Play.Find<FightSceneController>().BackToMainScene();
+        Play.Until(() => Play.Scene == "Main Scene" && Me.Gems > gems && Play.Text<RewardsCloud>("totalGems") == Me.Gems.ToString());
+    }
+
+    [Fact]
+    public void APauseSignsOutAndAResumeOrALostConnectionSignsInAgain()
+    {
+        using var play = Play.Main(Play.Player("Ada"));
+        var login = GameController.Instance.LoginComponent;
+        var main = Play.Find<MainSceneController>();
+        Player.Pause(true);
+        Assert.NotEqual(LoginStatus.LoggedIn, login.Status);
+
+        Player.Pause(false);
+        Play.Until(() => Play.Find<MainSceneController>() != main && Play.Find<MainSceneController>() != null && login.Status == LoginStatus.LoggedIn);
+        main = Play.Find<MainSceneController>();
+
+        play.Restart();
+        Play.Until(() => Play.Find<MainSceneController>() != main && Play.Find<MainSceneController>() != null && login.Status == LoginStatus.LoggedIn);
+        Assert.Equal("Ada", Me.PlayerName);
     }
 }
