@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -26,5 +27,69 @@ public class BookTests : IDisposable
         var putOff = Array.Find(book.GetComponentsInChildren<Transform>(true), t => t.name == "putOffButton").gameObject;
         Assert.True(putOff.activeSelf);
         Assert.Equal("+2", putOff.transform.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
+    }
+
+    [Fact]
+    public void SkillsAreRaisedExploredAndReset()
+    {
+        var ada = Play.Player("Ada");
+        ada.Level = 5;
+        using var play = Play.Main(ada);
+        var me = GameController.Instance.MyPlayerContext;
+        Play.Find<InputHandler>().ShowBook();
+        Play.Find<BookInputHandler>().SkillsTab();
+        Play.Until(() => Play.All<SkillPanel>().Count == 8);
+        var panels = Play.All<SkillPanel>().OrderBy(p => p.GetIndex()).ToArray();
+        panels[1].Plus();
+        panels[1].Confirm();
+        Play.Until(() => me.PlayerSkills[1] == 1 && me.AvailableSkills == 4);
+        Assert.Equal(0.1f, Play.Field<GameObject>(panels[1], "progressBar").transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().fillAmount, 3);
+
+        Assert.True(Play.Field<GameObject>(panels[4], "exploreButton").activeSelf);
+        panels[4].Explore();
+        Play.Until(() => me.PlayerSkillsExplored[4] == 1 && Play.Text<MainSceneController>("playerGems") == me.Gems.ToString());
+        Assert.Equal(100 - AdditionalNumbersInfo.AdditionalPrices.ExploreFury, me.Gems);
+
+        Play.Find<SkillsInputHandler>().ResetSkills();
+        Play.Dialog().FirstButtonClickHandler();
+        Play.Until(() => me.PlayerSkills.Sum() == 0 && me.AvailableSkills == 5);
+        Assert.True(me.ResetSkillsUsed);
+    }
+
+    [Fact]
+    public void StatisticsShowTheWinsAndLosses()
+    {
+        var ada = Play.Player("Ada");
+        ada.Wins = 7;
+        ada.Losses = 3;
+        ada.WinStreak = 4;
+        using var play = Play.Main(ada);
+        Play.Find<InputHandler>().ShowBook();
+        Play.Find<BookInputHandler>().StatisticsTab();
+        Play.Until(() => Play.Text<StatisticsLogicHandler>("wins") == "7");
+        Assert.Equal("4", Play.Text<StatisticsLogicHandler>("bestSeries"));
+        Play.Find<StaticticsInputHandler>().StatisticsLosses();
+        Play.Until(() => Play.Text<StatisticsLogicHandler>("losses") == "3");
+    }
+
+    [Fact]
+    public void TheCharacterIsChangedThroughCategoriesAndSelection()
+    {
+        var ada = Play.Player("Ada");
+        ada.Level = 3;
+        using var play = Play.Main(ada);
+        var me = GameController.Instance.MyPlayerContext;
+        Play.Find<InputHandler>().ShowBook();
+        Play.Find<InventoryInputHandler>().ChangeGenius();
+        Play.Dialog().FirstButtonClickHandler();
+        Play.Until(() => Play.Scene == "Category Menu" && Play.Find<CategoryMenuController>() != null);
+        foreach (var category in new[] {Category.Science, Category.Sport, Category.Art})
+            Play.Find<CategoryMenuController>().OnCategoryClicked(category);
+        Play.Find<CategoryMenuController>().OnConfirmButtonClicked();
+        Play.Until(() => Play.Scene == "Character Selection" && Play.Find<CharacterSelectionSceneController>() != null);
+        Play.Find<CharacterSelectionSceneController>().OnFemaleGeniusSelected();
+        Play.Until(() => Play.Scene == "Main Scene" && me.GeniusIndex == (int)GeniusesInfo.GetFemaleByCategory(Category.Science));
+        Assert.Equal(new[] {"science", "sport", "art"}, me.Categories);
+        Assert.True(me.ResetCharUsed);
     }
 }

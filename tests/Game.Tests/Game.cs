@@ -99,6 +99,7 @@ public sealed class Play : IDisposable
     /// <summary>Starts the game; with a player, as that returning player (its objectId kept from an earlier run).</summary>
     public Play(GameServer.Player player = null, params GameServer.Player[] others)
     {
+        Disconnect();
         Server = new GameServer.Server(Path.Combine(_dir, "server")) {Pace = 0.05};
         foreach (var p in others)
             Server.Players[p.Id] = p;
@@ -200,9 +201,17 @@ public sealed class Play : IDisposable
         return value is TMPro.TMP_Text tmp ? tmp.text : (value as UnityEngine.UI.Text)?.text;
     }
 
+    /// <summary>The game's connection closes and what that queues runs now, so that it reaches no later start.</summary>
+    private static void Disconnect()
+    {
+        Field<JSTP.Connection>(ConnectionController.Instance, "_connection")?.Disconnect();
+        ConnectionController.Instance.DispatchPending();
+    }
+
     public void Dispose()
     {
         Game.Stop();
+        Disconnect();
         Server.Stop();
         Environment.SetEnvironmentVariable("GAME_ASSETS", null);
         Data(_data);

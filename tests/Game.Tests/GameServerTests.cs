@@ -51,6 +51,23 @@ public class GameServerTests
     }
 
     [Fact]
+    public void AnEnergyUpgradeBoughtInTheShopTakesItsPrice()
+    {
+        using var play = Play.Main(Play.Player("Ada"));
+        var energy = GameController.Instance.EnergyComponent;
+        var next = energy.Type.Next();
+        var price = AdditionalNumbersInfo.EnergyPrices[next];
+        Play.Find<InputHandler>().GoShopping();
+        Play.Until(() => Play.Find<ShopInputHandler>() != null);
+        Play.Find<ShopInputHandler>().EnergyMenu();
+        Play.Find<ShopEnergyController>().BuyEnergy();
+        Play.Dialog().FirstButtonClickHandler();
+        Play.Until(() => Play.Text<ShopSceneController>("gemsNumber") == (100 - price).ToString());
+        Assert.Equal(next, energy.Type);
+        Assert.Equal(100 - price, Me.Gems);
+    }
+
+    [Fact]
     public void AFightAgainstTheBotIsPlayedToItsWinner()
     {
         using var play = Play.Main(Play.Player("Ada"));
@@ -166,6 +183,18 @@ public class GameServerTests
 
         Play.Find<FightSceneController>().BackToMainScene();
         Play.Until(() => Play.Scene == "Main Scene" && Me.Gems > gems && Play.Text<RewardsCloud>("totalGems") == Me.Gems.ToString());
+    }
+
+    [Fact]
+    public void AnAcademyUpgradeTakesItsPriceAndOpensAStudySlot()
+    {
+        using var play = Play.Main(Play.Player("Ada"));
+        Play.Find<InputHandler>().ShowStudies();
+        Play.Until(() => Play.All<StudyScroll>().Any(s => s.IsScrollActive()));
+        Play.Find<StudyWindowController>().Explore();
+        Play.Until(() => Me.AcademyLevel == 1 && Play.Text<MainSceneController>("playerGems") == Me.Gems.ToString());
+        Assert.Equal(100 - GameController.Instance.StudyComponent.studyRewards[0].price, Me.Gems);
+        Assert.Equal(2, GameController.Instance.StudyComponent.studyInfo.length);
     }
 
     [Fact]

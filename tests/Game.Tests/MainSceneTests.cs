@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Text;
 using JSTP.Rs;
 using JSTP.Types;
+using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
@@ -64,5 +66,35 @@ public class MainSceneTests : IDisposable
         Assert.Equal(5, post.Character);
         Assert.Equal("hello", post.Message);
         Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(60000).ToLocalTime().ToString("HH:mm"), post.Time);
+    }
+
+    [Fact]
+    public void AnAchievementRewardIsCollectedIntoTheGems()
+    {
+        var ada = Play.Player("Ada");
+        ada.Progress[0] = ada.Stars[0] = ada.Fresh[0] = 1;
+        using var play = Play.Main(ada);
+        Play.Find<InputHandler>().ShowAchievements();
+        AchievementCell cell = null;
+        Play.Until(() => (cell = Play.All<AchievementCell>().FirstOrDefault(c => Play.Field<GameObject>(c, "_getRewardButton").activeSelf)) != null);
+        var reward = Play.Field<GameObject>(cell, "_getRewardButton");
+        reward.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        var me = GameController.Instance.MyPlayerContext;
+        Play.Until(() => me.Gems > 100 && Play.Text<MainSceneController>("playerGems") == me.Gems.ToString());
+        Assert.False(reward.activeSelf);
+    }
+
+    [Fact]
+    public void AGratitudeRewardIsShownAndCollected()
+    {
+        var ada = Play.Player("Ada");
+        ada.Rewards["update"] = 10;
+        using var play = Play.Main(ada);
+        var rewards = Play.Find<RewardsController>();
+        Play.Until(() => Play.Text<RewardsController>("rewardGems") == "10");
+        rewards.GetReward();
+        Play.Until(() => Play.Text<RewardsCloud>("totalGems") == "110");
+        Assert.Equal(110, GameController.Instance.MyPlayerContext.Gems);
+        Assert.False(Play.Field<GameObject>(rewards, "rewardButton").activeSelf);
     }
 }
