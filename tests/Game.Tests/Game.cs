@@ -109,6 +109,8 @@ public sealed class Play : IDisposable
         Environment.SetEnvironmentVariable("GAME_ASSETS", Server.AssetsUrl);
         ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
         Data(Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName);
+        // As in a new process, no scene was loaded before (a stopped game may have left its last one).
+        typeof(SceneLoader).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, default(QZScene));
         if (player != null) PlayerPrefs.SetString("objectId", player.ObjectId);
         Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
         UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
@@ -201,11 +203,16 @@ public sealed class Play : IDisposable
         return value is TMPro.TMP_Text tmp ? tmp.text : (value as UnityEngine.UI.Text)?.text;
     }
 
-    /// <summary>The game's connection closes and what that queues runs now, so that it reaches no later start.</summary>
+    /// <summary>The game's connection closes, and what a stopped game still has queued (its closing, a connect under way) is
+    /// dropped, so that it reaches no later start.</summary>
     private static void Disconnect()
     {
         Field<JSTP.Connection>(ConnectionController.Instance, "_connection")?.Disconnect();
-        ConnectionController.Instance.DispatchPending();
+        Thread.Sleep(100);
+        var pending = Field<System.Collections.Concurrent.ConcurrentQueue<Action>>(ConnectionController.Instance, "_pending");
+        while (pending.TryDequeue(out _))
+        {
+        }
     }
 
     public void Dispose()

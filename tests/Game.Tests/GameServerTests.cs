@@ -85,7 +85,7 @@ public class GameServerTests
             }
             return Play.Text<FightSceneController>("scoreText") is string score && score != "";
         }, 60);
-        var won = Play.Text<FightSceneController>("winnerText") == "Ada";
+        var won = fight.PlayerIsWinner;
         Assert.Equal(won ? "Ada" : fight.RightPlayer.PlayerName, Play.Text<FightSceneController>("winnerText"));
 
         Play.Find<FightSceneController>().BackToMainScene();
