@@ -255,7 +255,12 @@ public sealed class Device : JSTP.IConnectionDelegate, IDisposable
         var replied = new ManualResetEventSlim();
         JSTP.Types.JSArray reply = null;
         JSTP.JSTPError error = null;
-        _connection.Call(method, new JSTP.Types.JSArray(args), (a, e) => { reply = a; error = e; replied.Set(); });
+        _connection.Call(method, new JSTP.Types.JSArray(args), (a, e) =>
+        {
+            reply = a;
+            error = e;
+            replied.Set();
+        });
         Assert.True(replied.Wait(5000));
         Assert.Null(error);
         return reply;
@@ -266,7 +271,15 @@ public sealed class Device : JSTP.IConnectionDelegate, IDisposable
         _connection.Disconnect();
     }
 
-    public void ConnectionDidConnect(JSTP.Connection connection) { }
-    public void ConnectionDidFailWithError(JSTP.Connection connection, SocketError error) { }
-    public void ConnectionDidDisconnect(JSTP.Connection connection) { }
+    public void ConnectionDidConnect(JSTP.Connection connection)
+    {
+    }
+
+    public void ConnectionDidFailWithError(JSTP.Connection connection, SocketError error)
+    {
+    }
+
+    public void ConnectionDidDisconnect(JSTP.Connection connection)
+    {
+    }
 }
