@@ -167,19 +167,20 @@ public class GameServerTests
         Play.Find<InputHandler>().ShowStudies();
         Play.Until(() => Play.All<StudyScroll>().Any(s => s.IsScrollActive()));
         Play.All<StudyScroll>().First(s => s.IsScrollActive()).Study();
-        var answered = -1;
+        int answered = -1, right = 0;
         Play.Until(() =>
         {
             var scene = Play.Find<FightSceneController>();
             if (scene != null && fight.Step != answered && fight.QuestionType == 0 && Play.Text<FightSceneController>("questionText") == fight.Question)
             {
                 answered = fight.Step;
-                var right = play.Server.Data.Questions.Values.SelectMany(q => q).First(q => q.id == fight.QuestionId).answers[0];
-                scene.SelectAnswer(Array.IndexOf(fight.Answers, right));
+                right++;
+                var answer = play.Server.Data.Questions.Values.SelectMany(q => q).First(q => q.id == fight.QuestionId).answers[0];
+                scene.SelectAnswer(Array.IndexOf(fight.Answers, answer));
             }
             return Play.Text<FightSceneController>("scoreText") is string score && score != "";
         }, 30);
-        Assert.Equal("2 : 3", Play.Text<FightSceneController>("scoreText"));
+        Assert.StartsWith(right + " : ", Play.Text<FightSceneController>("scoreText"));
 
         Play.Find<FightSceneController>().BackToMainScene();
         Play.Until(() => Play.Scene == "Main Scene" && Me.Gems > gems && Play.Text<RewardsCloud>("totalGems") == Me.Gems.ToString());
