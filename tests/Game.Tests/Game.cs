@@ -24,6 +24,9 @@ public class Game : ICollectionFixture<Game>, IDisposable
     public Game()
     {
         Application.persistentDataPath = Directory.CreateDirectory(_data).FullName;
+        // A GameController that a test makes starts loading: until a test names its own server, that dials a closed
+        // loopback port rather than the hosts the code names.
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:1");
     }
 
     public void Dispose()
