@@ -24,6 +24,9 @@ public class Game : ICollectionFixture<Game>, IDisposable
     public Game()
     {
         Application.persistentDataPath = Directory.CreateDirectory(_data).FullName;
+        // A GameController that a test makes starts loading: until a test names its own server, that dials a closed
+        // loopback port rather than the hosts the code names.
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:1");
     }
 
     public void Dispose()
@@ -84,5 +87,203 @@ public class Game : ICollectionFixture<Game>, IDisposable
                 UnityEngine.Object.Destroy(game);
             }
         Player.Frame();
+    }
+}
+
+/// <summary>
+/// The start as example/ plays it: the stand-in server in-process with the players a test gives it, a new data folder, the
+/// scene table and the Start scene. Frames run while a test waits in Until; Dispose stops the game and the server.
+/// </summary>
+public sealed class Play : IDisposable
+{
+    public GameServer.Server Server { get; private set; }
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-play-" + Guid.NewGuid().ToString("N"));
+    private readonly string _data = Application.persistentDataPath;
+
+    /// <summary>Starts the game; with a player, as that returning player (its objectId kept from an earlier run).</summary>
+    public Play(GameServer.Player player = null, params GameServer.Player[] others)
+    {
+        Disconnect();
+        Server = new GameServer.Server(Path.Combine(_dir, "server")) {Pace = 0.05};
+        foreach (var p in others)
+            Server.Players[p.Id] = p;
+        if (player != null) Server.Players[player.Id] = player;
+        Server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + Server.Port);
+        Environment.SetEnvironmentVariable("GAME_ASSETS", Server.AssetsUrl);
+        ConnectionController.Instance.Init(new[] {"unused.example"}, 1);
+        Data(Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName);
+        // As in a new process, no scene was loaded before (a stopped game may have left its last one).
+        typeof(SceneLoader).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, default(QZScene));
+        if (player != null) PlayerPrefs.SetString("objectId", player.ObjectId);
+        Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
+        UnityEngine.Player.Frame();
+    }
+
+    /// <summary>The game at the Main Scene as that returning player.</summary>
+    public static Play Main(GameServer.Player player, params GameServer.Player[] others)
+    {
+        var play = new Play(player, others);
+        try
+        {
+            Until(() => Text<MainSceneController>("playerGems") == player.Gems.ToString());
+        }
+        catch
+        {
+            play.Dispose();
+            throw;
+        }
+        return play;
+    }
+
+    /// <summary>The server goes away and comes back on the same port with the players it saved.</summary>
+    public void Restart()
+    {
+        Server.Stop();
+        Server = new GameServer.Server(Path.Combine(_dir, "server"), Server.Port) {Pace = Server.Pace};
+        Server.Start();
+    }
+
+    /// <summary>A player the server keeps, as a test sets it up.</summary>
+    public static GameServer.Player Player(string name)
+    {
+        return new GameServer.Player {Id = name.ToUpperInvariant().PadRight(8, 'X'), ObjectId = Guid.NewGuid().ToString("N"), Name = name};
+    }
+
+    public static string Scene
+    {
+        get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+    }
+
+    /// <summary>Runs frames (a millisecond apart, so the network keeps up) until done, 20 s at most.</summary>
+    public static void Until(Func<bool> done, int seconds = 20)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            UnityEngine.Player.Frame();
+            Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>The live components of that type, oldest first.</summary>
+    public static List<T> All<T>() where T : Component
+    {
+        var found = new List<T>();
+        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        foreach (var game in all.ToArray())
+            found.AddRange(Array.FindAll(game.GetComponentsInChildren<T>(true), c => c.gameObject == game));
+        return found;
+    }
+
+    /// <summary>The live component of that type that was made last, or null.</summary>
+    public static T Find<T>() where T : Component
+    {
+        var all = All<T>();
+        return all.Count == 0 ? null : all[all.Count - 1];
+    }
+
+    /// <summary>The dialog once it has popped in (a press during its animation is lost in it).</summary>
+    public static DialogBox Dialog()
+    {
+        DialogBox box = null;
+        Until(() => (box = Find<DialogBox>()) != null && Field<object>(box, "_objectScaler") != null && box.transform.localScale.x == 1f);
+        return box;
+    }
+
+    /// <summary>A field of the game's object, as the scene file sets it.</summary>
+    public static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+    }
+
+    /// <summary>The text that the newest T shows in its field of that name (a Text or TMP text), or null.</summary>
+    public static string Text<T>(string field) where T : Component
+    {
+        var owner = Find<T>();
+        var value = owner == null ? null : Field<object>(owner, field);
+        return value is TMPro.TMP_Text tmp ? tmp.text : (value as UnityEngine.UI.Text)?.text;
+    }
+
+    /// <summary>The game's connection closes, and what a stopped game still has queued (its closing, a connect under way) is
+    /// dropped, so that it reaches no later start.</summary>
+    private static void Disconnect()
+    {
+        Field<JSTP.Connection>(ConnectionController.Instance, "_connection")?.Disconnect();
+        Thread.Sleep(100);
+        var pending = Field<System.Collections.Concurrent.ConcurrentQueue<Action>>(ConnectionController.Instance, "_pending");
+        while (pending.TryDequeue(out _))
+        {
+        }
+    }
+
+    public void Dispose()
+    {
+        Game.Stop();
+        Disconnect();
+        Server.Stop();
+        Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+        Data(_data);
+        Directory.Delete(_dir, true);
+    }
+
+    /// <summary>The data folder, with the PlayerPrefs kept there.</summary>
+    private static void Data(string folder)
+    {
+        Application.persistentDataPath = folder;
+        typeof(PlayerPrefs).GetField("values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+}
+
+/// <summary>Another player's device: signed in over the game's own JSTP connection, it keeps the names of the events it gets.</summary>
+public sealed class Device : JSTP.IConnectionDelegate, IDisposable
+{
+    private readonly JSTP.Connection _connection;
+    public readonly System.Collections.Concurrent.ConcurrentQueue<string> Events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+    public Device(GameServer.Server server, GameServer.Player player)
+    {
+        _connection = new JSTP.Connection(new JSTP.Configuration {Hosts = new[] {"127.0.0.1"}, Port = server.Port}, this)
+        {
+            EventReceived = (name, args) => Events.Enqueue(name)
+        };
+        _connection.Connect();
+        Call("signIn", new JSTP.Types.JSString(player.ObjectId), new JSTP.Types.JSString("other device"), new JSTP.Types.JSString("PC"), null);
+    }
+
+    /// <summary>A call and its reply, which must be no error.</summary>
+    public JSTP.Types.JSArray Call(string method, params JSTP.Types.JSValue[] args)
+    {
+        var replied = new ManualResetEventSlim();
+        JSTP.Types.JSArray reply = null;
+        JSTP.JSTPError error = null;
+        _connection.Call(method, new JSTP.Types.JSArray(args), (a, e) =>
+        {
+            reply = a;
+            error = e;
+            replied.Set();
+        });
+        Assert.True(replied.Wait(5000));
+        Assert.Null(error);
+        return reply;
+    }
+
+    public void Dispose()
+    {
+        _connection.Disconnect();
+    }
+
+    public void ConnectionDidConnect(JSTP.Connection connection)
+    {
+    }
+
+    public void ConnectionDidFailWithError(JSTP.Connection connection, SocketError error)
+    {
+    }
+
+    public void ConnectionDidDisconnect(JSTP.Connection connection)
+    {
     }
 }

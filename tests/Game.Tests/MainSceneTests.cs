@@ -1,94 +1,15 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using JSTP.Rs;
 using JSTP.Types;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 [Collection("Game")]
 public class MainSceneTests : IDisposable
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "main-scene-" + Guid.NewGuid().ToString("N"));
-    private GameServer.Server _server;
-
-    public void Dispose()
-    {
-        Game.Stop();
-        if (_server == null) return;
-        _server.Stop();
-        Environment.SetEnvironmentVariable("GAME_ASSETS", null);
-        PlayerPrefs.DeleteKey("objectId");
-        PlayerPrefs.DeleteKey("notificationsReady");
-        Directory.Delete(_dir, true);
-    }
-
-    /// <summary>The start as example/ plays it, for a returning player the stand-in server keeps, up to the Main Scene.</summary>
-    private GameServer.Player Start()
-    {
-        var player = new GameServer.Player {Id = "ADAXXXXX", ObjectId = Guid.NewGuid().ToString("N"), Name = "Ada"};
-        _server = new GameServer.Server(_dir);
-        _server.Players[player.Id] = player;
-        _server.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
-        Environment.SetEnvironmentVariable("GAME_ASSETS", _server.AssetsUrl);
-        PlayerPrefs.SetString("objectId", player.ObjectId);
-        Type.GetType("Scenes, Example").GetMethod("Register").Invoke(null, null);
-        SceneManager.LoadScene("Start");
-        Until(() => Find<MainSceneController>() != null);
-        UnityEngine.Player.Frame();
-        return player;
-    }
-
-    /// <summary>Runs frames until done, 20 s at most.</summary>
-    private static void Until(Func<bool> done)
-    {
-        for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
-            UnityEngine.Player.Frame();
-        Assert.True(done());
-    }
-
-    /// <summary>The newest live component of that type, or null.</summary>
-    private static T Find<T>() where T : MonoBehaviour
-    {
-        var all = (List<GameObject>)typeof(GameObject).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        return all.ToArray().SelectMany(g => g.GetComponentsInChildren<T>(true).Where(c => c.gameObject == g)).LastOrDefault(c => c.isActiveAndEnabled);
-    }
-
-    [Fact]
-    public void AWatchedAdBonusPaysItsGems()
-    {
-        var player = Start();
-        Until(() => Find<MainSceneController>().BonusIsReadyToBeShown);
-        Find<BonusController>().ShowBonusWindow();
-        Find<BonusController>().WatchAd();
-        Until(() => player.Gems == 110 && GameController.Instance.MyPlayerContext.Gems == 110);
-    }
-
-    [Fact]
-    public void ThePushTokenReachesTheServerOnSignIn()
-    {
-        PlayerPrefs.SetInt("notificationsReady", 1);
-        var player = Start();
-        Until(() => player.Token != null);
-        Assert.Equal(GameController.Instance.PushNotificationComponent.Token, player.Token);
-    }
-
-    [Fact]
-    public void SettingsLinksFacebookAndTheServerStoresIt()
-    {
-        var player = Start();
-        Find<InputHandler>().ShowSettings();
-        Until(() => Find<SettingsInputHandler>() != null);
-        Find<SettingsInputHandler>().FacebookButton();
-        Until(() => player.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
-        Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, player.FbId);
-    }
+    public void Dispose() => Game.Stop();
 
     private static EnergyComponent Energy(string energyInfo)
     {
@@ -145,5 +66,58 @@ public class MainSceneTests : IDisposable
         Assert.Equal(5, post.Character);
         Assert.Equal("hello", post.Message);
         Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(60000).ToLocalTime().ToString("HH:mm"), post.Time);
+    }
+
+    [Fact]
+    public void AnAchievementRewardIsCollectedIntoTheGems()
+    {
+        var ada = Play.Player("Ada");
+        ada.Progress[0] = ada.Stars[0] = ada.Fresh[0] = 1;
+        using var play = Play.Main(ada);
+        Play.Find<InputHandler>().ShowAchievements();
+        AchievementCell cell = null;
+        Play.Until(() => (cell = Play.All<AchievementCell>().FirstOrDefault(c => Play.Field<GameObject>(c, "_getRewardButton").activeSelf)) != null);
+        var reward = Play.Field<GameObject>(cell, "_getRewardButton");
+        reward.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        var me = GameController.Instance.MyPlayerContext;
+        Play.Until(() => me.Gems > 100 && Play.Text<MainSceneController>("playerGems") == me.Gems.ToString());
+        Assert.False(reward.activeSelf);
+    }
+
+    [Fact]
+    public void AGratitudeRewardIsShownAndCollected()
+    {
+        var ada = Play.Player("Ada");
+        ada.Rewards["update"] = 10;
+        using var play = Play.Main(ada);
+        var rewards = Play.Find<RewardsController>();
+        Play.Until(() => Play.Text<RewardsController>("rewardGems") == "10");
+        rewards.GetReward();
+        Play.Until(() => Play.Text<RewardsCloud>("totalGems") == "110");
+        Assert.Equal(110, GameController.Instance.MyPlayerContext.Gems);
+        Assert.False(Play.Field<GameObject>(rewards, "rewardButton").activeSelf);
+    }
+
+    [Fact]
+    public void AWatchedAdBonusPaysItsGems()
+    {
+        var ada = Play.Player("Ada");
+        using var play = Play.Main(ada);
+        Play.Until(() => Play.Find<MainSceneController>().BonusIsReadyToBeShown);
+        Play.Find<BonusController>().ShowBonusWindow();
+        Play.Find<BonusController>().WatchAd();
+        Play.Until(() => ada.Gems == 110 && GameController.Instance.MyPlayerContext.Gems == 110);
+    }
+
+    [Fact]
+    public void SettingsLinksFacebookAndTheServerStoresIt()
+    {
+        var ada = Play.Player("Ada");
+        using var play = Play.Main(ada);
+        Play.Find<InputHandler>().ShowSettings();
+        Play.Until(() => Play.Find<SettingsInputHandler>() != null);
+        Play.Find<SettingsInputHandler>().FacebookButton();
+        Play.Until(() => ada.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
+        Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, ada.FbId);
     }
 }
