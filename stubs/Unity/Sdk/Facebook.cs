@@ -1,4 +1,4 @@
-// A plain stand-in for the Facebook SDK (Facebook.Unity) and its samples' GraphUtil: login gives this machine's account (its id made from the device id); the graph answers /me with its name and /me/friends with no friends.
+// A plain stand-in for the Facebook SDK (Facebook.Unity) and its samples' GraphUtil: login gives this machine's account (its id made from the device id), and the session is kept on the device until logout, as the SDK keeps it; the graph answers /me with its name and /me/friends with no friends.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -44,8 +44,12 @@ namespace Facebook.Unity
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
+        /// <summary>Where the device keeps the session between starts.</summary>
+        private const string SessionKey = "facebookSession";
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
+            AccessToken.CurrentAccessToken = PlayerPrefs.HasKey(SessionKey) ? new AccessToken(PlayerPrefs.GetString(SessionKey)) : null;
             IsInitialized = true;
             onInitComplete?.Invoke();
         }
@@ -55,10 +59,15 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             AccessToken.CurrentAccessToken = new AccessToken(AccountId);
+            PlayerPrefs.SetString(SessionKey, AccountId);
             callback?.Invoke(new Result());
         }
 
-        public static void LogOut() => AccessToken.CurrentAccessToken = null;
+        public static void LogOut()
+        {
+            AccessToken.CurrentAccessToken = null;
+            PlayerPrefs.DeleteKey(SessionKey);
+        }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
