@@ -60,7 +60,7 @@ namespace JSTP
 		/// <summary>
 		/// Decodes a buffer of NUL-separated messages. Each NUL becomes a comma and the text is
 		/// wrapped in the chunk prefix and suffix constants, so the whole buffer parses as one
-		/// array. Any parse or cast failure returns null.
+		/// array. A parse or cast failure returns null only while the last message is unfinished.
 		/// </summary>
 		public static Packet [] TryParse(byte [] data)
 		{
@@ -101,7 +101,16 @@ namespace JSTP
 
 				return packets;
 			} catch {
-				return null;
+				// Data that ends in NUL holds whole messages only: each is parsed alone and one that
+				// fails is dropped, so it does not hold back the rest. Otherwise the last is partial.
+				var messages = Encoding.UTF8.GetString (data).Split ('\u0000');
+				if (messages.Length < 2 || messages [messages.Length - 1] != "") {
+					return null;
+				}
+				if (messages.Length == 2) {
+					return new Packet [0];
+				}
+				return messages.Take (messages.Length - 1).SelectMany (m => TryParse (Encoding.UTF8.GetBytes (m + "\0"))).ToArray ();
 			}
 		}
 

@@ -45,6 +45,14 @@ public class ConnectionControllerTests : IDisposable
         Game.Pump(() => reply != null && refused != null);
         Assert.Equal("[{gems:5}] ", reply);
         Assert.Equal(" 1notEnoughGems", refused);
+
+        // A message of a shape that fails the parse is dropped: the one sent with it and a later reply still arrive.
+        Write(stream, "{callback:['x'],ok:[]}\0{ping:[8]}\0");
+        Assert.Equal("{pong:[8]}", Game.Read(stream));
+        Controller.BuyEnergy((args, error) => reply = "later");
+        Game.Read(stream);
+        Write(stream, "{callback:[4],ok:[]}\0");
+        Game.Pump(() => reply == "later");
     }
 
     [Fact]
