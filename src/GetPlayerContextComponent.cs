@@ -3,6 +3,7 @@ using JSTP;
 using UnityEngine;
 using JSTP.Constants;
 using System;
+using Localization;
 
 /// <summary>
 /// Requests the player's context from the server and sends each part to the component that parses
@@ -21,7 +22,7 @@ public class GetPlayerContextComponent
 
     /// <summary>
     /// Only one callback is kept, so a second call before the reply replaces the first one's
-    /// callback. The error argument of the reply is not checked.
+    /// callback. An error reply offers the request again, so the callback waits for a context.
     /// </summary>
     public void GetPlayerContext(GameController gc, Action cb)
     {
@@ -32,6 +33,13 @@ public class GetPlayerContextComponent
         contextList.Push(new JSString("studyRewardsInfo"));
         ConnectionController.Instance.GetContext(contextList, delegate (JSArray context, JSTPError error)
         {
+            if (error != null)
+            {
+                LocalizationManager lm = LocalizationManager.Instance;
+                DialogBox.Create(lm.GetLocalizedValue("connectionError"), lm.GetLocalizedValue("serverIsDown"),
+                                 lm.GetLocalizedValue("tryAgain"), () => GetPlayerContext(gc, cb));
+                return;
+            }
             PickUpContext((JSObject)context[0], gc);
         });
     }

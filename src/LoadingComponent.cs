@@ -219,6 +219,15 @@ public class LoadingComponent
     private void CheckForUpdatesResult(JSArray args, JSTP.JSTPError error)
     {
         Debug.Log("LoadingComponent: CheckForUpdates(" + args + ", " + error + ")");
+        // An error reply carries no result: the check is offered again.
+        if (error != null)
+        {
+            LocalizationManager localization = LocalizationManager.Instance;
+            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
+                localization.GetLocalizedValue("serverIsDown"),
+                localization.GetLocalizedValue("tryAgain"), CheckForUpdates);
+            return;
+        }
         var jsResult = (JSObject) args[0];
         // When a version is returned, the sequence stops here for good: the dialog only opens the
         // store and never calls NextStep.
@@ -247,6 +256,14 @@ public class LoadingComponent
         var currentVersion = new JSString(PlayerPrefs.GetString("AssetBundlesVersion", string.Empty));
         ConnectionController.Instance.CheckUpdatesForAssetBundles(currentVersion, (args, error) =>
         {   
+            if (error != null)
+            {
+                LocalizationManager localization = LocalizationManager.Instance;
+                DialogBox.Create(localization.GetLocalizedValue("connectionError"),
+                    localization.GetLocalizedValue("serverIsDown"),
+                    localization.GetLocalizedValue("tryAgain"), CheckForAssetBundles);
+                return;
+            }
             bool needToUpdate = false;
             // An empty or null version in the reply means the stored asset bundles are current.
             var newVersion = (JSString)args[0];

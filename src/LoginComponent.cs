@@ -80,6 +80,16 @@ public class LoginComponent
 
     private void CheckObjectIdHandler(JSArray args, JSTPError error)
     {
+        // An error reply says nothing of the id: it is kept and the check is offered again.
+        if (error != null)
+        {
+            InteractionBlocker.Instance.UnblockHard();
+            LocalizationManager localization = LocalizationManager.Instance;
+            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
+                localization.GetLocalizedValue("serverIsDown"),
+                localization.GetLocalizedValue("tryAgain"), () => LogIn(_loginCallback));
+            return;
+        }
         var result = (JSObject) args[0];
         var valid = (JSBool) result["valid"];
         if (valid)
@@ -108,7 +118,7 @@ public class LoginComponent
     }
 
     /// <summary>
-    /// When an error comes back, the callback is never invoked and the status stays as it was.
+    /// When an error comes back, the status stays as it was and the sign-in is offered again.
     /// </summary>
     private void SignInCallback(JSArray args, JSTPError error)
     {
@@ -116,6 +126,14 @@ public class LoginComponent
         {
             Status = LoginStatus.LoggedIn;
             _loginCallback(LoginResult.Success);
+        }
+        else
+        {
+            InteractionBlocker.Instance.UnblockHard();
+            LocalizationManager localization = LocalizationManager.Instance;
+            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
+                localization.GetLocalizedValue("serverIsDown"),
+                localization.GetLocalizedValue("tryAgain"), SignIn);
         }
     }
 
