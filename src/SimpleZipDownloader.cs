@@ -100,9 +100,12 @@ public class SimpleZipDownloader : MonoBehaviour
 
 		yield return www;
 
-		if(Application.internetReachability == NetworkReachability.NotReachable)
+		// A failed request (no network, or an error from the server) shows the dialog and is downloaded
+		// again once the network is there.
+		if(Application.internetReachability == NetworkReachability.NotReachable || !string.IsNullOrEmpty(www.error))
 		{
-			Debug.Log("NetworkReachability.NotReachable!");
+			Debug.Log(www.error ?? "NetworkReachability.NotReachable!");
+			www.Dispose();
 			LocalizationManager lm = LocalizationManager.Instance;
 			DialogBox.Create(lm.GetLocalizedValue("downloadingError"), lm.GetLocalizedValue("checkYourConnection"), "Ok", () =>
 			{
@@ -127,6 +130,7 @@ public class SimpleZipDownloader : MonoBehaviour
 		if (www.isDone)
 		{
 			byte[] dataZip = www.bytes;
+			www.Dispose();
 			string filePath = Application.persistentDataPath;
 			Directory.CreateDirectory(filePath);
 			ZipFile.UnZip(filePath, dataZip);

@@ -223,5 +223,6 @@ namespace UnityEngine
         public string error { get; protected set; }
         public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
         public override bool keepWaiting => !isDone;
+        public void Dispose() { }
     }
 }
