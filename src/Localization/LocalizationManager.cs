@@ -77,7 +77,15 @@ namespace Localization
                     WWW reader = new WWW(filePath);
                     yield return reader;
 
+                    // A file that fails to load is skipped and logged, as a missing file is below.
+                    if (!string.IsNullOrEmpty(reader.error))
+                    {
+                        Debug.LogError("Cannot find file!");
+                        reader.Dispose();
+                        continue;
+                    }
                     string dataAsJson = reader.text;
+                    reader.Dispose();
                     LocalizationData loadedData = JsonUtility.FromJson<LocalizationData>(dataAsJson);
                     for (int i = 0; i < loadedData.items.Length; i++)
                     {
@@ -94,7 +102,15 @@ namespace Localization
                     WWW reader = new WWW(filePath);
                     yield return reader;
 
+                    // A file that fails to load is skipped and logged, as a missing file is below.
+                    if (!string.IsNullOrEmpty(reader.error))
+                    {
+                        Debug.LogError("Cannot find file!");
+                        reader.Dispose();
+                        continue;
+                    }
                     string dataAsJson = reader.text;
+                    reader.Dispose();
                     LocalizationData loadedData = JsonUtility.FromJson<LocalizationData>(dataAsJson);
                     for (int i = 0; i < loadedData.items.Length; i++)
                     {
