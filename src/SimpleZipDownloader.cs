@@ -44,7 +44,7 @@ public class SimpleZipDownloader : MonoBehaviour
 
 	private void SetupUrls(string version)
 	{
-		var assets = System.Environment.GetEnvironmentVariable("GAME_ASSETS") ?? "http://assets.example";
+		var assets = System.Environment.GetEnvironmentVariable("GAME_ASSETS") ?? "https://assets.example";
 		_mapUrl = string.Format("{1}/{0}/Android/MapAssetBundle.zip", version, assets);
 		_mapAssetSize = (int)AssetBundlesSizes.Map;
 
