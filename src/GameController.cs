@@ -94,8 +94,8 @@ public class GameController : MonoBehaviour
             Debug.unityLogger.logEnabled = false;
         }
 
-        // The first instance becomes the singleton and later copies destroy themselves, so event
-        // subscriptions below come from one live object only.
+        // The first instance becomes the singleton and later copies destroy themselves before the
+        // rest of Awake, so event subscriptions below come from one live object only.
         if (Instance == null)
         {
             Instance = this;
@@ -103,10 +103,9 @@ public class GameController : MonoBehaviour
         else if (Instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
-        // A destroyed duplicate still reaches this line and the rest of Awake in the same call, so
-        // it also builds components and subscribes handlers before it goes away.
         DontDestroyOnLoad(gameObject);
 
         Application.targetFrameRate = 60;
@@ -149,6 +148,11 @@ public class GameController : MonoBehaviour
 
     private void Start()
     {
+        // A duplicate that destroys itself in Awake is still started before it goes; it starts nothing.
+        if (Instance != this)
+        {
+            return;
+        }
         Debug.Log("GameController: Start");
         CheckPlayerPrefsData();
         StartLoading();

@@ -34,6 +34,24 @@ public class GameServerTests
     }
 
     [Fact]
+    public void TheStartSceneLoadedAgainLeavesOneGameControllerToHandleTheServer()
+    {
+        var ada = Play.Player("Ada");
+        using var play = Play.Main(ada);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
+        Play.Until(() => Play.Scene == "Start");
+        // The server goes and comes back: the game signs in again, and its runMain asks for the context once.
+        play.Restart();
+        var handlers = Play.Field<Dictionary<string, Func<GameServer.Session, JSArray, JSArray>>>(play.Server, "_handlers");
+        var getContext = handlers["getContext"];
+        var contexts = 0;
+        handlers["getContext"] = (s, a) => { contexts++; return getContext(s, a); };
+        Play.Until(() => Play.Text<MainSceneController>("playerGems") == ada.Gems.ToString());
+        Assert.Equal(1, contexts);
+        Assert.Single(Play.All<GameController>());
+    }
+
+    [Fact]
     public void TwoItemsBoughtInOneShopVisitTakeTheirPricesAndTheShopOffersTheNextOne()
     {
         using var play = Play.Main(Play.Player("Ada"));
