@@ -51,7 +51,7 @@ public class SceneLoader
 {
     /// <summary>
     /// Only one pending handler is kept; starting a new load before the previous one finishes
-    /// overwrites it, and the earlier one can no longer unsubscribe itself.
+    /// unsubscribes the earlier handler and replaces it.
     /// </summary>
     private static UnityAction<Scene, LoadSceneMode> _sceneLoadedHandler;
     private static QZScene _lastLoadedScene;
@@ -72,6 +72,7 @@ public class SceneLoader
 
     public static void LoadScene<TController>(QZScene scene, Action<TController> sceneLoaded, bool waitForNewSceneToCompleteFade = false, Action lastBreath = null) where TController : class
     {
+        SceneManager.sceneLoaded -= _sceneLoadedHandler;
         _sceneLoadedHandler = (loadedScene, mode) =>
         {
             InteractionBlocker.Instance.UnblockHard();
@@ -97,6 +98,7 @@ public class SceneLoader
     public static void LoadScene(QZScene scene, Action lastBreath = null)
     {
         Debug.Log("LoadScene: " + scene.Name());
+        SceneManager.sceneLoaded -= _sceneLoadedHandler;
         _sceneLoadedHandler = (loadedScene, mode) =>
         {
             InteractionBlocker.Instance.UnblockHard();
@@ -110,8 +112,8 @@ public class SceneLoader
     private static void LoadProcess(QZScene scene, Action lastBreath)
     {
         // Reloading the same scene is skipped, except MainScene, which may reload only while the
-        // active scene is fully loaded. In the skipped case the sceneLoaded handler stays
-        // subscribed until some later load.
+        // active scene is fully loaded. In the skipped case the sceneLoaded handler waits for a
+        // load under way, or for the next load request, which unsubscribes it.
         if(_lastLoadedScene != scene)
         {
             _lastLoadedScene = scene;
