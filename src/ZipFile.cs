@@ -15,19 +15,19 @@ public class ZipFile
 		{
 			ZipEntry entry;
 			while ((entry = zipStream.GetNextEntry()) != null) {
-				if (!IsInsideBase(basePath, Path.Combine(filePath, entry.Name)))
+				if (!IsInsideBase(basePath, Path.Combine(basePath, entry.Name)))
 					continue;
 
 				string directoryName = Path.GetDirectoryName(entry.Name);
 				string fileName = Path.GetFileName(entry.Name);
 
 				if (directoryName.Length > 0) {
-					string dir = Path.Combine(filePath, directoryName);
+					string dir = Path.Combine(basePath, directoryName);
 					Directory.CreateDirectory(dir);
 				}
 
 				if (fileName != String.Empty) {
-					var p = Path.Combine(filePath, entry.Name);
+					var p = Path.Combine(basePath, entry.Name);
 					using (FileStream unzippedFileStream = File.Create(p)) {
 						int unzippedByteSize = 2048;
 						byte[] unzippedBuffer = new byte[unzippedByteSize];
