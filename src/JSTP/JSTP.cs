@@ -154,6 +154,7 @@ namespace JSTP
 		private readonly Configuration _configuration;
 		private readonly Connection _connection;
 		private Queue _messageQueue; 
+		private readonly object _disconnectLock = new object ();
 
 		private Thread _receivingThread;
 		private Thread _sendingThread;
@@ -221,14 +222,16 @@ namespace JSTP
 		}
         
 		/// <summary>
-		/// Writes straight to the stream, not through the queue. It returns false only when Write
-		/// throws.
+		/// Writes straight to the stream, not through the queue, under the sending thread's lock so
+		/// the two writes do not interleave. It returns false only when Write throws.
 		/// </summary>
 		public bool CheckConnection(){
 			try{
 				string s = "{}\0";
 				byte[] bytes = Encoding.UTF8.GetBytes (s);
-				_stream.Write(bytes, 0, bytes.Length);
+				lock (_messageQueue) {
+					_stream.Write(bytes, 0, bytes.Length);
+				}
 			}catch{
 				return false;
 			}
@@ -300,13 +303,17 @@ namespace JSTP
 		}
         
 		/// <summary>
-		/// Runs once per connection because of the Connected check. Queued messages are dropped,
-		/// and both worker loops end once Connected is false.
+		/// Runs once per connection because of the locked Connected check, also when both worker
+		/// threads call it at once. Queued messages are dropped, and both worker loops end once
+		/// Connected is false.
 		/// </summary>
 		public void Disconnect()
 		{
-			if (!Connected) {
-				return;
+			lock (_disconnectLock) {
+				if (!Connected) {
+					return;
+				}
+				Connected = false;
 			}
 			if (_client != null) {
 				_client.Close ();
@@ -317,7 +324,6 @@ namespace JSTP
 			lock (_messageQueue) {
 				_messageQueue = new Queue ();
 			}
-			Connected = false;
 			_connection.Delegate.ConnectionDidDisconnect (_connection);
 		}
 	}
