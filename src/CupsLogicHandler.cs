@@ -385,6 +385,12 @@ public class CupsLogicHandler : MonoBehaviour
 				if (!_alive || _activeTab != Tab.World || temp != _reqId) {
 					return;
 				}
+				// A refused request leaves the list empty; the poll below asks again.
+				if (error != null) {
+					HideLoadingAnimation ();
+					_updatingListCoroutine = StartCoroutine (UpdateGlobalTopRepeating ());
+					return;
+				}
 				var argsObj = (JSObject)args [0];
 				var top = (JSArray)argsObj ["top"];
 				playersForTop = PlayerForTop.ParseMany (top);
@@ -394,8 +400,8 @@ public class CupsLogicHandler : MonoBehaviour
 				_worldTopScrollController.UpdateList (playersForTop, myRank);
 				HideLoadingAnimation ();
 				Debug.Log ("Global updated");
-				// Polling starts only after the first reply has filled the list. If that reply is
-				// dropped as stale, no polling starts from it.
+				// Polling starts only after the first reply has filled the list (or was refused). If
+				// that reply is dropped as stale, no polling starts from it.
 				_updatingListCoroutine = StartCoroutine (UpdateGlobalTopRepeating ());
 			}
 		);
@@ -426,6 +432,11 @@ public class CupsLogicHandler : MonoBehaviour
 					// or late reply this loop only waits. It ends when the coroutine is stopped on
 					// a tab switch or when OnDisable runs.
 					if (!_alive || _activeTab != Tab.World || temp != _reqId) {
+						return;
+					}
+					// A refused request is asked again on the next pass.
+					if (error != null) {
+						globalTopUpdated = true;
 						return;
 					}
 					var argsObj = (JSObject)args [0];
@@ -474,6 +485,12 @@ public class CupsLogicHandler : MonoBehaviour
 					if (!_alive || _activeTab != Tab.Country || temp != _reqId) {
 						return;
 					}
+					// A refused request leaves the list empty; the poll below asks again.
+					if (error != null) {
+						HideLoadingAnimation ();
+						_updatingListCoroutine = StartCoroutine (UpdateCountryTopRepeating ());
+						return;
+					}
 					var argsObj = (JSObject)args [0];
 					var top = (JSArray)argsObj ["top"];
 					playersForTop = PlayerForTop.ParseMany (top);
@@ -508,6 +525,11 @@ public class CupsLogicHandler : MonoBehaviour
 				(JSArray args, JSTPError error) => {
 					Debug.Log (string.Format ("Country response for ({0}), last ({1})", temp, _reqId));
 					if (!_alive || _activeTab != Tab.Country || temp != _reqId) {
+						return;
+					}
+					// A refused request is asked again on the next pass.
+					if (error != null) {
+						countryTopUpdated = true;
 						return;
 					}
 					var argsObj = (JSObject)args [0];
@@ -584,6 +606,12 @@ public class CupsLogicHandler : MonoBehaviour
 				if (!_alive || _activeTab != Tab.Friends || temp != _reqId) {
 					return;
 				}
+				// A refused request leaves the list empty; the poll below asks again.
+				if (error != null) {
+					HideLoadingAnimation ();
+					_updatingListCoroutine = StartCoroutine (UpdateFriendsTopRepeating ());
+					return;
+				}
 				var argsObj = (JSObject)args [0];
 				var top = (JSArray)argsObj ["top"];
 				playersForTop = PlayerForTop.ParseMany (top);
@@ -613,6 +641,11 @@ public class CupsLogicHandler : MonoBehaviour
 					// This poll does not tag requests with _reqId, so only the window being gone
 					// or a tab change can drop a reply here.
 					if (!_alive || _activeTab != Tab.Friends) {
+						return;
+					}
+					// A refused request is asked again on the next pass.
+					if (error != null) {
+						friendsTopUpdated = true;
 						return;
 					}
 					var argsObj = (JSObject)args [0];
@@ -662,6 +695,11 @@ public class CupsLogicHandler : MonoBehaviour
 			ConnectionController.Instance.GetSubscribers (
 			(JSArray args, JSTP.JSTPError error) => {
 				if (!_alive || _activeTab != Tab.Subscribers) {
+					return;
+				}
+				// A refused request shows no list; the next counter change asks again.
+				if (error != null) {
+					HideLoadingAnimation ();
 					return;
 				}
 				playersForTop = PlayerForTop.ParseMany ((JSArray) args [0]);

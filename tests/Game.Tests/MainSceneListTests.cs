@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using JSTP.Rs;
 using JSTP.Types;
 using UnityEngine;
@@ -34,5 +35,49 @@ public class MainSceneListTests : IDisposable
             "{position:1,playerId:'p4',name:'Dan',character:2,countryCode:'UA',cups:50,levelInfo:{lvl:6}}]")));
         Assert.Equal("Dan", content.GetChild(0).GetComponent<SocialListItem>().CharName.text);
         Assert.Equal(104, content.sizeDelta.y);
+    }
+
+    /// <summary>From now on the server refuses the first call of that method (as on a failure of its own) and answers the
+    /// others: how many came.</summary>
+    private static Func<int> RefuseFirst(Play play, string method)
+    {
+        var handlers = Play.Field<Dictionary<string, Func<GameServer.Session, JSArray, JSArray>>>(play.Server, "_handlers");
+        var calls = 0;
+        lock (play.Server.Gate)
+        {
+            var answer = handlers[method];
+            handlers[method] = (session, args) => ++calls == 1 ? throw new GameServer.Refusal(500, "failed") : answer(session, args);
+        }
+        return () => calls;
+    }
+
+    [Fact]
+    public void EachCupsListFillsAndKeepsPollingAfterARefusedRequest()
+    {
+        var ada = Play.Player("Ada");
+        var cid = Play.Player("Cid");
+        ada.Requests.Add(cid.Id);
+        using var play = Play.Main(ada, cid);
+        // With a friend request waiting, the window opens on the subscribers.
+        var calls = RefuseFirst(play, "getSubscribers");
+        Play.Find<InputHandler>().ShowCups();
+        Play.Until(() => Play.Find<CupsLogicHandler>() != null);
+        var cups = Play.Find<CupsLogicHandler>();
+        var spinner = Play.Field<GameObject>(cups, "_loadingIndicator");
+        Play.Until(() => calls() == 1 && !spinner.activeSelf);
+
+        var input = Play.Find<CupsInputHandler>();
+        foreach (var (method, press, scroll) in new (string, Action, string)[] {
+            ("getFriendsTop", input.FriendsButton, "_friendsScroll"),
+            ("getGlobalTop", input.TopButton, "_worldTopScroll"),
+            ("getCountryTop", input.CountryButton, "_countryTopScroll")})
+        {
+            calls = RefuseFirst(play, method);
+            press();
+            Play.Until(() => calls() > 1 && Play.Field<SmoothScroll>(cups, scroll).Content.childCount > 0 && !spinner.activeSelf);
+            // A refused poll: the poll asks again.
+            calls = RefuseFirst(play, method);
+            Play.Until(() => calls() > 1);
+        }
     }
 }
