@@ -9,7 +9,7 @@ using UnityEngine;
 
 /// <summary>
 /// Friends rows; the second button reflects availability and callbacks mutate the shared
-/// PlayerForTop, then redraw the same cell.
+/// PlayerForTop, then redraw the same cell while it still shows that player.
 /// </summary>
 public class FriendsScrollController : SmoothScrollController {
 	private readonly CupsLogicHandler _cupsLogicHandler;
@@ -55,10 +55,12 @@ public class FriendsScrollController : SmoothScrollController {
 			listItem.DisableFirstButton();
 			if (playerInfo.FriendStatus == FriendStatus.FacebookFriend) {
 				var friendPhoto = GameController.Instance.FacebookComponent.GetFriendPhoto (playerInfo.FacebookInfo.Id);
-				// Without a loaded photo the avatar is left as the cell had it, which after
-				// recycling can be another player's photo.
+				// Without a loaded photo the default avatar is shown, so a recycled cell keeps no
+				// other player's photo.
 				if (friendPhoto != null) {
 					listItem.SetAvatar(friendPhoto);
+				} else {
+					listItem.SetDefaultAvatar();
 				}
 			} else {
 				listItem.SetDefaultAvatar();
@@ -78,12 +80,12 @@ public class FriendsScrollController : SmoothScrollController {
 									// Success switches the row to the cancel state; failure hides
 									// the button via Unknown.
 									playerInfo.Availability = TopPlayerAvailability.AlreadyInvited;
-									// Redraws using the captured cell and index, which may by then
-									// show another player if the cell was recycled.
-									SetItem(cell, index, info);
+									// Redraws the captured cell only while it still shows this
+									// player; a list update may have given it another one.
+									SetItemIfShown(cell, index, info);
 								} else {
 									playerInfo.Availability = TopPlayerAvailability.Unknown;
-									SetItem(cell, index, info);
+									SetItemIfShown(cell, index, info);
 								}
 							}));
 						}, null);
@@ -97,7 +99,7 @@ public class FriendsScrollController : SmoothScrollController {
 								if (error != null) {
 									Debug.Log("StartWatching failed");
 									playerInfo.Availability = TopPlayerAvailability.Unknown;
-									SetItem(cell, index, info);
+									SetItemIfShown(cell, index, info);
 								} else {
 									Debug.Log("args:" + args);
 									MusicManager.Instance.StopBattleMusic();
@@ -105,7 +107,7 @@ public class FriendsScrollController : SmoothScrollController {
 									// Reset to Unknown so the watch button disappears once
 									// watching starts.
 									playerInfo.Availability = TopPlayerAvailability.Unknown;
-									SetItem(cell, index, info);
+									SetItemIfShown(cell, index, info);
 									var fightComponent = GameController.Instance.FightComponent;
 									fightComponent.FightContextHandler(args, true);
 								}
@@ -122,10 +124,10 @@ public class FriendsScrollController : SmoothScrollController {
 								var timePassedFromCancel = (int) (JSNumber) args[0];
 								playerInfo.Availability = TopPlayerAvailability.NotAvailableCauseBan;
 								playerInfo.BanTime = timePassedFromCancel;
-								SetItem(cell, index, info);
+								SetItemIfShown(cell, index, info);
 							} else {
 								playerInfo.Availability = TopPlayerAvailability.Unknown;
-								SetItem(cell, index, info);
+								SetItemIfShown(cell, index, info);
 							}
 						}));
 					}));
@@ -154,5 +156,11 @@ public class FriendsScrollController : SmoothScrollController {
 				}
 			}));
 		});
+	}
+
+	private void SetItemIfShown (GameObject cell, int index, object info) {
+		if (Items != null && index < Items.Count && Items[index] == info) {
+			SetItem(cell, index, info);
+		}
 	}
 }

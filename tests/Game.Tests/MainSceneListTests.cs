@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 using JSTP.Rs;
 using JSTP.Types;
 using UnityEngine;
@@ -20,8 +24,11 @@ public class MainSceneListTests : IDisposable
         cell.AddComponent<UnityEngine.UI.Button>();
         cell.AddComponent<SocialListItem>();
         var friends = new FriendsScrollController(scroll, cell, null);
+        // Ann is a Facebook friend whose photo has loaded.
+        var photos = (Dictionary<string, Sprite>)typeof(SocialsLowLevel.Facebook).GetField("FriendsPhotos", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        photos["fb1"] = Resources.Load<Sprite>("annPhoto");
         friends.UpdateList(PlayerForTop.ParseMany((JSArray)JSRS.Parse("[" +
-            "{position:1,playerId:'p1',name:'Ann',character:2,countryCode:'UA',cups:40,levelInfo:{lvl:5}}," +
+            "{position:1,playerId:'p1',name:'Ann',character:2,countryCode:'UA',cups:40,levelInfo:{lvl:5},fbInfo:{id:'fb1',name:'Ann'},friendStatus:4}," +
             "{position:2,playerId:'p2',name:'Bob',character:3,countryCode:'PL',cups:30,levelInfo:{lvl:4}}," +
             "{position:3,playerId:'p3',name:'Cid',character:4,countryCode:'DE',cups:20,levelInfo:{lvl:3}}]")));
         var content = scroll.Content;
@@ -31,10 +38,55 @@ public class MainSceneListTests : IDisposable
         Assert.Equal(-104, ((RectTransform)second).anchoredPosition.y);
         Assert.Equal(312, content.sizeDelta.y);
 
+        var photo = Play.Field<UnityEngine.UI.Image>(content.GetChild(0).GetComponent<SocialListItem>(), "_photo");
+        Assert.Equal(photos["fb1"], photo.sprite);
+        photos.Remove("fb1");
+
+        // Dan is a Facebook friend whose photo has not loaded: Ann's cell shows him without her photo.
         friends.UpdateList(PlayerForTop.ParseMany((JSArray)JSRS.Parse("[" +
-            "{position:1,playerId:'p4',name:'Dan',character:2,countryCode:'UA',cups:50,levelInfo:{lvl:6}}]")));
+            "{position:1,playerId:'p4',name:'Dan',character:2,countryCode:'UA',cups:50,levelInfo:{lvl:6},fbInfo:{id:'fb4',name:'Dan'},friendStatus:4}]")));
         Assert.Equal("Dan", content.GetChild(0).GetComponent<SocialListItem>().CharName.text);
+        Assert.Equal(Play.Field<Sprite>(content.GetChild(0).GetComponent<SocialListItem>(), "_defaultAvatarSprite"), photo.sprite);
         Assert.Equal(104, content.sizeDelta.y);
+    }
+
+    [Fact]
+    public void AChallengeAnsweredAfterTheListMovedLeavesTheCellToItsNewPlayer()
+    {
+        new GameObject("GameController").AddComponent<GameController>().EnergyComponent.ParseEnergyInfo(
+            (JSObject)JSRS.Parse("{type:4,gamesRemaining:0,maxGames:0,fillOneTime:0,timerEnd:0}"));
+        var localization = new GameObject("LocalizationManager").AddComponent<Localization.LocalizationManager>();
+        var loaded = false;
+        localization.TextLoaded += () => loaded = true;
+        localization.SetLanguage(Localization.Language.English);
+        Play.Until(() => loaded);
+        var scroll = new GameObject("friendsScroll").AddComponent<SmoothScroll>();
+        var cell = new GameObject("socialCellItemPrefab");
+        cell.AddComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
+        cell.AddComponent<UnityEngine.UI.Button>();
+        cell.AddComponent<SocialListItem>();
+        var friends = new FriendsScrollController(scroll, cell, null);
+        Func<string, string, PlayerForTop[]> list = (a, b) => PlayerForTop.ParseMany((JSArray)JSRS.Parse("[" +
+            "{position:1,playerId:'" + a + "',name:'" + a + "',character:2,countryCode:'UA',cups:40,levelInfo:{lvl:5},available:2}," +
+            "{position:2,playerId:'" + b + "',name:'" + b + "',character:3,countryCode:'PL',cups:30,levelInfo:{lvl:4},available:2}]"));
+        using var peer = Game.Connect();
+        var before = list("Ann", "Bob");
+        friends.UpdateList(before);
+        var row = scroll.Content.GetChild(0).GetComponent<SocialListItem>();
+        var button = Play.Field<GameObject>(row, "_secondButton");
+        var fightNow = button.GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        string call;
+        while (!(call = Game.Read(peer)).Contains("challengePlayer:['Ann']"))
+        {
+        }
+
+        // The poll's next list puts Bob first before the challenge is answered.
+        friends.UpdateList(list("Bob", "Ann"));
+        peer.Write(Encoding.UTF8.GetBytes("{callback:[" + Regex.Match(call, @"call:\[(\d+)").Groups[1].Value + "],ok:[]}\0"));
+        Game.Pump(() => before[0].Availability == TopPlayerAvailability.AlreadyInvited);
+        Assert.Equal("Bob", row.CharName.text);
+        Assert.Equal(fightNow, button.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
     }
 
     /// <summary>From now on the server refuses the first call of that method (as on a failure of its own) and answers the
