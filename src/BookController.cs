@@ -119,9 +119,23 @@ public class BookController : MonoBehaviour
         tabs[0].GetComponent<Image>().sprite = tabSprites[0];
         tabs[1].GetComponent<Image>().sprite = tabSprites[1];
         tabs[2].GetComponent<Image>().sprite = tabSprites[0];
-        // The skills tab uses its own header sprite, so it neither flips the header nor detaches
-        // its children.
+        // The skills tab uses its own header sprite, shown the normal way round: the statistics tab
+        // may have left the header mirrored, so it is turned back as the inventory tab does.
+        var first = header.transform.GetChild(0).gameObject;
+        var second = header.transform.GetChild(1).gameObject;
+        var third = header.transform.GetChild(2).gameObject;
+
+        first.transform.SetParent(bookWindow.transform);
+        second.transform.SetParent(bookWindow.transform);
+        third.transform.SetParent(bookWindow.transform);
+
         header.GetComponent<Image>().sprite = headerSprites[1];
+        header.transform.localScale = new Vector3(1, header.transform.localScale.y, header.transform.localScale.z);
+
+        first.transform.SetParent(header.transform);
+        second.transform.SetParent(header.transform);
+        third.transform.SetParent(header.transform);
+
         tabContents[0].SetActive(false);
         tabContents[1].SetActive(true);
         tabContents[2].SetActive(false);

@@ -70,6 +70,11 @@ public class BookTests : IDisposable
         Assert.Equal("4", Play.Text<StatisticsLogicHandler>("bestSeries"));
         Play.Find<StaticticsInputHandler>().StatisticsLosses();
         Play.Until(() => Play.Text<StatisticsLogicHandler>("losses") == "3");
+        // The statistics tab mirrors the header; the skills tab shows its own header the normal way round.
+        var header = Play.Field<GameObject>(Play.Find<BookController>(), "header");
+        Assert.Equal(-1, header.transform.localScale.x);
+        Play.Find<BookInputHandler>().SkillsTab();
+        Assert.Equal(1, header.transform.localScale.x);
     }
 
     [Fact]
