@@ -178,8 +178,8 @@ public class DialogBox : MonoBehaviour
             }
             var gameObject = Instantiate(_dialogBoxPrefab, canvas.transform);
             var dialogBox = gameObject.GetComponentInChildren<DialogBox>();
-            // A single "Ok" button with no handler; only the close callback reports dismissal.
-            dialogBox.SetupWithSingleButton(title, text, "Ok", null, false, closed);
+            // A single "Ok" button, the only way to dismiss it, so it runs the close callback.
+            dialogBox.SetupWithSingleButton(title, text, "Ok", closed, false, closed);
             return gameObject;
         }
         return null;

@@ -120,4 +120,14 @@ public class MainSceneTests : IDisposable
         Play.Until(() => ada.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
         Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, ada.FbId);
     }
+
+    [Fact]
+    public void ANotificationTellsItsCallerWhenOkClosesIt()
+    {
+        using var play = Play.Main(Play.Player("Ada"));
+        var closed = false;
+        DialogBox.Create("Notification", "Hello", () => closed = true);
+        Play.Dialog().FirstButtonClickHandler();
+        Play.Until(() => closed && Play.Find<DialogBox>() == null);
+    }
 }
