@@ -131,6 +131,15 @@ public class Energy : MonoBehaviour {
     }
 
     private void EnergyArrivedHandler(){
+        // Another energy type takes the old particles away with their coroutines, so the spawn
+        // guards below let the new type's particles in.
+        if (type != energyComponent.Type){
+            StopAllCoroutines();
+            foreach (Transform particle in particleParent.transform){
+                Destroy(particle.gameObject);
+            }
+            particleParent.transform.DetachChildren();
+        }
         type = energyComponent.Type;
 
         gamesRemaining = energyComponent.GamesRemaining;

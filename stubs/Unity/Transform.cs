@@ -35,6 +35,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
+        public void DetachChildren() { foreach (var child in children.ToArray()) child.SetParent(null); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {

@@ -45,6 +45,22 @@ public class MainSceneTests : IDisposable
     }
 
     [Fact]
+    public void ANewEnergyTypeReplacesTheParticles()
+    {
+        var ada = Play.Player("Ada");
+        using var play = Play.Main(ada);
+        var particles = Play.Field<GameObject>(Play.Find<Energy>(), "particleParent").transform;
+        Func<string, bool> all = name => particles.childCount == 5 && particles.Cast<Transform>().All(p => p.name == name);
+        Play.Until(() => all("particleSystemEnergyYellow"));
+        lock (play.Server.Gate)
+        {
+            ada.Energy = 1;
+            play.Server.PushContext(ada);
+        }
+        Play.Until(() => all("particleSystemEnergyGreen"));
+    }
+
+    [Fact]
     public void ChatPostsEventReachesPostsAndCounter()
     {
         var chat = new ChatComponent();
