@@ -88,8 +88,8 @@ public class Energy : MonoBehaviour {
         // Cleared first so a later Start does not replay the same refill animation.
         energyComponent.IsEnergyRefill = false;
 
-        // FastFilling and the particle coroutines are not stored, so only the countdown coroutine
-        // is stopped here.
+        // The fast fill is kept in fillRoutine like the countdown, so either one is stopped here;
+        // the particle coroutines are not stored.
         if(fillRoutine != null){
             StopCoroutine(fillRoutine);
         }
@@ -108,19 +108,19 @@ public class Energy : MonoBehaviour {
         {
             case EnergyType.YELLOW:
                 StartCoroutine(SpawnUpParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.GREEN:
                 StartCoroutine(SpawnUpParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.BLUE:
 				StartCoroutine(SpawnCircleParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.PURPLE:
 				StartCoroutine(SpawnCircleParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.INFINITE:
 				// Infinite energy shows no number and no disk, only the infinity particle.
