@@ -211,7 +211,8 @@ public class InventoryLogicHandler : MonoBehaviour {
         _dragingItemFromGenius = null;
 
         _genius.GetComponent<Genius>().SetGenius(_gameController.MyPlayerContext.Equipped, (Character)_gameController.MyPlayerContext.GeniusIndex, false, false);
-        SpawnCellItems(_gameController.MyPlayerContext.Inventory);
+        // The reply may have grown the inventory, so the cells are set again before the items.
+        StartCoroutine(SettingInventoryCells());
     }
     //EVENT HANDLERS END
 
@@ -222,6 +223,13 @@ public class InventoryLogicHandler : MonoBehaviour {
         if (cellCount == num) {
             return false;
         }
+
+        // The old cells go with their items, and the emptied cache makes SpawnCellItems look up
+        // the new ones.
+        foreach (GameObject cell in _inventoryCells) {
+            Destroy(cell);
+        }
+        _inventoryCells = new GameObject[0];
 
         // More than 8 items exceed the visible grid, so the right arrow is shown.
         if(num > 8) {

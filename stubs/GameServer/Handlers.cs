@@ -363,13 +363,14 @@ namespace GameServer
             return Ok(Gear(p));
         }
 
-        /// <summary>Puts an item into an inventory cell (the first free one when cell is -1), adding a cell when none is free.</summary>
+        /// <summary>Puts an item into an inventory cell (the first free one when cell is -1), adding a column of two cells (the client's
+        /// grid, InventoryLogicHandler.SpawnCells) when none is free.</summary>
         static void Put(Player p, string name, int cell)
         {
             if (cell < 0 || cell >= p.Inventory.Count || p.Inventory[cell] != "")
                 cell = p.Inventory.IndexOf("");
             if (cell < 0)
-                p.Inventory.Add(name);
+                p.Inventory.AddRange(new[] { name, "" });
             else
                 p.Inventory[cell] = name;
         }

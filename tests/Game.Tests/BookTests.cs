@@ -30,6 +30,31 @@ public class BookTests : IDisposable
     }
 
     [Fact]
+    public void AFullInventoryGrowsOnPutOffAndAnItemDroppedOnTheGeniusIsWorn()
+    {
+        var ada = Play.Player("Ada");
+        ada.Inventory = new List<string> {"strengthHead-1", "healthRightHand-1", "healthLegs-2", "strengthLegs-1", "charismaHead-1", "furyHead-1", "strengthRightHand-1", "charismaLegs-1"};
+        ada.Equipped.Add("healthHead-1");
+        using var play = Play.Main(ada);
+        var me = GameController.Instance.MyPlayerContext;
+        Play.Find<InputHandler>().ShowBook();
+        Func<InventoryCell[]> cells = () => Play.All<InventoryCell>().OrderBy(c => c.Index).ToArray();
+        Play.Until(() => cells().Length == 8 && cells()[0].transform.childCount == 1);
+        var input = Play.Find<InventoryInputHandler>();
+        cells()[0].GetComponent<UnityEngine.EventSystems.EventTrigger>().triggers.ForEach(t => t.callback.Invoke(null));
+        input.PutOn();
+        Play.Until(() => me.Equipped.Contains("strengthHead-1") && cells()[0].transform.childCount == 1);
+        // The head put off finds no free cell: the server adds a column, and the grid grows once.
+        input.ChooseEquippedItem((int)BodyPart.Head);
+        input.PutOff();
+        Play.Until(() => me.Inventory.Length == 10 && cells().Length == 10 && cells()[8].transform.childCount == 1);
+        Play.Find<BookInputHandler>().SkillsTab();
+        Play.Find<BookInputHandler>().InventoryTab();
+        Play.Until(() => cells().Length == 10 && cells()[8].transform.childCount == 1);
+        Assert.Equal(9, Play.All<InventoryItem>().Count(item => item.transform.parent?.GetComponent<InventoryCell>() != null));
+    }
+
+    [Fact]
     public void SkillsAreRaisedExploredAndReset()
     {
         var ada = Play.Player("Ada");
