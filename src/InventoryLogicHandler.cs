@@ -401,6 +401,7 @@ public class InventoryLogicHandler : MonoBehaviour {
     private void AttachFlyingItemToGenius() {
         //first case droping item from inventory
         if (_dragingItemFromInventory != null) {
+            _itemFromInventoryPlaced = true;
             string itemName = _dragingItemFromInventory.GetComponent<InventoryItem>().ItemData.Name;
             // The dragged copy is destroyed at once; the item reappears on the genius only after
             // the server reply rebuilds the view.

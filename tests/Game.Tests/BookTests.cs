@@ -52,6 +52,31 @@ public class BookTests : IDisposable
         Play.Find<BookInputHandler>().InventoryTab();
         Play.Until(() => cells().Length == 10 && cells()[8].transform.childCount == 1);
         Assert.Equal(9, Play.All<InventoryItem>().Count(item => item.transform.parent?.GetComponent<InventoryCell>() != null));
+
+        var hand = cells()[1].transform.GetChild(0).GetComponent<InventoryItem>();
+        var dropArea = Play.Field<GameObject>(Play.Find<InventoryLogicHandler>(), "_geniusDropArea");
+        Input.Tap(dropArea.transform.position);
+        hand.OnBeginDrag(null);
+        hand.OnDrag(null);
+        new GameObject("eventSystem").AddComponent<EventSystemUpdate>().Act = () =>
+        {
+            dropArea.GetComponent<DropHandler>().OnDrop(null);
+            hand.OnEndDrag(null);
+        };
+        Play.Until(() => me.Equipped.Contains("healthRightHand-1") && me.Inventory[1] == "");
+        Assert.Equal(0, cells()[1].transform.childCount);
+    }
+
+    /// <summary>The event system's part: the pointer's events come in a frame's Update, so what they destroy goes at that frame's end.</summary>
+    private class EventSystemUpdate : MonoBehaviour
+    {
+        public Action Act;
+
+        private void Update()
+        {
+            Act?.Invoke();
+            Act = null;
+        }
     }
 
     [Fact]
