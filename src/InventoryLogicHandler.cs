@@ -133,6 +133,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                     Debug.Log("unequipItem cb: " + obj);
                     if (error != null) {
                         Debug.Log("UnequipItem failed!");
+                        // The part goes back on the genius, as after a drop on nothing.
+                        _genius.GetComponent<Genius>().AddPart(_dragingItemFromGenius);
+                        Destroy(_dragingItemFromGenius);
                     } else {
                         Analytics.CustomEvent("BookInventoryItemMoved");
                         MusicManager.Instance.ClothOff();
@@ -371,6 +374,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                 Debug.Log("swapItems cb: " + obj);
                 if (error != null) {
                     Debug.Log("SwapItems failed!");
+                    // The end of the drag runs again, now with no drop, so the item goes back to its
+                    // cell.
+                    _dragingItemFromInventory.GetComponent<InventoryItem>().IdleState();
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     Destroy(_dragingItemFromInventory);
@@ -388,6 +394,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                 Debug.Log("unequipItemTo cb: " + obj);
                 if (error != null) {
                     Debug.Log("UnequipItemTo failed!");
+                    // The part goes back on the genius, as after a drop on nothing.
+                    _genius.GetComponent<Genius>().AddPart(_dragingItemFromGenius);
+                    Destroy(_dragingItemFromGenius);
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOff();
