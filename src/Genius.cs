@@ -35,11 +35,18 @@ public class Genius : MonoBehaviour
     public int geniusIndex;
     private List<InventoryItem> equippedItems = new List<InventoryItem>();
     private List<InventoryItem> tryItems = new List<InventoryItem>();
+    private List<GameObject> mirrorExtras = new List<GameObject>();
 
     public void SetGenius(string[] parts, Character character, bool isFightSession = false, bool isRightSideGenius = false)
     {
         equippedItems.Clear();
         tryItems.Clear();
+        // The extra mirror images of the last setting go with it.
+        foreach(GameObject extra in mirrorExtras)
+        {
+            Destroy(extra);
+        }
+        mirrorExtras.Clear();
         geniusIndex = (int)character;
         gameController = GameController.Instance;
         // The player's own avatar uses the preloaded sprites only when they are ready and a genius
@@ -290,6 +297,7 @@ public class Genius : MonoBehaviour
                     {
                         GameObject extra = Instantiate(extraGeniusPartPrefab, go.transform);
                         extra.GetComponent<Image>().sprite = ms;
+                        mirrorExtras.Add(extra);
                     }
                 }
             }
