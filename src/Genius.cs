@@ -60,9 +60,8 @@ public class Genius : MonoBehaviour
             legs.GetComponent<Image>().sprite = MyGeniusSpritesLoader.legs;
             Sprite[] eyesSet = MyGeniusSpritesLoader.eyesArray;
             eyes.GetComponent<Eyes>().SetEyes(eyesSet, isFightSession);
-            // These characters have no mouth. In the loaded-asset branch Vinci is also hidden, but
-            // not in this branch.
-            if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie || character == Character.Earhart || character == Character.Serena)
+            // These characters have no mouth, as in the loaded-asset branch.
+            if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie || character == Character.Earhart || character == Character.Serena || character == Character.Vinci)
             {
                 mouth.SetActive(false);
             }
@@ -458,13 +457,12 @@ public class Genius : MonoBehaviour
     }
     public void PutOffItem(string itemInfo)
     {
-        // There is no i-- after RemoveAt, so two matching items in a row leave the second one in
-        // place.
+        // i-- keeps the index valid after removal so adjacent matches aren't skipped.
         for(int i = 0; i < equippedItems.Count; i++)
         {
             if(equippedItems[i].ItemData.Name  == itemInfo)
             {
-                equippedItems.RemoveAt(i);
+                equippedItems.RemoveAt(i--);
             }
         }
 
