@@ -85,9 +85,12 @@ public class BubbleButton : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
             : _button.interactable && groupComoponent.interactable;
     }
 
+    /// <summary>
+    /// A new press stops every scale, and a release still waiting for the last press with it.
+    /// </summary>
     private void InflateButton()
     {
-        if (_lastRoutine != null) StopCoroutine(_lastRoutine);
+        StopAllCoroutines();
         _lastRoutine = StartCoroutine(ScalingButton(Vector2.one, _targetScale));
     }
 

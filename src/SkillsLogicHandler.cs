@@ -185,8 +185,8 @@ public class SkillsLogicHandler : MonoBehaviour {
             _skills.Add(skillPanel);
         }
         RectTransform skillsScrollContentRect = skillsScrollContent.GetComponent<RectTransform>();
-        // The content height counts panel heights only, not the gaps between them.
-        skillsScrollContentRect.sizeDelta = new Vector2(skillsScrollContentRect.sizeDelta.x, _skillsCount * cachedSkillPanelHeight);
+        // The content height counts the panel heights and the gaps between them.
+        skillsScrollContentRect.sizeDelta = new Vector2(skillsScrollContentRect.sizeDelta.x, _skillsCount * cachedSkillPanelHeight + (_skillsCount - 1) * betweenSkillsOffset);
     }
     
     private void SetSkillsAvailability() {
