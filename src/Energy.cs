@@ -88,8 +88,8 @@ public class Energy : MonoBehaviour {
         // Cleared first so a later Start does not replay the same refill animation.
         energyComponent.IsEnergyRefill = false;
 
-        // FastFilling and the particle coroutines are not stored, so only the countdown coroutine
-        // is stopped here.
+        // The fast fill is kept in fillRoutine like the countdown, so either one is stopped here;
+        // the particle coroutines are not stored.
         if(fillRoutine != null){
             StopCoroutine(fillRoutine);
         }
@@ -108,19 +108,19 @@ public class Energy : MonoBehaviour {
         {
             case EnergyType.YELLOW:
                 StartCoroutine(SpawnUpParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.GREEN:
                 StartCoroutine(SpawnUpParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.BLUE:
 				StartCoroutine(SpawnCircleParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.PURPLE:
 				StartCoroutine(SpawnCircleParticles(eType));
-				StartCoroutine(FastFilling());
+				fillRoutine = StartCoroutine(FastFilling());
 				break;
             case EnergyType.INFINITE:
 				// Infinite energy shows no number and no disk, only the infinity particle.
@@ -131,6 +131,15 @@ public class Energy : MonoBehaviour {
     }
 
     private void EnergyArrivedHandler(){
+        // Another energy type takes the old particles away with their coroutines, so the spawn
+        // guards below let the new type's particles in.
+        if (type != energyComponent.Type){
+            StopAllCoroutines();
+            foreach (Transform particle in particleParent.transform){
+                Destroy(particle.gameObject);
+            }
+            particleParent.transform.DetachChildren();
+        }
         type = energyComponent.Type;
 
         gamesRemaining = energyComponent.GamesRemaining;

@@ -35,11 +35,18 @@ public class Genius : MonoBehaviour
     public int geniusIndex;
     private List<InventoryItem> equippedItems = new List<InventoryItem>();
     private List<InventoryItem> tryItems = new List<InventoryItem>();
+    private List<GameObject> mirrorExtras = new List<GameObject>();
 
     public void SetGenius(string[] parts, Character character, bool isFightSession = false, bool isRightSideGenius = false)
     {
         equippedItems.Clear();
         tryItems.Clear();
+        // The extra mirror images of the last setting go with it.
+        foreach(GameObject extra in mirrorExtras)
+        {
+            Destroy(extra);
+        }
+        mirrorExtras.Clear();
         geniusIndex = (int)character;
         gameController = GameController.Instance;
         // The player's own avatar uses the preloaded sprites only when they are ready and a genius
@@ -53,9 +60,8 @@ public class Genius : MonoBehaviour
             legs.GetComponent<Image>().sprite = MyGeniusSpritesLoader.legs;
             Sprite[] eyesSet = MyGeniusSpritesLoader.eyesArray;
             eyes.GetComponent<Eyes>().SetEyes(eyesSet, isFightSession);
-            // These characters have no mouth. In the loaded-asset branch Vinci is also hidden, but
-            // not in this branch.
-            if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie || character == Character.Earhart || character == Character.Serena)
+            // These characters have no mouth, as in the loaded-asset branch.
+            if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie || character == Character.Earhart || character == Character.Serena || character == Character.Vinci)
             {
                 mouth.SetActive(false);
             }
@@ -290,6 +296,7 @@ public class Genius : MonoBehaviour
                     {
                         GameObject extra = Instantiate(extraGeniusPartPrefab, go.transform);
                         extra.GetComponent<Image>().sprite = ms;
+                        mirrorExtras.Add(extra);
                     }
                 }
             }
@@ -450,13 +457,12 @@ public class Genius : MonoBehaviour
     }
     public void PutOffItem(string itemInfo)
     {
-        // There is no i-- after RemoveAt, so two matching items in a row leave the second one in
-        // place.
+        // i-- keeps the index valid after removal so adjacent matches aren't skipped.
         for(int i = 0; i < equippedItems.Count; i++)
         {
             if(equippedItems[i].ItemData.Name  == itemInfo)
             {
-                equippedItems.RemoveAt(i);
+                equippedItems.RemoveAt(i--);
             }
         }
 

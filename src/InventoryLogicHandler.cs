@@ -133,6 +133,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                     Debug.Log("unequipItem cb: " + obj);
                     if (error != null) {
                         Debug.Log("UnequipItem failed!");
+                        // The part goes back on the genius, as after a drop on nothing.
+                        _genius.GetComponent<Genius>().AddPart(_dragingItemFromGenius);
+                        Destroy(_dragingItemFromGenius);
                     } else {
                         Analytics.CustomEvent("BookInventoryItemMoved");
                         MusicManager.Instance.ClothOff();
@@ -211,7 +214,8 @@ public class InventoryLogicHandler : MonoBehaviour {
         _dragingItemFromGenius = null;
 
         _genius.GetComponent<Genius>().SetGenius(_gameController.MyPlayerContext.Equipped, (Character)_gameController.MyPlayerContext.GeniusIndex, false, false);
-        SpawnCellItems(_gameController.MyPlayerContext.Inventory);
+        // The reply may have grown the inventory, so the cells are set again before the items.
+        StartCoroutine(SettingInventoryCells());
     }
     //EVENT HANDLERS END
 
@@ -222,6 +226,13 @@ public class InventoryLogicHandler : MonoBehaviour {
         if (cellCount == num) {
             return false;
         }
+
+        // The old cells go with their items, and the emptied cache makes SpawnCellItems look up
+        // the new ones.
+        foreach (GameObject cell in _inventoryCells) {
+            Destroy(cell);
+        }
+        _inventoryCells = new GameObject[0];
 
         // More than 8 items exceed the visible grid, so the right arrow is shown.
         if(num > 8) {
@@ -363,6 +374,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                 Debug.Log("swapItems cb: " + obj);
                 if (error != null) {
                     Debug.Log("SwapItems failed!");
+                    // The end of the drag runs again, now with no drop, so the item goes back to its
+                    // cell.
+                    _dragingItemFromInventory.GetComponent<InventoryItem>().IdleState();
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     Destroy(_dragingItemFromInventory);
@@ -380,6 +394,9 @@ public class InventoryLogicHandler : MonoBehaviour {
                 Debug.Log("unequipItemTo cb: " + obj);
                 if (error != null) {
                     Debug.Log("UnequipItemTo failed!");
+                    // The part goes back on the genius, as after a drop on nothing.
+                    _genius.GetComponent<Genius>().AddPart(_dragingItemFromGenius);
+                    Destroy(_dragingItemFromGenius);
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOff();
@@ -393,6 +410,7 @@ public class InventoryLogicHandler : MonoBehaviour {
     private void AttachFlyingItemToGenius() {
         //first case droping item from inventory
         if (_dragingItemFromInventory != null) {
+            _itemFromInventoryPlaced = true;
             string itemName = _dragingItemFromInventory.GetComponent<InventoryItem>().ItemData.Name;
             // The dragged copy is destroyed at once; the item reappears on the genius only after
             // the server reply rebuilds the view.
