@@ -132,6 +132,9 @@ public class AnswerImageAnimator : MonoBehaviour
         rectTransform.GetComponent<Image>().sprite = animationSprite;
         image.enabled = true;
 
+        // The doublings below change this copy, so each run starts from the set acceleration.
+        float acceleration = _halfSlidePushingAnimationAcceleration;
+
         float t = 0.0f;
         while (t < 1.0f)
         {
@@ -141,11 +144,11 @@ public class AnswerImageAnimator : MonoBehaviour
             // below zero, so the size can stop short of its bounce target.
             if (t < 0.45f)
             {
-                _halfSlidePushAnimationSpeed += _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed += acceleration;
             }
             else
             {
-                _halfSlidePushAnimationSpeed -= _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed -= acceleration;
             }
 
             if (_halfSlidePushAnimationSpeed < 0.0f)
@@ -163,7 +166,7 @@ public class AnswerImageAnimator : MonoBehaviour
         tempTargetSizeOne = rectTransform.sizeDelta;
         // Doubling the acceleration makes each later bounce speed up and slow down faster than the
         // one before it.
-        _halfSlidePushingAnimationAcceleration *= 2.0f;
+        acceleration *= 2.0f;
 
         t = 0.0f;
         while (t < 1.0f)
@@ -172,11 +175,11 @@ public class AnswerImageAnimator : MonoBehaviour
 
             if (t < 0.45f)
             {
-                _halfSlidePushAnimationSpeed += _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed += acceleration;
             }
             else
             {
-                _halfSlidePushAnimationSpeed -= _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed -= acceleration;
             }
 
             if (_halfSlidePushAnimationSpeed < 0.0f)
@@ -190,7 +193,7 @@ public class AnswerImageAnimator : MonoBehaviour
         }
 
         tempTargetSizeTwo = rectTransform.sizeDelta;
-        _halfSlidePushingAnimationAcceleration *= 2.0f;
+        acceleration *= 2.0f;
 
         t = 0.0f;
         while (t < 1.0f)
@@ -199,11 +202,11 @@ public class AnswerImageAnimator : MonoBehaviour
 
             if (t < 0.45f)
             {
-                _halfSlidePushAnimationSpeed += _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed += acceleration;
             }
             else
             {
-                _halfSlidePushAnimationSpeed -= _halfSlidePushingAnimationAcceleration;
+                _halfSlidePushAnimationSpeed -= acceleration;
             }
 
             if (_halfSlidePushAnimationSpeed < 0.0f)

@@ -89,6 +89,21 @@ public class FightSceneTests : IDisposable
     }
 
     [Fact]
+    public void BothMarksOnOneAnswerPushAtTheAccelerationTheSceneSets()
+    {
+        var animator = Field<GameObject>(_scene, "answerB").GetComponent<AnswerImageAnimator>();
+        typeof(AnswerImageAnimator).GetField("_halfSlidePushingAnimationAcceleration", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(animator, 0.5f);
+        Send("question:[{text:'Who?',id:'q1',type:0,category:0,answers:['Ada','Bo','Cy','Di']},7," + (TimeGetter.SystemTime + 60000) + ",0]");
+        Game.Pump(() => Text("questionText") == "Who?");
+        Send("playerAnswer:[{answer:1},7]|enemyAnswer:[{answer:1},7]");
+        Game.Pump(() => Text("enemyAnswerText") == "Bo");
+        for (var i = 0; i < 300; i++) UnityEngine.Player.Frame();
+        // The next round's push starts from the same acceleration.
+        Assert.Equal(0.5f, Field<float>(animator, "_halfSlidePushingAnimationAcceleration"));
+    }
+
+    [Fact]
     public void RematchSceneShowsScoreCupsAndTheRematchChoice()
     {
         Send("rematchScene:[{score:[3,1],playerIsWinner:false,capitulated:true,playerCups:95,enemyCups:110,playerStreak:0," +
