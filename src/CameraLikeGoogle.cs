@@ -156,8 +156,8 @@ public class CameraLikeGoogle : MonoBehaviour
 
     /// <summary>
     /// Drops every touch that began over UI for its whole life, even after it leaves the UI, and
-    /// forgets its id once it ends. Touches that began elsewhere pass through in their original
-    /// order.
+    /// forgets its id once it ends or is canceled. Touches that began elsewhere pass through in
+    /// their original order.
     /// </summary>
     private List<Touch> FilterUiTouches(Touch[] touches)
     {
@@ -172,7 +172,7 @@ public class CameraLikeGoogle : MonoBehaviour
 
             if (_uiTouchesIds.Contains(touch.fingerId))
             {
-                if (touch.phase == TouchPhase.Ended)
+                if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                 {
                     _uiTouchesIds.Remove(touch.fingerId);
                 }
