@@ -134,6 +134,7 @@ public class AnswerImageAnimator : MonoBehaviour
 
         // The doublings below change this copy, so each run starts from the set acceleration.
         float acceleration = _halfSlidePushingAnimationAcceleration;
+        _halfSlidePushAnimationSpeed = _halfSlidePushingAnimationStartSpeed;
 
         float t = 0.0f;
         while (t < 1.0f)
