@@ -280,12 +280,12 @@ public class CameraLikeGoogle : MonoBehaviour
             }
         }
 
-        // Clear ended touches from _touches
+        // Clear ended and canceled touches from _touches
         foreach (var touch in touches)
         {
             // Removal runs after the gestures above, so an ending touch can still be compared with
             // its first position.
-            if (touch.phase == TouchPhase.Ended)
+            if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
             {
                 if (_touches.ContainsKey(touch.fingerId))
                 {
@@ -338,6 +338,8 @@ public class CameraLikeGoogle : MonoBehaviour
             yield return null;
         }
 
+        _camera.transform.position = targetPosition;
+        _camera.orthographicSize = targetSize;
         _moveAndZoomCoroutine = null;
         callback?.Invoke();
     }
