@@ -202,15 +202,17 @@ public class FacebookComponent
                             }
                             else
                             {
-                                // Choosing "no" passes a null action, so loginCallback is not
-                                // called on that path.
+                                // Choosing "no" ends the login as failed.
                                 DialogBox.Create(lm.GetLocalizedValue("notification"), String.Format(lm.GetLocalizedValue("geniusWasLinkedToAnotherFacebook"), UserName), lm.GetLocalizedValue("yes"), () =>
                                 {
                                     ConnectionController.Instance.LinkFacebookAccount(new JSString(facebookId), new JSString(name), new JSBool(false), new Callback(delegate(JSArray args, JSTPError error)
                                     {
                                         NotForcedAccountLinkHandler(args, error, loginCallback);
                                     }));
-                                }, lm.GetLocalizedValue("no"), null);
+                                }, lm.GetLocalizedValue("no"), () =>
+                                {
+                                    loginCallback(false);
+                                });
                             }
                         }
                     }

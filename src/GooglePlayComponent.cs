@@ -141,7 +141,11 @@ public class GooglePlayComponent
                                                          NotForcedAccountLinkHandler(args, error, loginCallback);
                                                      });
                                              },
-                                             lm.GetLocalizedValue("no"));
+                                             lm.GetLocalizedValue("no"),
+                                             () =>
+                                             {
+                                                 loginCallback(false);
+                                             });
                         }
                     }
                     else

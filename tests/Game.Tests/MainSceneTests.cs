@@ -120,4 +120,28 @@ public class MainSceneTests : IDisposable
         Play.Until(() => ada.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
         Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, ada.FbId);
     }
+
+    [Fact]
+    public void DecliningToRelinkTheOtherAccountEndsTheLoginAsFailed()
+    {
+        var ada = Play.Player("Ada");
+        (ada.FbId, ada.FbName, ada.GpId, ada.GpName) = ("fb-other", "Ada L", "g-other", "Ada L");
+        using var play = Play.Main(ada);
+        var game = GameController.Instance;
+        Play.Find<InputHandler>().ShowCups();
+        Play.Until(() => Play.Find<CupsInputHandler>() != null);
+        Play.Find<CupsInputHandler>().FriendsButton();
+        var login = Play.Field<GameObject>(Play.Find<CupsLogicHandler>(), "_loginWithFacebookButton");
+        Play.Until(() => login.activeSelf);
+        Play.Find<CupsInputHandler>().LoginWithFacebook();
+        Play.Dialog().SecondButtonClickHandler();
+        Play.Until(() => !game.KeepConnectionOnPause && login.GetComponent<UnityEngine.UI.Button>().interactable);
+        Assert.Equal("fb-other", game.MyPlayerContext.FacebookInfo.Id);
+
+        bool? linked = null;
+        game.GooglePlayComponent.LogIn(ok => linked = ok);
+        Play.Dialog().SecondButtonClickHandler();
+        Play.Until(() => linked == false && !game.KeepConnectionOnPause);
+        Assert.Equal("g-other", game.MyPlayerContext.GooglePlayInfo.Id);
+    }
 }
