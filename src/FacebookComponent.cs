@@ -117,9 +117,9 @@ public class FacebookComponent
                         var userInfo = SocialsLowLevel.Facebook.UserInfo;
                         var userName = String.Format("{0} {1}", userInfo.FirstName, userInfo.LastName);
 
-                        // UserId throws when FacebookInfo is null, so silent login on an unlinked
-                        // profile throws inside this callback instead of reporting false.
-                        if (userId == UserId)
+                        // UserId throws when FacebookInfo is null, so an unlinked profile is
+                        // checked first and reports false.
+                        if (IsLinked && userId == UserId)
                         {
                             Debug.Log("Welcome, " + userName);
                             loginCallback(true);
