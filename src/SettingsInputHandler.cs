@@ -38,8 +38,8 @@ public class SettingsInputHandler : MonoBehaviour {
     private Image _musicButtonImage, _soundButtonImage, _badLanguageButtonImage;
 
     /// <summary>
-    /// Cleared in OnDestroy so social login callbacks that arrive after the window is destroyed
-    /// return before touching its objects.
+    /// Cleared in OnDestroy so social login and unlink callbacks that arrive after the window is
+    /// destroyed return before touching its objects; an unlink one first lifts its hard block.
     /// </summary>
     private bool _active;
 
@@ -220,6 +220,11 @@ public class SettingsInputHandler : MonoBehaviour {
                     InteractionBlocker.Instance.BlockHard();
 
                     gp.Unlink(delegate (bool success) {
+                        if (!_active) {
+                            InteractionBlocker.Instance.UnblockHard();
+                            return;
+                        }
+
                         SetupSocials();
 
                         _loadingIndicator.Hide();
@@ -283,6 +288,11 @@ public class SettingsInputHandler : MonoBehaviour {
                     InteractionBlocker.Instance.BlockHard();
 
                     fb.Unlink(delegate (bool success) {
+                        if (!_active) {
+                            InteractionBlocker.Instance.UnblockHard();
+                            return;
+                        }
+
                         SetupSocials();
 
                         _loadingIndicator.Hide();

@@ -119,6 +119,15 @@ public class MainSceneTests : IDisposable
         Play.Find<SettingsInputHandler>().FacebookButton();
         Play.Until(() => ada.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
         Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, ada.FbId);
+
+        // The window closes while its unlink question is open; the unlink, once answered, lifts the hard block.
+        var settings = Play.Find<SettingsInputHandler>();
+        settings.FacebookButton();
+        var box = Play.Dialog();
+        settings.ExitButton();
+        Play.Until(() => Play.Find<SettingsInputHandler>() == null);
+        box.FirstButtonClickHandler();
+        Play.Until(() => ada.FbId == null && !Play.Field<UnityEngine.UI.Image>(InteractionBlocker.Instance, "_hardBlockingPanel").enabled);
     }
 
     [Fact]
