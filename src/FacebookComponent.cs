@@ -117,9 +117,9 @@ public class FacebookComponent
                         var userInfo = SocialsLowLevel.Facebook.UserInfo;
                         var userName = String.Format("{0} {1}", userInfo.FirstName, userInfo.LastName);
 
-                        // UserId throws when FacebookInfo is null, so silent login on an unlinked
-                        // profile throws inside this callback instead of reporting false.
-                        if (userId == UserId)
+                        // UserId throws when FacebookInfo is null, so an unlinked profile is
+                        // checked first and reports false.
+                        if (IsLinked && userId == UserId)
                         {
                             Debug.Log("Welcome, " + userName);
                             loginCallback(true);
@@ -202,15 +202,17 @@ public class FacebookComponent
                             }
                             else
                             {
-                                // Choosing "no" passes a null action, so loginCallback is not
-                                // called on that path.
+                                // Choosing "no" ends the login as failed.
                                 DialogBox.Create(lm.GetLocalizedValue("notification"), String.Format(lm.GetLocalizedValue("geniusWasLinkedToAnotherFacebook"), UserName), lm.GetLocalizedValue("yes"), () =>
                                 {
                                     ConnectionController.Instance.LinkFacebookAccount(new JSString(facebookId), new JSString(name), new JSBool(false), new Callback(delegate(JSArray args, JSTPError error)
                                     {
                                         NotForcedAccountLinkHandler(args, error, loginCallback);
                                     }));
-                                }, lm.GetLocalizedValue("no"), null);
+                                }, lm.GetLocalizedValue("no"), () =>
+                                {
+                                    loginCallback(false);
+                                });
                             }
                         }
                     }

@@ -135,6 +135,39 @@ public class MainSceneTests : IDisposable
         Play.Find<SettingsInputHandler>().FacebookButton();
         Play.Until(() => ada.FbId != null && GameController.Instance.FacebookComponent.IsLinked);
         Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, ada.FbId);
+
+        // The window closes while its unlink question is open; the unlink, once answered, lifts the hard block.
+        var settings = Play.Find<SettingsInputHandler>();
+        settings.FacebookButton();
+        var box = Play.Dialog();
+        settings.ExitButton();
+        Play.Until(() => Play.Find<SettingsInputHandler>() == null);
+        box.FirstButtonClickHandler();
+        Play.Until(() => ada.FbId == null && !Play.Field<UnityEngine.UI.Image>(InteractionBlocker.Instance, "_hardBlockingPanel").enabled);
+    }
+
+    [Fact]
+    public void DecliningToRelinkTheOtherAccountEndsTheLoginAsFailed()
+    {
+        var ada = Play.Player("Ada");
+        (ada.FbId, ada.FbName, ada.GpId, ada.GpName) = ("fb-other", "Ada L", "g-other", "Ada L");
+        using var play = Play.Main(ada);
+        var game = GameController.Instance;
+        Play.Find<InputHandler>().ShowCups();
+        Play.Until(() => Play.Find<CupsInputHandler>() != null);
+        Play.Find<CupsInputHandler>().FriendsButton();
+        var login = Play.Field<GameObject>(Play.Find<CupsLogicHandler>(), "_loginWithFacebookButton");
+        Play.Until(() => login.activeSelf);
+        Play.Find<CupsInputHandler>().LoginWithFacebook();
+        Play.Dialog().SecondButtonClickHandler();
+        Play.Until(() => !game.KeepConnectionOnPause && login.GetComponent<UnityEngine.UI.Button>().interactable);
+        Assert.Equal("fb-other", game.MyPlayerContext.FacebookInfo.Id);
+
+        bool? linked = null;
+        game.GooglePlayComponent.LogIn(ok => linked = ok);
+        Play.Dialog().SecondButtonClickHandler();
+        Play.Until(() => linked == false && !game.KeepConnectionOnPause);
+        Assert.Equal("g-other", game.MyPlayerContext.GooglePlayInfo.Id);
     }
 
     [Fact]
