@@ -3,7 +3,6 @@ using JSTP;
 using UnityEngine;
 using JSTP.Constants;
 using System;
-using Localization;
 
 /// <summary>
 /// Requests the player's context from the server and sends each part to the component that parses
@@ -35,9 +34,7 @@ public class GetPlayerContextComponent
         {
             if (error != null)
             {
-                LocalizationManager lm = LocalizationManager.Instance;
-                DialogBox.Create(lm.GetLocalizedValue("connectionError"), lm.GetLocalizedValue("serverIsDown"),
-                                 lm.GetLocalizedValue("tryAgain"), () => GetPlayerContext(gc, cb));
+                LoadingComponent.OfferAgain(() => GetPlayerContext(gc, cb));
                 return;
             }
             PickUpContext((JSObject)context[0], gc);

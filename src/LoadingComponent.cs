@@ -216,16 +216,24 @@ public class LoadingComponent
         ConnectionController.Instance.CheckForUpdates(jsArgs, CheckForUpdatesResult);
     }
 
+    /// <summary>
+    /// A call of the start that the server refused: the "server is down" dialog offers it again.
+    /// </summary>
+    public static void OfferAgain(Action call)
+    {
+        LocalizationManager localization = LocalizationManager.Instance;
+        DialogBox.Create(localization.GetLocalizedValue("connectionError"),
+            localization.GetLocalizedValue("serverIsDown"),
+            localization.GetLocalizedValue("tryAgain"), call);
+    }
+
     private void CheckForUpdatesResult(JSArray args, JSTP.JSTPError error)
     {
         Debug.Log("LoadingComponent: CheckForUpdates(" + args + ", " + error + ")");
         // An error reply carries no result: the check is offered again.
         if (error != null)
         {
-            LocalizationManager localization = LocalizationManager.Instance;
-            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
-                localization.GetLocalizedValue("serverIsDown"),
-                localization.GetLocalizedValue("tryAgain"), CheckForUpdates);
+            OfferAgain(CheckForUpdates);
             return;
         }
         var jsResult = (JSObject) args[0];
@@ -258,10 +266,7 @@ public class LoadingComponent
         {   
             if (error != null)
             {
-                LocalizationManager localization = LocalizationManager.Instance;
-                DialogBox.Create(localization.GetLocalizedValue("connectionError"),
-                    localization.GetLocalizedValue("serverIsDown"),
-                    localization.GetLocalizedValue("tryAgain"), CheckForAssetBundles);
+                OfferAgain(CheckForAssetBundles);
                 return;
             }
             bool needToUpdate = false;

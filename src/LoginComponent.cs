@@ -84,10 +84,7 @@ public class LoginComponent
         if (error != null)
         {
             InteractionBlocker.Instance.UnblockHard();
-            LocalizationManager localization = LocalizationManager.Instance;
-            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
-                localization.GetLocalizedValue("serverIsDown"),
-                localization.GetLocalizedValue("tryAgain"), () => LogIn(_loginCallback));
+            LoadingComponent.OfferAgain(() => LogIn(_loginCallback));
             return;
         }
         var result = (JSObject) args[0];
@@ -130,10 +127,7 @@ public class LoginComponent
         else
         {
             InteractionBlocker.Instance.UnblockHard();
-            LocalizationManager localization = LocalizationManager.Instance;
-            DialogBox.Create(localization.GetLocalizedValue("connectionError"),
-                localization.GetLocalizedValue("serverIsDown"),
-                localization.GetLocalizedValue("tryAgain"), SignIn);
+            LoadingComponent.OfferAgain(SignIn);
         }
     }
 

@@ -13,16 +13,22 @@ public class MainSceneListTests : IDisposable
 {
     public void Dispose() => Game.Stop();
 
-    [Fact]
-    public void FriendsListDrawsOneCellPerFriendAndReusesThem()
+    /// <summary>The friends list on its scroll, with cells of 600 by 100.</summary>
+    private static FriendsScrollController Friends(out SmoothScroll scroll)
     {
-        new GameObject("GameController").AddComponent<GameController>();
-        var scroll = new GameObject("friendsScroll").AddComponent<SmoothScroll>();
+        scroll = new GameObject("friendsScroll").AddComponent<SmoothScroll>();
         var cell = new GameObject("socialCellItemPrefab");
         cell.AddComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
         cell.AddComponent<UnityEngine.UI.Button>();
         cell.AddComponent<SocialListItem>();
-        var friends = new FriendsScrollController(scroll, cell, null);
+        return new FriendsScrollController(scroll, cell, null);
+    }
+
+    [Fact]
+    public void FriendsListDrawsOneCellPerFriendAndReusesThem()
+    {
+        new GameObject("GameController").AddComponent<GameController>();
+        var friends = Friends(out var scroll);
         // Ann is a Facebook friend whose photo has loaded.
         var photos = (Dictionary<string, Sprite>)typeof(SocialsLowLevel.Facebook).GetField("FriendsPhotos", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         photos["fb1"] = Resources.Load<Sprite>("annPhoto");
@@ -59,12 +65,7 @@ public class MainSceneListTests : IDisposable
         localization.TextLoaded += () => loaded = true;
         localization.SetLanguage(Localization.Language.English);
         Play.Until(() => loaded);
-        var scroll = new GameObject("friendsScroll").AddComponent<SmoothScroll>();
-        var cell = new GameObject("socialCellItemPrefab");
-        cell.AddComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
-        cell.AddComponent<UnityEngine.UI.Button>();
-        cell.AddComponent<SocialListItem>();
-        var friends = new FriendsScrollController(scroll, cell, null);
+        var friends = Friends(out var scroll);
         Func<string, string, PlayerForTop[]> list = (a, b) => PlayerForTop.ParseMany((JSArray)JSRS.Parse("[" +
             "{position:1,playerId:'" + a + "',name:'" + a + "',character:2,countryCode:'UA',cups:40,levelInfo:{lvl:5},available:2}," +
             "{position:2,playerId:'" + b + "',name:'" + b + "',character:3,countryCode:'PL',cups:30,levelInfo:{lvl:4},available:2}]"));
