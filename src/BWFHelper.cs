@@ -28,7 +28,7 @@ public static class BWFHelper
     public static void Load()
     {
         // Throws if no object is tagged "BWF" or it has no BadWordManager in its children.
-        BadWordManager manger = GameObject.FindGameObjectWithTag("BWF").GetComponentInChildren<BadWordManager>();
+        BadWordManager manager = GameObject.FindGameObjectWithTag("BWF").GetComponentInChildren<BadWordManager>();
         var sources = BWFManager.Sources(Mask);
 
         foreach (var source in sources)
@@ -58,7 +58,7 @@ public static class BWFHelper
 
         // Providers are reloaded only after every URL has been rewritten; reloading first would
         // read the old locations.
-        foreach (BadWordProvider badWordProvider in manger.BadWordProviderLTR)
+        foreach (BadWordProvider badWordProvider in manager.BadWordProviderLTR)
         {
             badWordProvider.Load();
         }
