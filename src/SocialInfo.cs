@@ -12,13 +12,11 @@ public class SocialInfo
 
     public static SocialInfo Parse(JSObject jsInfo)
     {
-        var socialInfo = new SocialInfo
+        return new SocialInfo
         {
             Id = (string) (JSString) jsInfo["id"],
             UserName = (string) (JSString) jsInfo["name"]
         };
-
-        return socialInfo;
     }
 
     #endregion
