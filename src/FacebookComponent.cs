@@ -79,8 +79,7 @@ public class FacebookComponent
                 throw new Exception("Didn't log in facebook");
             }
 
-            var photo = SocialsLowLevel.Facebook.UserInfo.Photo;
-            return photo;
+            return SocialsLowLevel.Facebook.UserInfo.Photo;
         }
     }
 
@@ -271,11 +270,11 @@ public class FacebookComponent
                 {
                     var facebookId = new JSString(SocialsLowLevel.Facebook.UserId);
                     var userInfo = SocialsLowLevel.Facebook.UserInfo;
-                    var name2 = new JSString(String.Format("{0} {1}", userInfo.FirstName, userInfo.LastName));
+                    var userName = new JSString(String.Format("{0} {1}", userInfo.FirstName, userInfo.LastName));
 
                     // The true flag forces the link over the existing binding, unlike the false
                     // used on first attempts.
-                    ConnectionController.Instance.LinkFacebookAccount(facebookId, name2, new JSBool(true), new Callback(delegate(JSArray arguments, JSTPError err)
+                    ConnectionController.Instance.LinkFacebookAccount(facebookId, userName, new JSBool(true), new Callback(delegate(JSArray arguments, JSTPError err)
                     {
                         ForcedAccountLinkHandler(arguments, err, loginCallback);
                     }));
