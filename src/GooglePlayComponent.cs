@@ -236,7 +236,7 @@ public class GooglePlayComponent
                 int lvl = (int)(JSNumber)linkedGeniusLevelInfo["lvl"];
 
                 LocalizationManager lm = LocalizationManager.Instance;
-                GameObject quitBox = DialogBox.Create(lm.GetLocalizedValue("notification"), string.Format(lm.GetLocalizedValue("googlePlayWasLinkedToGenius"), name, lvl),
+                DialogBox.Create(lm.GetLocalizedValue("notification"), string.Format(lm.GetLocalizedValue("googlePlayWasLinkedToGenius"), name, lvl),
                                                       string.Format(lm.GetLocalizedValue("loadGenius"), name),
                                                       () =>
                                                       {
