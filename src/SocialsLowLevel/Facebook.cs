@@ -38,8 +38,7 @@ namespace SocialsLowLevel
                     throw new Exception("Facebook: has not logged in");
                 }
 
-                var aToken = AccessToken.CurrentAccessToken;
-                return aToken.UserId;
+                return AccessToken.CurrentAccessToken.UserId;
             }
         }
 
