@@ -332,8 +332,8 @@ public class SettingsInputHandler : MonoBehaviour {
 
         // Already percent-encoded for the mailto body: %20 is a space, %0A%0D a line break, so the
         // player id needs no further escaping if it is plain text.
-        string subject ="Player%20Id:%20"+GameController.Instance.MyPlayerContext.PlayerId+"%0A%0D";
-        Application.OpenURL("mailto:office@studio.example?body="+subject);
+        string body ="Player%20Id:%20"+GameController.Instance.MyPlayerContext.PlayerId+"%0A%0D";
+        Application.OpenURL("mailto:office@studio.example?body="+body);
 
     }
     #endregion
@@ -347,7 +347,7 @@ public class SettingsInputHandler : MonoBehaviour {
 
         // The local language is switched inside the callback whatever the error value, so UI
         // language changes even if the server call reports an error.
-        ConnectionController.Instance.ChangeLanguage(serverLanguage, delegate (JSArray error, JSTP.JSTPError args) {
+        ConnectionController.Instance.ChangeLanguage(serverLanguage, delegate (JSArray args, JSTP.JSTPError error) {
             LocalizationManager.Instance.SetLanguage(language);
             SetLocalizedSprites(language);
 
