@@ -86,11 +86,11 @@ public class ShopEnergyController : MonoBehaviour
             
             Debug.Log("BuyEnergy: " + args);
 
-            var val = (JSObject)args[0];
-            GameController instance = GameController.Instance;
-            instance.SetGems((int)(JSNumber) val["gems"]);
-            instance.MyPlayerContext.ParseAchievements((JSObject)val["achievements"]);
-            instance.EnergyComponent.ParseEnergyInfo((JSObject)val["energyInfo"]);
+            var result = (JSObject)args[0];
+            GameController gameController = GameController.Instance;
+            gameController.SetGems((int)(JSNumber) result["gems"]);
+            gameController.MyPlayerContext.ParseAchievements((JSObject)result["achievements"]);
+            gameController.EnergyComponent.ParseEnergyInfo((JSObject)result["energyInfo"]);
             // This must run after ParseEnergyInfo so the panel shows the tier after the newly
             // bought one.
             SetEnergyInfo();
