@@ -34,9 +34,9 @@ public class ShopInventoryBox : MonoBehaviour
     /// is how many segments start filled. With isLast, the highlight is shown, child 3 and the buy
     /// controls are hidden, and one more segment is filled.
     /// </summary>
-    public void SetItemBox(ShopInventoryController sic, GameObject itemHolder, GameObject inventoryItem, GameObject progressStep, int[] steps, int activeStepsNumber, ItemData iData, bool isLast = false)
+    public void SetItemBox(ShopInventoryController shopInventoryController, GameObject itemHolder, GameObject inventoryItem, GameObject progressStep, int[] steps, int activeStepsNumber, ItemData iData, bool isLast = false)
     {
-        _shopInventoryController = sic;
+        _shopInventoryController = shopInventoryController;
         _itemHolder = itemHolder;
         _itemData = iData;
 
@@ -90,8 +90,8 @@ public class ShopInventoryBox : MonoBehaviour
         // Segments are created only while child 1 of this box has no children.
         if (transform.GetChild(1).childCount == 0)
         {
-            GameObject stepBack = null;
-            float plus = 0;
+            GameObject previousStep = null;
+            float stepX = 0;
 
             for (int i = 0; i < steps.Length; i++)
             {
@@ -107,14 +107,14 @@ public class ShopInventoryBox : MonoBehaviour
                 // widths 100, 200 and 100 give x = 50, 200 and 350.
                 if (i == 0)
                 {
-                    plus += step.GetComponent<RectTransform>().sizeDelta.x / 2;
+                    stepX += step.GetComponent<RectTransform>().sizeDelta.x / 2;
                 }
                 else
                 {
-                    plus += stepBack.GetComponent<RectTransform>().sizeDelta.x / 2 + step.GetComponent<RectTransform>().sizeDelta.x / 2;
+                    stepX += previousStep.GetComponent<RectTransform>().sizeDelta.x / 2 + step.GetComponent<RectTransform>().sizeDelta.x / 2;
                 }
-                step.GetComponent<RectTransform>().anchoredPosition = new Vector2(plus, step.GetComponent<RectTransform>().anchoredPosition.y);
-                stepBack = step;
+                step.GetComponent<RectTransform>().anchoredPosition = new Vector2(stepX, step.GetComponent<RectTransform>().anchoredPosition.y);
+                previousStep = step;
             }
         }
 
@@ -140,7 +140,6 @@ public class ShopInventoryBox : MonoBehaviour
             confirmButton.SetActive(false);
         }
 
-        LocalizationManager locmanager = LocalizationManager.Instance;
         ItemData itemData = _item.GetComponent<InventoryItem>().ItemData;
         itemName.GetComponent<Text>().text = itemData.GetLocalizedName();
         itemDescription.GetComponent<Text>().text = itemData.GetLocalizedDescription();
@@ -305,9 +304,9 @@ public class ShopInventoryBox : MonoBehaviour
     /// </summary>
     private void GoBuyGems()
     {
-        ShopInputHandler sih = GameObject.FindGameObjectWithTag("Shop Input Handler").GetComponent<ShopInputHandler>();
-        sih.BackButton(true);
-        sih.GemsMenu(false);
+        ShopInputHandler inputHandler = GameObject.FindGameObjectWithTag("Shop Input Handler").GetComponent<ShopInputHandler>();
+        inputHandler.BackButton(true);
+        inputHandler.GemsMenu(false);
     }
 
     public void CancelPurchase()
@@ -325,13 +324,13 @@ public class ShopInventoryBox : MonoBehaviour
     {
         float startPos = confirmButton.GetComponent<RectTransform>().anchoredPosition.x;
         float targetPos = 400;
-        float currentPos = 0;
+        float progress = 0;
         RectTransform buttonRT = confirmButton.GetComponent<RectTransform>();
 
-        while (currentPos < 1)
+        while (progress < 1)
         {
-            buttonRT.anchoredPosition = new Vector2(Mathf.Lerp(startPos, targetPos, currentPos), buttonRT.anchoredPosition.y);
-            currentPos += 10 * Time.deltaTime;
+            buttonRT.anchoredPosition = new Vector2(Mathf.Lerp(startPos, targetPos, progress), buttonRT.anchoredPosition.y);
+            progress += 10 * Time.deltaTime;
             yield return null;
         }
         buttonRT.anchoredPosition = new Vector2(targetPos, buttonRT.anchoredPosition.y);
@@ -344,13 +343,13 @@ public class ShopInventoryBox : MonoBehaviour
     {
         float startPos = confirmButton.GetComponent<RectTransform>().anchoredPosition.x;
         float targetPos = 900;
-        float currentPos = 0;
+        float progress = 0;
         RectTransform buttonRT = confirmButton.GetComponent<RectTransform>();
 
-        while (currentPos < 1)
+        while (progress < 1)
         {
-            buttonRT.anchoredPosition = new Vector2(Mathf.Lerp(startPos, targetPos, currentPos), buttonRT.anchoredPosition.y);
-            currentPos += 10 * Time.deltaTime;
+            buttonRT.anchoredPosition = new Vector2(Mathf.Lerp(startPos, targetPos, progress), buttonRT.anchoredPosition.y);
+            progress += 10 * Time.deltaTime;
             yield return null;
         }
         buttonRT.anchoredPosition = new Vector2(targetPos, buttonRT.anchoredPosition.y);
