@@ -106,7 +106,7 @@ public class InventoryLogicHandler : MonoBehaviour {
         inventoryInputHandler.LeftArrowExitEvent += LeftArrowExitHandler;
         inventoryInputHandler.ChangeGeniusEvent += ChangeGeniusHandler;
 
-        Definitions();
+        FindSceneObjects();
 
         //Set geniuse parts dorop actions
         _geniusDropArea.GetComponent<DropHandler>().SetDroppedAction(() => {
@@ -129,8 +129,8 @@ public class InventoryLogicHandler : MonoBehaviour {
 
                 ItemData itemData = _dragingItemFromGenius.GetComponent<InventoryItem>().ItemData;
                 //update on server
-                ConnectionController.Instance.UnequipItem(new Types.JSString(itemData.Name), (obj, error) => {
-                    Debug.Log("unequipItem cb: " + obj);
+                ConnectionController.Instance.UnequipItem(new Types.JSString(itemData.Name), (args, error) => {
+                    Debug.Log("unequipItem cb: " + args);
                     if (error != null) {
                         Debug.Log("UnequipItem failed!");
                         // The part goes back on the genius, as after a drop on nothing.
@@ -140,7 +140,7 @@ public class InventoryLogicHandler : MonoBehaviour {
                         Analytics.CustomEvent("BookInventoryItemMoved");
                         MusicManager.Instance.ClothOff();
                         Destroy(_dragingItemFromGenius);
-                        ResetInventory(obj);
+                        ResetInventory(args);
                     }
                 });
             }
@@ -151,7 +151,7 @@ public class InventoryLogicHandler : MonoBehaviour {
     /// Lazy scene lookups, run from Awake and again on every tab open, so references missing at
     /// start are retried later. Each one is looked up only while it is still null.
     /// </summary>
-    private void Definitions() {
+    private void FindSceneObjects() {
         if (_main == null) {
             _main = GameObject.FindGameObjectWithTag("Main Scene").GetComponent<MainSceneController>();
         }
@@ -177,7 +177,7 @@ public class InventoryLogicHandler : MonoBehaviour {
     private void InventoryTabHandler() {
         MusicManager.Instance.Click();
 
-        Definitions();
+        FindSceneObjects();
 
         inventoryInputHandler.CloseItemInfo();
         StartCoroutine(SettingInventoryCells());
@@ -219,11 +219,11 @@ public class InventoryLogicHandler : MonoBehaviour {
     }
     //EVENT HANDLERS END
 
-    private bool SpawnCells(int num) {
+    private bool SpawnCells(int itemCount) {
         int cellCount = _inventoryCells.Length;
         // Nothing is rebuilt when the cached cell count already matches the item count; false
         // tells the caller no cells were created.
-        if (cellCount == num) {
+        if (cellCount == itemCount) {
             return false;
         }
 
@@ -235,7 +235,7 @@ public class InventoryLogicHandler : MonoBehaviour {
         _inventoryCells = new GameObject[0];
 
         // More than 8 items exceed the visible grid, so the right arrow is shown.
-        if(num > 8) {
+        if(itemCount > 8) {
             _arrows[1].SetActive(true);
         }
 
@@ -248,9 +248,9 @@ public class InventoryLogicHandler : MonoBehaviour {
         int index = 0;
 
         // Cells are created in columns of two, one at firstYOffset and one at secondYOffset, with
-        // indices running top, bottom, next column. num / 2 uses integer division, so an odd num
-        // gets one cell fewer than num.
-        while (xIndex < num / 2) {
+        // indices running top, bottom, next column. itemCount / 2 uses integer division, so an odd itemCount
+        // gets one cell fewer than itemCount.
+        while (xIndex < itemCount / 2) {
             GameObject cellInst = Instantiate(_inventoryCellPrefab, inventoryScrollContent.transform);
             cellInst.GetComponent<RectTransform>().anchoredPosition = new Vector2(firstXOffset + xIndex * xOffset, firstYOffset);
             InventoryCell inventoryCell = cellInst.GetComponent<InventoryCell>();
@@ -370,8 +370,8 @@ public class InventoryLogicHandler : MonoBehaviour {
             
             // The server swaps the contents of the target cell and the cell the item was dragged
             // from; the grid is rebuilt from the reply.
-            ConnectionController.Instance.SwapItems(new Types.JSNumber(cellIndex), new Types.JSNumber(lastParentCellIndex), (obj, error) => {
-                Debug.Log("swapItems cb: " + obj);
+            ConnectionController.Instance.SwapItems(new Types.JSNumber(cellIndex), new Types.JSNumber(lastParentCellIndex), (args, error) => {
+                Debug.Log("swapItems cb: " + args);
                 if (error != null) {
                     Debug.Log("SwapItems failed!");
                     // The end of the drag runs again, now with no drop, so the item goes back to its
@@ -380,7 +380,7 @@ public class InventoryLogicHandler : MonoBehaviour {
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     Destroy(_dragingItemFromInventory);
-                    ResetInventory(obj);
+                    ResetInventory(args);
                 }
             });
         }
@@ -390,8 +390,8 @@ public class InventoryLogicHandler : MonoBehaviour {
 
             ItemData itemData = _dragingItemFromGenius.GetComponent<InventoryItem>().ItemData;
             //update on server
-            ConnectionController.Instance.UnequipItemTo(new Types.JSString(itemData.Name), new Types.JSNumber(cellIndex), (obj, error) => {
-                Debug.Log("unequipItemTo cb: " + obj);
+            ConnectionController.Instance.UnequipItemTo(new Types.JSString(itemData.Name), new Types.JSNumber(cellIndex), (args, error) => {
+                Debug.Log("unequipItemTo cb: " + args);
                 if (error != null) {
                     Debug.Log("UnequipItemTo failed!");
                     // The part goes back on the genius, as after a drop on nothing.
@@ -401,7 +401,7 @@ public class InventoryLogicHandler : MonoBehaviour {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOff();
                     Destroy(_dragingItemFromGenius);
-                    ResetInventory(obj);
+                    ResetInventory(args);
                 }
             });
         }
@@ -416,14 +416,14 @@ public class InventoryLogicHandler : MonoBehaviour {
             // the server reply rebuilds the view.
             Destroy(_dragingItemFromInventory);
             //update on server
-            ConnectionController.Instance.EquipItem(new Types.JSString(itemName), (obj, error) => {
-                Debug.Log("equipItem cb: " + obj);
+            ConnectionController.Instance.EquipItem(new Types.JSString(itemName), (args, error) => {
+                Debug.Log("equipItem cb: " + args);
                 if (error != null) {
                     Debug.Log("EquipItem failed!");
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOn();
-                    ResetInventory(obj);
+                    ResetInventory(args);
                     
                 }
             });
@@ -444,8 +444,8 @@ public class InventoryLogicHandler : MonoBehaviour {
         // Empty cells only clear the selection; the info panel opens only for a cell holding an
         // item.
         if (clickedCell.transform.childCount > 0) {
-            GameObject gameObject = clickedCell.transform.GetChild(0).gameObject;
-            ItemData itemData = gameObject.GetComponent<InventoryItem>().ItemData;
+            GameObject item = clickedCell.transform.GetChild(0).gameObject;
+            ItemData itemData = item.GetComponent<InventoryItem>().ItemData;
 
             clickedCell.GetComponent<Image>().color = Color.green;
             putOnButton.SetActive(true);
@@ -458,11 +458,11 @@ public class InventoryLogicHandler : MonoBehaviour {
     }
 
     private void GeniusClicked(int partIndex) {
-        InventoryItem gameObject = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
+        InventoryItem equippedItem = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
         CloseItemInfo();
 
-        if ((object)gameObject != null) {
-            ItemData itemData = gameObject.ItemData;
+        if ((object)equippedItem != null) {
+            ItemData itemData = equippedItem.ItemData;
 
             putOffButton.SetActive(true);
             putOffButton.transform.GetChild(1).gameObject.GetComponent<Text>().text = itemData.GetLocalizedName();
@@ -481,9 +481,9 @@ public class InventoryLogicHandler : MonoBehaviour {
     /// </summary>
     private void EquippedItemDragingProcess(int partIndex) {
         if (_dragingItemFromGenius == null) {
-            InventoryItem gameObject = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
-            if ((object)gameObject != null) {
-                ItemData itemData = gameObject.ItemData;
+            InventoryItem equippedItem = _genius.GetComponent<Genius>().ItemToDragOff(1, (BodyPart)partIndex);
+            if ((object)equippedItem != null) {
+                ItemData itemData = equippedItem.ItemData;
                 _dragingItemFromGenius = Instantiate(_inventoryItemPrefab, inventoryCellPutOff.transform);
 
                 _genius.GetComponent<Genius>().PutOffItem(itemData.Name);
@@ -517,14 +517,14 @@ public class InventoryLogicHandler : MonoBehaviour {
             MusicManager.Instance.ClothOn();
             string name = _clickedCell.transform.GetChild(0).GetComponent<InventoryItem>().ItemData.Name;
             //update on server
-            ConnectionController.Instance.EquipItem(new Types.JSString(name), (obj, error) => {
-                Debug.Log("equipItem cb: " + obj);
+            ConnectionController.Instance.EquipItem(new Types.JSString(name), (args, error) => {
+                Debug.Log("equipItem cb: " + args);
                 if (error != null) {
                     Debug.Log("EquipItem failed!");
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOn();
-                    ResetInventory(obj);
+                    ResetInventory(args);
                     
                 }
             });
@@ -536,14 +536,14 @@ public class InventoryLogicHandler : MonoBehaviour {
         if (_clickedGeniusPart != null) {
             MusicManager.Instance.ClothOff();
             //update on server
-            ConnectionController.Instance.UnequipItem(new Types.JSString(_clickedGeniusPart.Name), (obj, error) => {
-                Debug.Log("unequipItem cb: " + obj);
+            ConnectionController.Instance.UnequipItem(new Types.JSString(_clickedGeniusPart.Name), (args, error) => {
+                Debug.Log("unequipItem cb: " + args);
                 if (error != null) {
                     Debug.Log("UnequipItem failed!");
                 } else {
                     Analytics.CustomEvent("BookInventoryItemMoved");
                     MusicManager.Instance.ClothOff();
-                    ResetInventory(obj);
+                    ResetInventory(args);
                     
                 }
             });
