@@ -126,13 +126,13 @@ public class SkillsLogicHandler : MonoBehaviour {
 
     private void ResetSkillsFreeConfirmHandler() {
         ConnectionController.Instance.ResetSkills(
-            delegate(JSArray obj, JSTPError err) {
-                Debug.Log("ResetSkills: " + obj);
+            delegate(JSArray args, JSTPError err) {
+                Debug.Log("ResetSkills: " + args);
                 // A failed request is only logged, so the panels keep their previous state.
                 if (err != null)
                     Debug.Log("ResetSkills failed!");
                 else {
-                    ResetSkills(obj);
+                    ResetSkills(args);
                 }
             });
     }
@@ -202,9 +202,9 @@ public class SkillsLogicHandler : MonoBehaviour {
         else
             resetSkillsButton.interactable = true;
 
-        int[] pr = _gameController.MyPlayerContext.PlayerSkills;
+        int[] progress = _gameController.MyPlayerContext.PlayerSkills;
         for (int i = 0; i < _skillsCount; i++) {
-            _skills[i].GetComponent<SkillPanel>().SetProgress(pr[i]);
+            _skills[i].GetComponent<SkillPanel>().SetProgress(progress[i]);
         }
 
         // The first four skills are always open; each of the rest needs a player level of 5, 10,
@@ -232,11 +232,11 @@ public class SkillsLogicHandler : MonoBehaviour {
             }
         }
 
-        int carry = _gameController.MyPlayerContext.AvailableSkills;
+        int availableSkillsCount = _gameController.MyPlayerContext.AvailableSkills;
         // With no spare points every plus is hidden, overriding what SetAvailableState showed.
-        if (carry > 0) {
+        if (availableSkillsCount > 0) {
             availableSkills.SetActive(true);
-            availableSkills.transform.GetChild(0).gameObject.GetComponent<Text>().text = carry.ToString();
+            availableSkills.transform.GetChild(0).gameObject.GetComponent<Text>().text = availableSkillsCount.ToString();
         }
         else {
             availableSkills.SetActive(false);
@@ -299,7 +299,7 @@ public class SkillsLogicHandler : MonoBehaviour {
     public void SomeExploreButtonPressed(int buttonIndex) {
         ConnectionController.Instance.ExploreSkill(
             new JSNumber(buttonIndex),
-            delegate (JSArray obj, JSTPError err) {
+            delegate (JSArray args, JSTPError err) {
                 if (err != null) {
                     Debug.Log("ExploreSkill failed!");
                     // Error code 1 is the only one shown to the player, as not enough gems; any
@@ -309,9 +309,9 @@ public class SkillsLogicHandler : MonoBehaviour {
                     }
                 }
                 else {
-                    Debug.Log("ExploreSkill: " + obj);
+                    Debug.Log("ExploreSkill: " + args);
                     Analytics.CustomEvent("BookSkillsExplored", new Dictionary<string, object> { {"Skill", buttonIndex} });
-                    JSObject exploreSkillObj = (JSObject) obj[0];
+                    JSObject exploreSkillObj = (JSObject) args[0];
                     _gameController.MyPlayerContext.ParseExploredSkills((JSArray) exploreSkillObj["exploredSkills"]);
                     _gameController.SetGems((int) (JSNumber) exploreSkillObj["gems"]);
                     _main.UpdatePlayerGemsWithAnimation();
@@ -324,13 +324,13 @@ public class SkillsLogicHandler : MonoBehaviour {
     public void SomeConfirmButtonPressed(int buttonIndex) {
         ConnectionController.Instance.UpSkill(
             new JSNumber(buttonIndex),
-            delegate(JSArray obj, JSTPError err) {
+            delegate(JSArray args, JSTPError err) {
                 if (err != null)
                     Debug.Log("UpSkill failed!");
                 else {
-                    Debug.Log("UpSkill: " + obj);
+                    Debug.Log("UpSkill: " + args);
                     Analytics.CustomEvent("BookSkillsLearn", new Dictionary<string, object> { { "Skill", buttonIndex } });
-                    UpSkill(obj);
+                    UpSkill(args);
                 }
             });
     }
