@@ -74,20 +74,19 @@ public class Genius : MonoBehaviour
         }
         else
         {
-            string catFolder = String.Format("char{0}", geniusIndex);
-            body.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(catFolder, "skill8-item0level0");
-            head.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(catFolder, "skill8-item1level0");
-            leftHand.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(catFolder, "skill8-item2level0");
-            rightHand.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(catFolder, "skill8-item3level0");
-            legs.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(catFolder, "skill8-item5level0");
+            string charFolder = String.Format("char{0}", geniusIndex);
+            body.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(charFolder, "skill8-item0level0");
+            head.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(charFolder, "skill8-item1level0");
+            leftHand.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(charFolder, "skill8-item2level0");
+            rightHand.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(charFolder, "skill8-item3level0");
+            legs.GetComponent<Image>().sprite = AssetsLoader.Instance.LoadAsset(charFolder, "skill8-item5level0");
 
-            catFolder = String.Format("char{0}", geniusIndex);
             // Order matters: the Eyes component receives closed, half-closed, open, turned.
             Sprite[] neededEyes = new Sprite[4];
-            neededEyes[0] = AssetsLoader.Instance.LoadAsset(catFolder, "eyes-eyes_closed");
-            neededEyes[1] = AssetsLoader.Instance.LoadAsset(catFolder, "eyes-eyes_half-closed");
-            neededEyes[2] = AssetsLoader.Instance.LoadAsset(catFolder, "eyes-eyes_open");
-            neededEyes[3] = AssetsLoader.Instance.LoadAsset(catFolder, "eyes-eyes_turned");
+            neededEyes[0] = AssetsLoader.Instance.LoadAsset(charFolder, "eyes-eyes_closed");
+            neededEyes[1] = AssetsLoader.Instance.LoadAsset(charFolder, "eyes-eyes_half-closed");
+            neededEyes[2] = AssetsLoader.Instance.LoadAsset(charFolder, "eyes-eyes_open");
+            neededEyes[3] = AssetsLoader.Instance.LoadAsset(charFolder, "eyes-eyes_turned");
             eyes.GetComponent<Eyes>().SetEyes(neededEyes, isFightSession);
     
             if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie || character == Character.Earhart || character == Character.Serena || character == Character.Vinci)
@@ -96,13 +95,12 @@ public class Genius : MonoBehaviour
             }
             else
             {
-                catFolder = String.Format("char{0}", geniusIndex);                
                 Sprite[] neededLips = new Sprite[5];
-                neededLips[0] = AssetsLoader.Instance.LoadAsset(catFolder, "mouth-lips_0");
-                neededLips[1] = AssetsLoader.Instance.LoadAsset(catFolder, "mouth-lips_a");
-                neededLips[2] = AssetsLoader.Instance.LoadAsset(catFolder, "mouth-lips_s");
-                neededLips[3] = AssetsLoader.Instance.LoadAsset(catFolder, "mouth-lips_y");
-                neededLips[4] = AssetsLoader.Instance.LoadAsset(catFolder, "mouth-lips_z");
+                neededLips[0] = AssetsLoader.Instance.LoadAsset(charFolder, "mouth-lips_0");
+                neededLips[1] = AssetsLoader.Instance.LoadAsset(charFolder, "mouth-lips_a");
+                neededLips[2] = AssetsLoader.Instance.LoadAsset(charFolder, "mouth-lips_s");
+                neededLips[3] = AssetsLoader.Instance.LoadAsset(charFolder, "mouth-lips_y");
+                neededLips[4] = AssetsLoader.Instance.LoadAsset(charFolder, "mouth-lips_z");
                 mouth.GetComponent<Lips>().SetLips(neededLips, geniusIndex);
                 mouth.SetActive(true);
             }
@@ -118,18 +116,18 @@ public class Genius : MonoBehaviour
         eyesSprite = eyes.GetComponent<Image>().sprite;
         mouthSprite = mouth.GetComponent<Image>().sprite;
         headSprite = head.GetComponent<Image>().sprite;
-        Trash(character);
+        SetLayersAndIdleAnimation(character);
 
         if(parts != null)
         {
-            MoreSettings(parts);
+            EquipParts(parts);
             if(isRightSideGenius)
             {
                 this.SetMirrorParts();
             }
         }
     }
-    private void MoreSettings(string[] parts)
+    private void EquipParts(string[] parts)
     {
         foreach(string itemInfo in parts)
         {
@@ -149,7 +147,7 @@ public class Genius : MonoBehaviour
     /// Sets layer order and idle animation per character. These three draw legs behind everything;
     /// the rest put legs at index 1.
     /// </summary>
-    private void Trash(Character character)
+    private void SetLayersAndIdleAnimation(Character character)
     {
         if(character == Character.Victoria || character == Character.Hepburn || character == Character.Curie)
         {
@@ -291,11 +289,11 @@ public class Genius : MonoBehaviour
                             go = legs;
                             break;
                     }
-                    Sprite ms = ii.MirrorSprite;
-                    if(ms != null)
+                    Sprite mirrorSprite = ii.MirrorSprite;
+                    if(mirrorSprite != null)
                     {
                         GameObject extra = Instantiate(extraGeniusPartPrefab, go.transform);
-                        extra.GetComponent<Image>().sprite = ms;
+                        extra.GetComponent<Image>().sprite = mirrorSprite;
                         mirrorExtras.Add(extra);
                     }
                 }
@@ -306,26 +304,26 @@ public class Genius : MonoBehaviour
     {
         foreach(InventoryItem info in items)
         {
-            Sprite si = info.Sprite;
+            Sprite sprite = info.Sprite;
             switch(info.ItemData.BodyPart)
             {
                 case BodyPart.Head:
-                    head.GetComponent<Image>().sprite = si;
+                    head.GetComponent<Image>().sprite = sprite;
                     break;
                 case BodyPart.LeftHand:
                     ActivateEachHand();
-                    leftHand.GetComponent<Image>().sprite = si;
+                    leftHand.GetComponent<Image>().sprite = sprite;
                     break;
                 case BodyPart.RightHand:
                     ActivateEachHand();
-                    rightHand.GetComponent<Image>().sprite = si;
+                    rightHand.GetComponent<Image>().sprite = sprite;
                     break;
                 case BodyPart.TwoHanded:
                     ActivateBothHands();
-                    bothHands.GetComponent<Image>().sprite = si;
+                    bothHands.GetComponent<Image>().sprite = sprite;
                     break;
                 case BodyPart.Legs:
-                    legs.GetComponent<Image>().sprite = si;
+                    legs.GetComponent<Image>().sprite = sprite;
                     break;
             }
         }
@@ -352,21 +350,21 @@ public class Genius : MonoBehaviour
     public int[] GetCurrentGeniusSkills()
     {
         int size = gameController.MyPlayerContext.ExploredSkillsSum;
-        int[] mine = gameController.MyPlayerContext.PlayerSkills;
+        int[] playerSkills = gameController.MyPlayerContext.PlayerSkills;
         
-        int[] needed = new int[size];
+        int[] skills = new int[size];
         for(int i = 0; i < size; ++i)
         {
-            needed[i] = mine[i];
+            skills[i] = playerSkills[i];
         }
 
         List<InventoryItem> wearItems = this.GetWearItems();
         foreach(InventoryItem ii in wearItems)
         {
-            needed[ii.ItemData.Skill] += ii.ItemData.Value;
+            skills[ii.ItemData.Skill] += ii.ItemData.Value;
         }
 
-        return needed;
+        return skills;
     }
     /// <summary>
     /// Same exclusion rules as CheckTryPart: try items replace equipped items on the same or a
