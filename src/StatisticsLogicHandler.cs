@@ -164,33 +164,33 @@ public class StatisticsLogicHandler : MonoBehaviour
             losses.text = _gameController.MyPlayerContext.Losses.ToString();
         }
 
-        var genValues = (stats == Stats.Winning) ? _gameController.MyPlayerContext.StrongCharacterHistogram : _gameController.MyPlayerContext.WeakCharacterHistogram;
+        var histogram = (stats == Stats.Winning) ? _gameController.MyPlayerContext.StrongCharacterHistogram : _gameController.MyPlayerContext.WeakCharacterHistogram;
 
         // Sorting a clone keeps the player context's histogram in its original character order.
-        var _genValues = (int[]) genValues.Clone();
-        // vector tracks which character index ends up at each position while the counts are
+        var counts = (int[]) histogram.Clone();
+        // characters tracks which character index ends up at each position while the counts are
         // sorted.
-        var vector = new int[_genValues.Length];
+        var characters = new int[counts.Length];
 
-        for (int i = 0; i < vector.Length; i++)
+        for (int i = 0; i < characters.Length; i++)
         {
-            vector[i] = i;
+            characters[i] = i;
         }
 
         // Descending bubble sort that swaps counts and indices together; equal counts never swap,
         // so ties keep ascending character order. Example: counts {2,5,1} give indices {1,0,2}.
-        for (int i = 0; i < _genValues.Length; i++)
+        for (int i = 0; i < counts.Length; i++)
         {
-            for (int j = 0; j < _genValues.Length - 1 - i; j++)
+            for (int j = 0; j < counts.Length - 1 - i; j++)
             {
-                if (_genValues[j] < _genValues[j + 1])
+                if (counts[j] < counts[j + 1])
                 {
-                    var temp = vector[j];
-                    vector[j] = vector[j + 1];
-                    vector[j + 1] = temp;
-                    var tempVal = _genValues[j];
-                    _genValues[j] = _genValues[j + 1];
-                    _genValues[j + 1] = tempVal;
+                    var temp = characters[j];
+                    characters[j] = characters[j + 1];
+                    characters[j + 1] = temp;
+                    var tempVal = counts[j];
+                    counts[j] = counts[j + 1];
+                    counts[j + 1] = tempVal;
                 }
             }
         }
@@ -198,26 +198,26 @@ public class StatisticsLogicHandler : MonoBehaviour
         // Assumes there are no more items than histogram entries.
         for (int i = 0; i < _items.Length; i++)
         {
-            _items[i].Set((Character) vector[i], _genValues[i]);
+            _items[i].Set((Character) characters[i], counts[i]);
         }
 
         var pieValues = (stats == Stats.Winning) ? _gameController.MyPlayerContext.StrongCategoryHistogram : _gameController.MyPlayerContext.WeakCategoryHistogram;
-        var pieValue = 0;
+        var pieTotal = 0;
 
         for (int i = 0; i < pieValues.Length; i++)
         {
-            pieValue += pieValues[i];
+            pieTotal += pieValues[i];
         }
 
         // Fixed at five shares, so the category histogram and the pies array must both have at
         // least five entries.
         var realPieValues = new float[5];
 
-        if (pieValue > 0)
+        if (pieTotal > 0)
         {
             for (int i = 0; i < realPieValues.Length; i++)
             {
-                realPieValues[i] = ((float) pieValues[i]) / pieValue;
+                realPieValues[i] = ((float) pieValues[i]) / pieTotal;
             }
         }
         else
