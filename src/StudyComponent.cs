@@ -82,17 +82,17 @@ public class StudyComponent
         for(int i = 0; i < sInfo.Length; i++)
         {
             this.studyInfo.categories[i] = null;
-            var iter = (JSObject)sInfo[i];
+            var slot = (JSObject)sInfo[i];
 
             // An entry with a category is taken as finished, and its timer stays 0.
-            if(iter["category"] != null)
+            if(slot["category"] != null)
             {
-                this.studyInfo.categories[i] = (JSString)iter["category"];
+                this.studyInfo.categories[i] = (JSString)slot["category"];
                 ++studiesNotificationNumber;
             }
             else
             {
-                this.studyInfo.timers[i] = (JSNumber)iter["timerEnd"];
+                this.studyInfo.timers[i] = (JSNumber)slot["timerEnd"];
             }
         }
     }
@@ -119,8 +119,8 @@ public class StudyComponent
         this.studyRewards = new StudyRewards[sRewards.Length];
         for(int i = 0; i < sRewards.Length; i++)
         {
-            var iter = (JSObject)sRewards[i];
-            var rList = (JSArray)iter["rewards"];
+            var tier = (JSObject)sRewards[i];
+            var rList = (JSArray)tier["rewards"];
             this.studyRewards[i] = new StudyRewards(rList.Length);
             for(int j = 0; j < rList.Length; j++)
             {
@@ -129,9 +129,9 @@ public class StudyComponent
                 this.studyRewards[i].rewards[j].expReward = (int)(JSNumber)item["exp"];
                 this.studyRewards[i].rewards[j].SetType();
             }
-            this.studyRewards[i].startLvl = (int)(JSNumber)iter["startLvl"];
-            this.studyRewards[i].endLvl = (int)(JSNumber)iter["endLvl"];
-            this.studyRewards[i].price = (int)(JSNumber)iter["upgradePrice"];
+            this.studyRewards[i].startLvl = (int)(JSNumber)tier["startLvl"];
+            this.studyRewards[i].endLvl = (int)(JSNumber)tier["endLvl"];
+            this.studyRewards[i].price = (int)(JSNumber)tier["upgradePrice"];
         }
 
     }

@@ -76,7 +76,7 @@ public class StudyWindowController : MonoBehaviour {
             else
                 xpos = _rightScrollXPos;
 
-            float ypos = _scrollYPos - (float)((i / 2) * _scrollYOffset);
+            float ypos = _scrollYPos - (i / 2) * _scrollYOffset;
             _scrolls[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(xpos, ypos);
 
             _scrolls[i].SetIndex(i);
@@ -121,15 +121,15 @@ public class StudyWindowController : MonoBehaviour {
 
         // Slots past length stay locked; each shows the start level of the next tier, one tier per
         // slot.
-        int k = length;
+        int slot = length;
 
-        int m = academyLevel;
-        while (k < _maxQuestions) {                                                                                  // описанные уровни
+        int tier = academyLevel;
+        while (slot < _maxQuestions) {                                                                                  // описанные уровни
             // Needs studyRewards to hold an entry for every level up to academyLevel plus the
             // number of locked slots.
-            _scrolls[k].SetUnavailableDueToLevel(_studyComponent.studyRewards[m + 1].startLvl);
-            ++k;
-            ++m;
+            _scrolls[slot].SetUnavailableDueToLevel(_studyComponent.studyRewards[tier + 1].startLvl);
+            ++slot;
+            ++tier;
         }
     }
 
