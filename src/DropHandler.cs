@@ -16,13 +16,13 @@ public class DropHandler : MonoBehaviour, IDropHandler
     
     public void OnDrop(PointerEventData eventData)
     {
-        RectTransform RT = GetComponent<RectTransform>();
+        RectTransform rect = GetComponent<RectTransform>();
  
         // Uses Input.mousePosition rather than eventData.position, and no camera, so it assumes a
         // screen-space overlay canvas.
         if (
             RectTransformUtility.RectangleContainsScreenPoint(
-                RT,
+                rect,
                 Input.mousePosition)
         ) {
             // Throws if no action has been set before a drop lands inside the rect.

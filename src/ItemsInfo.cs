@@ -30,7 +30,7 @@ public class ItemData
     {
         // Example: character 3, Skill 2, BodyPart 1, Level 4 gives asset "skill2-item1level4" in
         // bundle "char3".
-        var cost = $"char{(int) character}";
+        var bundle = $"char{(int) character}";
         var item = $"skill{Skill}-item{(int) BodyPart}level{Level}";
         if (Default)
         {
@@ -51,7 +51,7 @@ public class ItemData
                 item += "-mirror";
             }
         }
-        return Singleton<AssetsLoader>.Instance.LoadAsset(cost, item);
+        return Singleton<AssetsLoader>.Instance.LoadAsset(bundle, item);
     }
 
     public string GetLocalizedName()
