@@ -31,15 +31,15 @@ public class CharacterChangingComponent
 
     private void StartCharacterSelection()
     {
-        var serviceGenius = GeniusesInfo.GetFemaleByCategory(_categories[0]);
-        var helperGenius = GeniusesInfo.GetMaleByCategories(_categories[0], _categories[1]);
+        var femaleGenius = GeniusesInfo.GetFemaleByCategory(_categories[0]);
+        var maleGenius = GeniusesInfo.GetMaleByCategories(_categories[0], _categories[1]);
         SceneLoader.LoadScene<CharacterSelectionSceneController>(QZScene.CharacterSelection, controller =>
         {
-            controller.Setup(helperGenius, serviceGenius);
+            controller.Setup(maleGenius, femaleGenius);
             controller.BackButtonClickedHandler = StartCategorySelection;
             controller.GeniusSelectedHandler = sex =>
             {
-                ChangeCharacter(sex == Sex.Female ? serviceGenius : helperGenius);
+                ChangeCharacter(sex == Sex.Female ? femaleGenius : maleGenius);
             };
         }, false);
     }

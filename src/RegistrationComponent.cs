@@ -39,11 +39,11 @@ public class RegistrationComponent
     {
         // Needs at least two selected categories here, and FinishRegistration needs three; fewer
         // would throw IndexOutOfRangeException.
-        var serviceGenius = GeniusesInfo.GetFemaleByCategory(_categories[0]);
-        var helperGenius = GeniusesInfo.GetMaleByCategories(_categories[0], _categories[1]);
+        var femaleGenius = GeniusesInfo.GetFemaleByCategory(_categories[0]);
+        var maleGenius = GeniusesInfo.GetMaleByCategories(_categories[0], _categories[1]);
         SceneLoader.LoadScene<CharacterSelectionSceneController>(QZScene.CharacterSelection, controller =>
         {
-            controller.Setup(helperGenius, serviceGenius);
+            controller.Setup(maleGenius, femaleGenius);
             controller.BackButtonClickedHandler = () =>
             {
                 // Going back clears the categories so a fresh selection replaces them.
@@ -56,11 +56,11 @@ public class RegistrationComponent
                 switch (sex)
                 {
                     case Sex.Male:
-                        _character = helperGenius;
+                        _character = maleGenius;
                         break;
 
                     case Sex.Female:
-                        _character = serviceGenius;
+                        _character = femaleGenius;
                         break;
                 }
                 StartPlayerNameAndFriendId();
