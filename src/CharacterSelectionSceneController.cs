@@ -21,22 +21,22 @@ public class CharacterSelectionSceneController : MonoBehaviour
 
     public void Setup(Character male, Character female)
     {
-        Localization.LocalizationManager instance = Localization.LocalizationManager.Instance;
+        Localization.LocalizationManager localization = Localization.LocalizationManager.Instance;
 
         // The key is the prefix plus the enum's integer value, so a Character of value 3 reads
         // "characterName3".
-        _maleGeniusName.text = instance.GetLocalizedValue(CHARACTER_NAME_KEY + (int)male);
-        _femaleGeniusName.text = instance.GetLocalizedValue(CHARACTER_NAME_KEY + (int)female);
+        _maleGeniusName.text = localization.GetLocalizedValue(CHARACTER_NAME_KEY + (int)male);
+        _femaleGeniusName.text = localization.GetLocalizedValue(CHARACTER_NAME_KEY + (int)female);
 
-        GameObject _maleGenius = Instantiate(_geniusPrefab, _maleGeniusPosition);
+        GameObject maleGenius = Instantiate(_geniusPrefab, _maleGeniusPosition);
         // The first sibling is drawn first in Unity UI, so the spawned genius renders behind the
         // other children of the position transform.
-        _maleGenius.transform.SetAsFirstSibling();
-        _maleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(male), male, isFightSession: false, isRightSideGenius: false);
+        maleGenius.transform.SetAsFirstSibling();
+        maleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(male), male, isFightSession: false, isRightSideGenius: false);
 
-        GameObject _femaleGenius = Instantiate(_geniusPrefab, _femaleGeniusPosition);
-        _femaleGenius.transform.SetAsFirstSibling();
-        _femaleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(female), female, isFightSession: false, isRightSideGenius: true);
+        GameObject femaleGenius = Instantiate(_geniusPrefab, _femaleGeniusPosition);
+        femaleGenius.transform.SetAsFirstSibling();
+        femaleGenius.GetComponent<Genius>().SetGenius(ItemsInfo.GetDefaultItems(female), female, isFightSession: false, isRightSideGenius: true);
     }
 
     public void OnMaleGeniusSelected()
