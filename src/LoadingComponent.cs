@@ -96,10 +96,10 @@ public class LoadingComponent
 
     private void ConnectToServer()
     {
-        var connect = ConnectionController.Instance;
+        var connection = ConnectionController.Instance;
         // An existing connection skips the handler setup and Init and moves straight on. This is
         // the path taken after a reconnect restarts from step 0.
-        if (connect.IsConnected)
+        if (connection.IsConnected)
         {
             ConnectedHandler();
             return;
@@ -107,10 +107,10 @@ public class LoadingComponent
 
         // The handler stays installed for the whole loading sequence and is removed only in
         // EndLoading.
-        connect.SetDisconnectionHandler(DisconnectedHandler);
+        connection.SetDisconnectionHandler(DisconnectedHandler);
 
-        var urls = new[] {"200.peldaria.example", "203.0.113.10", "2001:db8::2", "2001:db8::3"};
-        connect.Init(urls, 6004);
+        var hosts = new[] {"200.peldaria.example", "203.0.113.10", "2001:db8::2", "2001:db8::3"};
+        connection.Init(hosts, 6004);
         // When the device reports no network, the attempt waits until the player taps reconnect
         // rather than failing straight away.
         if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
@@ -121,11 +121,11 @@ public class LoadingComponent
                 localization.GetLocalizedValue("checkYourConnection"),
                 localization.GetLocalizedValue("reconnect"), () =>
                 {
-                    connect.Connect(ConnectedHandler, ConnectionFailedHandler);
+                    connection.Connect(ConnectedHandler, ConnectionFailedHandler);
                 });
         }
         else
-            connect.Connect(ConnectedHandler, ConnectionFailedHandler);
+            connection.Connect(ConnectedHandler, ConnectionFailedHandler);
     }
 
     private void ConnectedHandler()
@@ -139,7 +139,7 @@ public class LoadingComponent
         Debug.Log("LoadingComponent: Connection failed");
         Debug.Log("Socket error: " + error);
         LocalizationManager localization = LocalizationManager.Instance;
-        ConnectionController connect = ConnectionController.Instance;
+        ConnectionController connection = ConnectionController.Instance;
         // A refused connection is treated as the server being down and offers two choices: a plain
         // retry, or ForceConnect.
         if (error == System.Net.Sockets.SocketError.ConnectionRefused)
@@ -148,10 +148,10 @@ public class LoadingComponent
                 localization.GetLocalizedValue("serverIsDown"),
                 localization.GetLocalizedValue("tryAgain"), () =>
                 {
-                    connect.Connect(ConnectedHandler, ConnectionFailedHandler);
+                    connection.Connect(ConnectedHandler, ConnectionFailedHandler);
                 }, localization.GetLocalizedValue("automatic"), () =>
                 {
-                    connect.ForceConnect(ConnectedHandler, ConnectionFailedHandler);
+                    connection.ForceConnect(ConnectedHandler, ConnectionFailedHandler);
                 });
         }
         else
@@ -161,7 +161,7 @@ public class LoadingComponent
                 localization.GetLocalizedValue("checkYourConnection"),
                 localization.GetLocalizedValue("reconnect"), () =>
                 {
-                    connect.Connect(ConnectedHandler, ConnectionFailedHandler);
+                    connection.Connect(ConnectedHandler, ConnectionFailedHandler);
                 });
         }
     }
@@ -307,10 +307,10 @@ public class LoadingComponent
                     Directory.Delete(Path.Combine(Application.persistentDataPath, "MapAssetBundle"), true);
                 
                 // Sets the required free space in the units DiskUtils.CheckAvailableSpace reports,
-                // with 20 added for headroom. A tablet needs 80 + 20 = 100 and a phone needs 30 +
+                // the characters' size plus the map's. A tablet needs 80 + 20 = 100 and a phone needs 30 +
                 // 20 = 50.
-                int neededSpace = ScreenSizeChecker.IsTablet() ? 80 : 30;
-                neededSpace += 20;
+                int neededSpace = ScreenSizeChecker.IsTablet() ? (int)AssetBundlesSizes.HighQuality : (int)AssetBundlesSizes.StandartQuality;
+                neededSpace += (int)AssetBundlesSizes.Map;
                 if (DiskUtils.CheckAvailableSpace(true) >= neededSpace)
                 {
                     // The downloader's completion callback is NextStep, so the sequence only
@@ -395,10 +395,7 @@ public class LoadingComponent
             string.Format(localization.GetLocalizedValue("newVersionAvailable"), version),
             localization.GetLocalizedValue("update"), () =>
             {
-                string url;
-                url = "market://details?id=com.peldaria.begenius";
-
-                Application.OpenURL(url);
+                Application.OpenURL("market://details?id=com.peldaria.begenius");
             }
         );
     }
