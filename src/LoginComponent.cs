@@ -106,8 +106,7 @@ public class LoginComponent
     private void SignIn()
     {
         string model = SystemInfo.deviceModel;
-        string deviceId = null;
-        deviceId = SystemInfo.deviceUniqueIdentifier;
+        string deviceId = SystemInfo.deviceUniqueIdentifier;
         Debug.Log(string.Format("LoginComponent: SignIn [id = {0}, deviceId = {1}, deviceModel = {2}]",
             _objectId, deviceId, model));
         ConnectionController.Instance.SignIn(new JSString(_objectId), new JSString(deviceId), new JSString(model), null,
@@ -173,10 +172,10 @@ public class LoginComponent
         _loginCallback(LoginResult.NeedRegistration);
     }
 
-    private void RestoreAccountChoosedHandler(RestoreWay social)
+    private void RestoreAccountChoosedHandler(RestoreWay way)
     {
         Debug.Log("LoginComponent: RestoreAccountChoosedHandler");
-        switch (social)
+        switch (way)
         {
             case RestoreWay.Facebook:
                 RestoreWithFacebook();
@@ -196,8 +195,7 @@ public class LoginComponent
         // UnblockHard and hide the indicator.
         InteractionBlocker.Instance.BlockHard();
         _sceneController.ShowLoadingIndicator();
-        string deviceId = null;
-        deviceId = SystemInfo.deviceUniqueIdentifier;
+        string deviceId = SystemInfo.deviceUniqueIdentifier;
         ConnectionController.Instance.RestoreWithDevice(new JSString(deviceId), RestoreAccountHandler);
         
     }
