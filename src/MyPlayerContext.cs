@@ -69,8 +69,7 @@ public class MyPlayerContext : CommonPlayerContext
 
     private void SubscribersUpdatedHandler(JSArray args)
     {
-        var subscribers = (int) (JSNumber) args[0];
-        Subscribers = subscribers;
+        Subscribers = (int) (JSNumber) args[0];
     }
 
     #endregion
@@ -109,10 +108,10 @@ public class MyPlayerContext : CommonPlayerContext
 
         AcademyLevel = (int) (JSNumber) userContext["academyLevel"];
 
-        JSObject nBonus = (JSObject) userContext["newBonus"];
-        JSArray aBonuses = (JSArray) userContext["activeBonuses"];
-        ParseNewBonus(nBonus);
-        ParseActiveBonuses(aBonuses);
+        JSObject newBonus = (JSObject) userContext["newBonus"];
+        JSArray activeBonuses = (JSArray) userContext["activeBonuses"];
+        ParseNewBonus(newBonus);
+        ParseActiveBonuses(activeBonuses);
 
         Subscribers = (int) (JSNumber) userContext["subscribers"];
 
@@ -121,8 +120,8 @@ public class MyPlayerContext : CommonPlayerContext
         JSObject achievements = (JSObject) userContext["achievements"];
         ParseAchievements(achievements);
 
-        JSArray ski = (JSArray) userContext["skills"];
-        ParseSkills(ski);
+        JSArray skills = (JSArray) userContext["skills"];
+        ParseSkills(skills);
 
         // Rewards and ServerMessage keep their earlier values when the field is absent.
         if (userContext["rewards"] != null)
@@ -166,33 +165,33 @@ public class MyPlayerContext : CommonPlayerContext
         return bonus;
     }
 
-    public void ParseNewBonus(JSObject nBonus)
+    public void ParseNewBonus(JSObject newBonus)
     {
         NewBonus = null;
-        if (nBonus != null)
+        if (newBonus != null)
         {
-            NewBonus = ParseOneBonus(nBonus);
+            NewBonus = ParseOneBonus(newBonus);
         }
     }
 
-    public void ParseRewards(JSObject rew)
+    public void ParseRewards(JSObject rewards)
     {
         Rewards = new List<Reward>();
-        if (rew["update"] != null)
+        if (rewards["update"] != null)
         {
-            var update = (JSObject) rew["update"];
+            var update = (JSObject) rewards["update"];
             Rewards.Add(new UpdateReward(RewardType.Update,
                 (int) (JSNumber) update["gems"]));
         }
-        if (rew["monthTop"] != null)
+        if (rewards["monthTop"] != null)
         {
-            var monthTop = (JSObject) rew["monthTop"];
+            var monthTop = (JSObject) rewards["monthTop"];
             Rewards.Add(new MonthTopReward(RewardType.MonthTop,
                 (int) (JSNumber) monthTop["gems"], (int) (JSNumber) monthTop["position"]));
         }
-        if (rew["invites"] != null)
+        if (rewards["invites"] != null)
         {
-            var invites = (JSObject) rew["invites"];
+            var invites = (JSObject) rewards["invites"];
             var users = (JSArray) invites["users"];
             var count = users.Length;
             var userIds = new string[count];
@@ -206,17 +205,16 @@ public class MyPlayerContext : CommonPlayerContext
         }
     }
 
-    public void ParseActiveBonuses(JSArray aBonuses)
+    public void ParseActiveBonuses(JSArray activeBonuses)
     {
         ActiveBonuses = new List<SkillBonus>();
-        var count = aBonuses.Length;
+        var count = activeBonuses.Length;
         for (var i = 0; i < count; i++)
         {
-            var bonusObj = (JSObject) aBonuses[i];
-            SkillBonus bonus = null;
+            var bonusObj = (JSObject) activeBonuses[i];
             // The cast assumes every active bonus has type skillUp. Any other type throws an
             // InvalidCastException here.
-            bonus = (SkillBonus) ParseOneBonus(bonusObj);
+            var bonus = (SkillBonus) ParseOneBonus(bonusObj);
             ActiveBonuses.Add(bonus);
         }
     }
@@ -249,12 +247,12 @@ public class MyPlayerContext : CommonPlayerContext
         }
     }
 
-    public void ParseSkills(JSArray ski)
+    public void ParseSkills(JSArray skills)
     {
         // Reads exactly 8 skills, so a shorter server array throws an exception.
         for (var i = 0; i < PlayerSkills.Length; i++)
         {
-            PlayerSkills[i] = (int) (JSNumber) ski[i];
+            PlayerSkills[i] = (int) (JSNumber) skills[i];
         }
         CheckAvailableSkills();
     }
