@@ -84,36 +84,36 @@ public class GetPlayerContextComponent
         _gc.MyPlayerContext.ParseMyContext(userContext);
     }
 
-    private void GetStudyInfoContextHandler(JSArray studInf)
+    private void GetStudyInfoContextHandler(JSArray studyInfo)
     {
-        Debug.Log("GetStudyInfoContextHandler: " + studInf);
-        _gc.StudyComponent.ParseStudyInfo(studInf);
+        Debug.Log("GetStudyInfoContextHandler: " + studyInfo);
+        _gc.StudyComponent.ParseStudyInfo(studyInfo);
     }
 
-    private void GetEnergyInfoContextHandler(JSObject energyInf)
+    private void GetEnergyInfoContextHandler(JSObject energyInfo)
     {
-        Debug.Log("GetEnergyInfoContextHandler: " + energyInf);
-        _gc.EnergyComponent.ParseEnergyInfo(energyInf);
+        Debug.Log("GetEnergyInfoContextHandler: " + energyInfo);
+        _gc.EnergyComponent.ParseEnergyInfo(energyInfo);
     }
 
     /// <summary>
     /// Replaces the static ItemsInfo.itemsExp table as a whole; an empty array gives an empty
     /// table.
     /// </summary>
-    private void GetItemExpContextHandler(JSArray iExp)
+    private void GetItemExpContextHandler(JSArray itemExp)
     {
-        Debug.Log("GetItemExpContextHandler: " + iExp);
-        float[] result = new float[iExp.Length];
-        for (int i = 0; i < iExp.Length; i++)
+        Debug.Log("GetItemExpContextHandler: " + itemExp);
+        float[] result = new float[itemExp.Length];
+        for (int i = 0; i < itemExp.Length; i++)
         {
-            result[i] = (float)(JSNumber)iExp[i];
+            result[i] = (float)(JSNumber)itemExp[i];
         }
         ItemsInfo.itemsExp = result;
     }
 
-    private void GetStudyRewardsInfoContextHandler(JSArray stdRewInf)
+    private void GetStudyRewardsInfoContextHandler(JSArray studyRewardsInfo)
     {
-        Debug.Log("GetStudyRewardsInfoContextHandler: " + stdRewInf);
-        _gc.StudyComponent.ParseStudyRewards(stdRewInf);
+        Debug.Log("GetStudyRewardsInfoContextHandler: " + studyRewardsInfo);
+        _gc.StudyComponent.ParseStudyRewards(studyRewardsInfo);
     }
 }
