@@ -35,18 +35,18 @@ namespace DefaultNamespace
                 throw new ArgumentNullException("checkIfBetter");
             }
 
-            var iterator = 0;
-            var evaluatedValue = getEvaluatedValue(list[0]);
+            var bestIndex = 0;
+            var bestValue = getEvaluatedValue(list[0]);
             for (int i = 1; i < list.Count; i++)
             {
                 var curEvaluatedValue = getEvaluatedValue(list[i]);
-                if (checkIfBetter(evaluatedValue, curEvaluatedValue))
+                if (checkIfBetter(bestValue, curEvaluatedValue))
                 {
-                    iterator = i;
-                    evaluatedValue = curEvaluatedValue;
+                    bestIndex = i;
+                    bestValue = curEvaluatedValue;
                 }
             }
-            return iterator;
+            return bestIndex;
         }
         
         /// <summary>
