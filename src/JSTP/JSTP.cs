@@ -139,11 +139,11 @@ namespace JSTP
 			return string.Format("[Packet: index={0}, kind={1}, resourceIdentifier={2}, payloadIdentifier={3}, payload={4}]", Index, Kind, ResourceIdentifier, PayloadIdentifier, Payload);
 		}
 
-		private static PacketKind KindFromString(string str)
+		private static PacketKind KindFromString(string name)
 		{
 			// FirstOrDefault gives a default pair when nothing matches, so unknown names map to
 			// PacketKind 0.
-			return KindNames.FirstOrDefault (k => k.Value == str).Key;
+			return KindNames.FirstOrDefault (k => k.Value == name).Key;
 		}
 	}
 	
@@ -227,8 +227,7 @@ namespace JSTP
 		/// </summary>
 		public bool CheckConnection(){
 			try{
-				string s = "{}\0";
-				byte[] bytes = Encoding.UTF8.GetBytes (s);
+				byte[] bytes = Encoding.UTF8.GetBytes ("{}\0");
 				lock (_messageQueue) {
 					_stream.Write(bytes, 0, bytes.Length);
 				}
