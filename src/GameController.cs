@@ -287,10 +287,9 @@ public class GameController : MonoBehaviour
     /// </summary>
     public int[] GetPlayerAttacks()
     {
-        int[] playerAttacks = new int[3] { MyPlayerContext.StrongAttack,
-                                           MyPlayerContext.NeutralAttack,
-                                           MyPlayerContext.WeakAttack};
-        return playerAttacks;
+        return new int[3] { MyPlayerContext.StrongAttack,
+                            MyPlayerContext.NeutralAttack,
+                            MyPlayerContext.WeakAttack};
     }
 
     /// <summary>
