@@ -10,8 +10,8 @@ public class Coroutiner
     public static Coroutine StartCoroutine(IEnumerator iterationResult)
     {
         GameObject go = new GameObject("Coroutiner");
-        CoroutinerInstance bi = go.AddComponent(typeof(CoroutinerInstance)) as CoroutinerInstance;
-        return bi.ProcessWork(iterationResult);
+        CoroutinerInstance instance = go.AddComponent(typeof(CoroutinerInstance)) as CoroutinerInstance;
+        return instance.ProcessWork(iterationResult);
     }
 }
 
