@@ -27,8 +27,8 @@ public class ZipFile
 				}
 
 				if (fileName != String.Empty) {
-					var p = Path.Combine(basePath, entry.Name);
-					using (FileStream unzippedFileStream = File.Create(p)) {
+					var entryPath = Path.Combine(basePath, entry.Name);
+					using (FileStream unzippedFileStream = File.Create(entryPath)) {
 						int unzippedByteSize = 2048;
 						byte[] unzippedBuffer = new byte[unzippedByteSize];
 						while (true)
