@@ -371,18 +371,18 @@ public class CupsLogicHandler : MonoBehaviour
 	private void UpdateGlobalTop ()
 	{
 		ShowLoadingAnimation ();
-		// Each request takes a fresh id and the callback keeps its own copy in temp, so a slow
+		// Each request takes a fresh id and the callback keeps its own copy in requestId, so a slow
 		// reply can be told apart from the latest one.
 		_reqId++;
-		var temp = _reqId;
-		Debug.Log (string.Format ("Request global ({0})", temp));
+		var requestId = _reqId;
+		Debug.Log (string.Format ("Request global ({0})", requestId));
 		ConnectionController.Instance.GetGlobalTop (
 			(JSArray args, JSTP.JSTPError error) => {
-				Debug.Log (string.Format ("Global response for ({0}), last ({1})", temp, _reqId));
+				Debug.Log (string.Format ("Global response for ({0}), last ({1})", requestId, _reqId));
 				// Drop the reply if the window is gone, the tab changed, or a newer request was
 				// sent. Every tab switch and poll bumps _reqId, so only the latest request may
 				// touch the list.
-				if (!_alive || _activeTab != Tab.World || temp != _reqId) {
+				if (!_alive || _activeTab != Tab.World || requestId != _reqId) {
 					return;
 				}
 				// A refused request leaves the list empty; the poll below asks again.
@@ -423,15 +423,15 @@ public class CupsLogicHandler : MonoBehaviour
 			globalTopUpdated = false;
 
 			_reqId++;
-			var temp = _reqId;
-			Debug.Log (string.Format ("Request global ({0})", temp));
+			var requestId = _reqId;
+			Debug.Log (string.Format ("Request global ({0})", requestId));
 			ConnectionController.Instance.GetGlobalTop (
 				(JSArray args, JSTP.JSTPError error) => {
-					Debug.Log (string.Format ("Global response for ({0}), last ({1})", temp, _reqId));
+					Debug.Log (string.Format ("Global response for ({0}), last ({1})", requestId, _reqId));
 					// A dropped reply never sets globalTopUpdated back to true, so after one stale
 					// or late reply this loop only waits. It ends when the coroutine is stopped on
 					// a tab switch or when OnDisable runs.
-					if (!_alive || _activeTab != Tab.World || temp != _reqId) {
+					if (!_alive || _activeTab != Tab.World || requestId != _reqId) {
 						return;
 					}
 					// A refused request is asked again on the next pass.
@@ -477,12 +477,12 @@ public class CupsLogicHandler : MonoBehaviour
 			ShowLoadingAnimation ();
 			// JSTP
 			_reqId++;
-			var temp = _reqId;
-			Debug.Log (string.Format ("Request country ({0})", temp));
+			var requestId = _reqId;
+			Debug.Log (string.Format ("Request country ({0})", requestId));
 			ConnectionController.Instance.GetCountryTop (
 				(JSArray args, JSTPError error) => {
-					Debug.Log (string.Format ("Country response for ({0}), last ({1})", temp, _reqId));
-					if (!_alive || _activeTab != Tab.Country || temp != _reqId) {
+					Debug.Log (string.Format ("Country response for ({0}), last ({1})", requestId, _reqId));
+					if (!_alive || _activeTab != Tab.Country || requestId != _reqId) {
 						return;
 					}
 					// A refused request leaves the list empty; the poll below asks again.
@@ -519,12 +519,12 @@ public class CupsLogicHandler : MonoBehaviour
 			countryTopUpdated = false;
 
 			_reqId++;
-			var temp = _reqId;
-			Debug.Log (string.Format ("Request country ({0})", temp));
+			var requestId = _reqId;
+			Debug.Log (string.Format ("Request country ({0})", requestId));
 			ConnectionController.Instance.GetCountryTop (
 				(JSArray args, JSTPError error) => {
-					Debug.Log (string.Format ("Country response for ({0}), last ({1})", temp, _reqId));
-					if (!_alive || _activeTab != Tab.Country || temp != _reqId) {
+					Debug.Log (string.Format ("Country response for ({0}), last ({1})", requestId, _reqId));
+					if (!_alive || _activeTab != Tab.Country || requestId != _reqId) {
 						return;
 					}
 					// A refused request is asked again on the next pass.
@@ -598,12 +598,12 @@ public class CupsLogicHandler : MonoBehaviour
 			ShowLoadingAnimation ();
 			// JSTP
 			_reqId++;
-			var temp = _reqId;
+			var requestId = _reqId;
 			ConnectionController.Instance.GetFriendsTop (
 			(JSArray args, JSTP.JSTPError error) => {
 				// The first friends load is guarded by _reqId like the other tabs. The repeating
 				// friends poll below is not.
-				if (!_alive || _activeTab != Tab.Friends || temp != _reqId) {
+				if (!_alive || _activeTab != Tab.Friends || requestId != _reqId) {
 					return;
 				}
 				// A refused request leaves the list empty; the poll below asks again.
@@ -749,8 +749,8 @@ public class CupsLogicHandler : MonoBehaviour
 			ConnectionController.Instance.GetUserContext (new JSString (findField.text),
 				(JSArray args, JSTP.JSTPError error) => {
 					if (error == null) {
-        				var contextCugs = (JSObject) args[0];
-						ShowPlayerInfo (contextCugs);
+        				var context = (JSObject) args[0];
+						ShowPlayerInfo (context);
 					} else {
 						LocalizationManager loc = LocalizationManager.Instance;
 						DialogBox.Create (
