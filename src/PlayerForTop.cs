@@ -31,37 +31,37 @@ public class PlayerForTop {
 	public static PlayerForTop[] ParseMany (JSArray array) {
 		var players = new PlayerForTop[array.Length];
 		for (var i = 0; i < array.Length; i++) {
-			var obj = new PlayerForTop ();
+			var player = new PlayerForTop ();
 			var context = (JSObject) array[i];
-			obj.Position = (int) (JSNumber) context["position"];
-			obj.PlayerId = (string) (JSString) context["playerId"];
+			player.Position = (int) (JSNumber) context["position"];
+			player.PlayerId = (string) (JSString) context["playerId"];
 			var gcObject = context["gcInfo"] as JSObject;
-			obj.GameCenterInfo = gcObject == null ? null : SocialInfo.Parse(gcObject);
+			player.GameCenterInfo = gcObject == null ? null : SocialInfo.Parse(gcObject);
 			var fbObject = context["fbInfo"] as JSObject;
-			obj.FacebookInfo = fbObject == null ? null : SocialInfo.Parse(fbObject);
+			player.FacebookInfo = fbObject == null ? null : SocialInfo.Parse(fbObject);
 			var gpObject = context["gpInfo"] as JSObject;
-			obj.GooglePlayInfo = gpObject == null ? null : SocialInfo.Parse(gpObject);
-			obj.Name = (string) (JSString) context["name"];
-			obj.Character = (Character) (int) (JSNumber) context["character"];
-			obj.CountryCode = (string) (JSString) context["countryCode"];
-			obj.Cups = (int) (JSNumber) context["cups"];
+			player.GooglePlayInfo = gpObject == null ? null : SocialInfo.Parse(gpObject);
+			player.Name = (string) (JSString) context["name"];
+			player.Character = (Character) (int) (JSNumber) context["character"];
+			player.CountryCode = (string) (JSString) context["countryCode"];
+			player.Cups = (int) (JSNumber) context["cups"];
 			var levelInfo = (JSObject) context["levelInfo"];
-			obj.Level = (int) (JSNumber) levelInfo["lvl"];
+			player.Level = (int) (JSNumber) levelInfo["lvl"];
 
 			// Availability and friendStatus are optional and keep the Unknown defaults from the
 			// constructor when absent.
 			if (context["available"] != null) {
-				obj.Availability = (TopPlayerAvailability) (int) (JSNumber) context["available"];
-				if (obj.Availability == TopPlayerAvailability.NotAvailableCauseBan) {
+				player.Availability = (TopPlayerAvailability) (int) (JSNumber) context["available"];
+				if (player.Availability == TopPlayerAvailability.NotAvailableCauseBan) {
 					// timeLeftInMin is read only for banned players, so BanTime stays 0 otherwise.
-					obj.BanTime = (int) (JSNumber) context["timeLeftInMin"];
+					player.BanTime = (int) (JSNumber) context["timeLeftInMin"];
 				}
 			}
 			if (context["friendStatus"] != null) {
-				obj.FriendStatus = (FriendStatus) (int) (JSNumber) context["friendStatus"];
+				player.FriendStatus = (FriendStatus) (int) (JSNumber) context["friendStatus"];
 			}
 
-			players[i] = obj;
+			players[i] = player;
 		}
 		return players;
 	}
