@@ -45,8 +45,8 @@ public class MainSceneController : MonoBehaviour
 
     GameController _gameController;
     MyPlayerContext _myPlayerContext;
-    GameObject _tempProgressBar;
-    GameObject _tempGenius;
+    GameObject _createdProgressBar;
+    GameObject _createdGenius;
     bool _bonusIsReadyToBeShown;
     UIObjectsScaler _objectScaler;
 
@@ -147,14 +147,14 @@ public class MainSceneController : MonoBehaviour
 
         // The genius and progress bar are created only once. Both go under the background object
         // so they draw in front of it.
-        if (_tempGenius == null)
+        if (_createdGenius == null)
         {
-            _tempGenius = Instantiate(genius, parent);
-            _tempGenius.GetComponent<Genius>().SetGenius(_gameController.MyPlayerContext.Equipped, (Character)_gameController.MyPlayerContext.GeniusIndex);
+            _createdGenius = Instantiate(genius, parent);
+            _createdGenius.GetComponent<Genius>().SetGenius(_gameController.MyPlayerContext.Equipped, (Character)_gameController.MyPlayerContext.GeniusIndex);
         }
-        if (_tempProgressBar == null)
+        if (_createdProgressBar == null)
         {
-            _tempProgressBar = Instantiate(playerProgressBar, backgroundObject.transform);
+            _createdProgressBar = Instantiate(playerProgressBar, backgroundObject.transform);
         }
 
         // These subscriptions are paired with the removals in OnDestroy. A destroyed menu would
@@ -319,7 +319,7 @@ public class MainSceneController : MonoBehaviour
                 ArtObjectsManager.PlaceBlueDrop(secondPaint);
                 break;
             case "history":
-                GameObject starsEffect = Instantiate(flyingStarsPrefab, backgroundObject.transform);
+                Instantiate(flyingStarsPrefab, backgroundObject.transform);
                 break;
         }
     }
@@ -411,7 +411,7 @@ public class MainSceneController : MonoBehaviour
 
     public void UpdatePlayerSkillsAndAttacks()
     {
-        _tempProgressBar.GetComponent<PlayerProgress>().SetPlayerProgress(
+        _createdProgressBar.GetComponent<PlayerProgress>().SetPlayerProgress(
             _gameController.MyPlayerContext.PlayerName,
             _gameController.MyPlayerContext.MaxHealth, _gameController.MyPlayerContext.MaxHealth,
             _gameController.MyPlayerContext.SumSkills, _gameController.MyPlayerContext.ExploredSkillsSum,
@@ -472,11 +472,11 @@ public class MainSceneController : MonoBehaviour
 
     public void CheckAchievementsNotification()
     {
-        int achievignStars = _gameController.MyPlayerContext.AchievementsNotificationNumber;
-        if (achievignStars > 0)
+        int notificationCount = _gameController.MyPlayerContext.AchievementsNotificationNumber;
+        if (notificationCount > 0)
         {
             achievementsNotification.SetActive(true);
-            achievementsNotification.transform.GetChild(0).gameObject.GetComponent<Text>().text = achievignStars.ToString();
+            achievementsNotification.transform.GetChild(0).gameObject.GetComponent<Text>().text = notificationCount.ToString();
         }
         else
         {
@@ -535,8 +535,7 @@ public class MainSceneController : MonoBehaviour
     public GameObject CreateWindow(string resourceName)
     {
         GameObject resource = (GameObject)Resources.Load(resourceName);
-        GameObject window = Instantiate(resource, placeForWindows);
-        return window;
+        return Instantiate(resource, placeForWindows);
     }
 
     public GameObject GetPlayerInfoWindow()
