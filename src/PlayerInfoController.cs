@@ -30,13 +30,13 @@ public class PlayerInfoController : MonoBehaviour
     [SerializeField] private Sprite _addFriendSprite;
 
     private string _playerId;
-    private GameObject tempGenius;
+    private GameObject geniusPreview;
     private bool inChat;
 
     // This method is used to assign both friends and random people's stats to the window.
     public void SetPlayerInfo(JSObject info, bool isInChat = false)
     {
-        // Remembered for this window but read nowhere in the code shown here.
+        // Remembered for this window but read nowhere.
         inChat = isInChat;
         Debug.Log(info);
         playerName.text = (JSString) info["name"];
@@ -119,17 +119,17 @@ public class PlayerInfoController : MonoBehaviour
 
         // The genius preview is created once and reused, so opening the window again does not pile
         // up extra copies.
-        if (tempGenius == null)
+        if (geniusPreview == null)
         {
-            tempGenius = Instantiate(genius, gameObject.transform);
+            geniusPreview = Instantiate(genius, gameObject.transform);
         }
 
         var character = (Character) (int) (JSNumber) info["character"];
-        tempGenius.GetComponent<Genius>().SetGenius(equipment, character, false, false);
+        geniusPreview.GetComponent<Genius>().SetGenius(equipment, character, false, false);
         // The scale and position are set again on every call, so whatever values the prefab
         // carries are always overridden here.
-        tempGenius.GetComponent<RectTransform>().localScale = new Vector3(.65f, .65f, 1);
-        tempGenius.GetComponent<RectTransform>().anchoredPosition = new Vector2(-95, 65);
+        geniusPreview.GetComponent<RectTransform>().localScale = new Vector3(.65f, .65f, 1);
+        geniusPreview.GetComponent<RectTransform>().anchoredPosition = new Vector2(-95, 65);
     }
 
     private void SetFriendButton(FriendStatus friendStatus)
@@ -222,60 +222,60 @@ public class PlayerInfoController : MonoBehaviour
     /// weaks 1 give 0.75. Indices with no games at all are skipped. Minus one is returned when the
     /// total is zero or no index has any games.
     /// </summary>
-    private void ChooseStrongAndWeak(int[] strongs, int[] weaks, out int s, out int w)
+    private void ChooseStrongAndWeak(int[] strongs, int[] weaks, out int strong, out int weak)
     {
-        var strongMax = 0;
-        var weakMax = 0;
-        var generalMax = new int[15];
+        var strongTotal = 0;
+        var weakTotal = 0;
+        var totals = new int[15];
         for (int i = 0; i < 15; i++)
         {
-            strongMax += strongs[i];
-            weakMax += weaks[i];
-            generalMax[i] = strongs[i] + weaks[i];
+            strongTotal += strongs[i];
+            weakTotal += weaks[i];
+            totals[i] = strongs[i] + weaks[i];
         }
         
-        s = 0;
+        strong = 0;
         // The start value is index 0's own share, or minus one when index 0 has no games, so any
         // index that does have games can replace it.
-        var relativeMax = generalMax[0] == 0 ? -1f : (float)strongs[0] / generalMax[0];
+        var relativeMax = totals[0] == 0 ? -1f : (float)strongs[0] / totals[0];
         for (int i = 0; i < 15; i++)
         {
-            if (generalMax[i] == 0)
+            if (totals[i] == 0)
             {
                 continue;
             }
 
-            var temp = (float) strongs[i] / generalMax[i];
+            var share = (float) strongs[i] / totals[i];
             // The comparison is strict, so on a tie the lowest index wins.
-            if (temp > relativeMax)
+            if (share > relativeMax)
             {
-                relativeMax = temp;
-                s = i;
+                relativeMax = share;
+                strong = i;
             }
         }
         // A zero total means every share is 0, which would otherwise pick index 0 even though it
         // has no strong results at all.
-        if (relativeMax < 0 || strongMax == 0)
+        if (relativeMax < 0 || strongTotal == 0)
         {
-            s = -1;
+            strong = -1;
         }
 
-        w = 0;
-        relativeMax = generalMax[0] == 0 ? -1f : (float)weaks[0] / generalMax[0];
+        weak = 0;
+        relativeMax = totals[0] == 0 ? -1f : (float)weaks[0] / totals[0];
         for (int i = 0; i < 15; i++)
         {
-            if (generalMax[i] == 0)
+            if (totals[i] == 0)
                 continue;
-            var tmp = (float) weaks[i] / generalMax[i];
-            if (tmp > relativeMax)
+            var share = (float) weaks[i] / totals[i];
+            if (share > relativeMax)
             {
-                relativeMax = tmp;
-                w = i;
+                relativeMax = share;
+                weak = i;
             }
         }
-        if (relativeMax < 0 || weakMax == 0)
+        if (relativeMax < 0 || weakTotal == 0)
         {
-            w = -1;
+            weak = -1;
         }
     }
 
