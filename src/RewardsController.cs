@@ -71,34 +71,34 @@ public class RewardsController : MonoBehaviour {
         switch (reward.Type)
         {
             case RewardType.Update:
-                UpdateReward r = (UpdateReward)reward;
-                rewardGems.text = r.GemsAmount.ToString();
+                UpdateReward updateReward = (UpdateReward)reward;
+                rewardGems.text = updateReward.GemsAmount.ToString();
                 rewardImage.sprite = rewardSprites[0];
                 title.text = lm.GetLocalizedValue("gratitude");
                 hint.text = lm.GetLocalizedValue("thanksForUpdating");
                 break;
             case RewardType.MonthTop:
-                MonthTopReward m = (MonthTopReward)reward;
-                rewardGems.text = m.GemsAmount.ToString();
+                MonthTopReward monthTopReward = (MonthTopReward)reward;
+                rewardGems.text = monthTopReward.GemsAmount.ToString();
                 rewardImage.sprite = rewardSprites[1];
                 title.text = lm.GetLocalizedValue("monthTopHeader");
-                hint.text = string.Format(lm.GetLocalizedValue("monthTopText"), m.Position);
+                hint.text = string.Format(lm.GetLocalizedValue("monthTopText"), monthTopReward.Position);
                 break;
             case RewardType.Invites:
-                InvitesReward i = (InvitesReward)reward;
-                rewardGems.text = i.GemsAmount.ToString();
+                InvitesReward invitesReward = (InvitesReward)reward;
+                rewardGems.text = invitesReward.GemsAmount.ToString();
                 rewardImage.sprite = rewardSprites[0];
                 title.text = lm.GetLocalizedValue("gratitude");
                 string users = string.Empty;
                 // Joins names as "a, b and c"; a single name gets no separator.
-                for (int j = 0, l = i.Users.Length; j < l; j++)
+                for (int j = 0, l = invitesReward.Users.Length; j < l; j++)
                 {
                     if (j == 0) {
-                        users += i.Users[j];
+                        users += invitesReward.Users[j];
                     } else if (j == l-1) {
-                        users += " " + lm.GetLocalizedValue("and") + " " + i.Users[j];
+                        users += " " + lm.GetLocalizedValue("and") + " " + invitesReward.Users[j];
                     } else {
-                        users += ", " + i.Users[j];
+                        users += ", " + invitesReward.Users[j];
                     }
                 }
                 // The localized prefix must include its own trailing space, since none is added
