@@ -81,8 +81,8 @@ public class BonusController : MonoBehaviour
         // places would throw. The list is cast to SkillBonus in Boost.
         for (var i = 0; i < bonuses.Count; i++)
         {
-            var temp = Instantiate(skillBoosterPref, skillBoosterPlaces[i]);
-            temp.GetComponent<SkillBooster>().Boost(bonuses[i]);
+            var booster = Instantiate(skillBoosterPref, skillBoosterPlaces[i]);
+            booster.GetComponent<SkillBooster>().Boost(bonuses[i]);
         }
     }
 
@@ -211,8 +211,8 @@ public class BonusController : MonoBehaviour
                         {
                             // The book animation starts only after the cloud finishes; the level
                             // and achievement checks come after that animation.
-                            var temp = main.GetExpValuesForBookAnimation(amount);
-                            main.RunExpBookAnimation(temp[0], temp[1], delegate
+                            var expValues = main.GetExpValuesForBookAnimation(amount);
+                            main.RunExpBookAnimation(expValues[0], expValues[1], delegate
                             {
                                 main.CheckNewLevel();
                                 main.CheckAchievementsNotification();
