@@ -125,10 +125,10 @@ public class Info : MonoBehaviour
 			// Dividers go only between sections, never after the last one.
 			if (i < sections.Length - 1)
             {
-				GameObject dividerTmp = Instantiate(divider, lastPrefab.transform);
-				dividerTmp.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 0f - (dividerTmp.GetComponent<RectTransform>().sizeDelta.y / 2));
-				infoScrollContent.GetComponent<RectTransform>().sizeDelta = new Vector2(infoScrollContent.GetComponent<RectTransform>().sizeDelta.x, infoScrollContent.GetComponent<RectTransform>().sizeDelta.y + dividerTmp.GetComponent<RectTransform>().sizeDelta.y);
-				lastPrefab = dividerTmp;
+				GameObject newDivider = Instantiate(divider, lastPrefab.transform);
+				newDivider.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 0f - (newDivider.GetComponent<RectTransform>().sizeDelta.y / 2));
+				infoScrollContent.GetComponent<RectTransform>().sizeDelta = new Vector2(infoScrollContent.GetComponent<RectTransform>().sizeDelta.x, infoScrollContent.GetComponent<RectTransform>().sizeDelta.y + newDivider.GetComponent<RectTransform>().sizeDelta.y);
+				lastPrefab = newDivider;
             }
 		}
 	}
