@@ -17,7 +17,7 @@ public class SearchingCloud : MonoBehaviour {
 
     public string GetTimerValue(){
         int minutes = _count / 60;
-		return string.Format("{0:00}:{1:00}", (int)(_count / 60), (int)(_count - minutes * 60));
+		return string.Format("{0:00}:{1:00}", _count / 60, _count - minutes * 60);
     }
 
     private void OnDisable(){
@@ -36,7 +36,7 @@ public class SearchingCloud : MonoBehaviour {
         var timer = gameObject.transform.GetChild(1).GetComponent<Text>();
         while(true){
             int minutes = _count / 60;
-            timer.text = string.Format("{0:00}:{1:00}", (int)(_count / 60), (int)(_count - minutes * 60));
+            timer.text = string.Format("{0:00}:{1:00}", _count / 60, _count - minutes * 60);
             _count += 1;
             yield return wait;
         }
