@@ -90,7 +90,7 @@ public class InputHandler : MonoBehaviour
 
         var notifications = GameController.Instance.MyPlayerContext.AchievementsNotificationNumber;
         // Analytics records only whether any achievement notifications were pending, not how many.
-        var notification = notifications > 0 ? true : false;
+        var notification = notifications > 0;
         Analytics.CustomEvent("MainAchievments", new Dictionary<string, object>{
           {"Notification", notification }
         });
