@@ -79,10 +79,10 @@ public class BubbleButton : MonoBehaviour, IPointerUpHandler, IPointerDownHandle
     /// </summary>
     private bool IsButtonInteractable()
     {
-        var groupComoponent = _button.gameObject.GetComponentInParent<CanvasGroup>();
-        return groupComoponent == null
+        var canvasGroup = _button.gameObject.GetComponentInParent<CanvasGroup>();
+        return canvasGroup == null
             ? _button.interactable
-            : _button.interactable && groupComoponent.interactable;
+            : _button.interactable && canvasGroup.interactable;
     }
 
     /// <summary>
