@@ -7,5 +7,5 @@ public static class ScalingKoefs
 	public const float SmallMarkUp = 0.7f; 
 	public const float WindowModeSpeed = 15f;
 	public const float MarkUpModeSpeed = 3f;
-	public const float E = 0.05f;
+	public const float Epsilon = 0.05f;
 }

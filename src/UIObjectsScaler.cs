@@ -50,7 +50,7 @@ public class UIObjectsScaler : Singleton<UIObjectsScaler>
 
         foreach (var step in steps)
         {
-            while (target != null && Mathf.Abs(target.localScale.x - step) > ScalingKoefs.E)
+            while (target != null && Mathf.Abs(target.localScale.x - step) > ScalingKoefs.Epsilon)
             {
                 var scale = Mathf.Lerp(target.localScale.x, step, speed * Time.deltaTime);
                 target.localScale = new Vector3(scale, scale, 1);
