@@ -283,15 +283,15 @@ public class Countdown : MonoBehaviour
         turn.GetComponent<TextMeshProUGUI>().color = turnColor;
         turn.SetActive(true);
 
-        bool colorFlag = true;
+        bool fading = true;
 
-        while (colorFlag)
+        while (fading)
         {
-            colorFlag = false;
+            fading = false;
 
             if (turnColor.a < 1f)
             {
-                colorFlag = true;
+                fading = true;
 
                 turnColor = new Color(turnColor.r, turnColor.g, turnColor.b, turnColor.a + _turnAlphaSpeed * Time.deltaTime);
 
@@ -301,15 +301,15 @@ public class Countdown : MonoBehaviour
             yield return null;
         }
 
-        colorFlag = true;
+        fading = true;
 
-        while (colorFlag)
+        while (fading)
         {
-            colorFlag = false;
+            fading = false;
 
             if (turnColor.a > 0f)
             {
-                colorFlag = true;
+                fading = true;
 
                 turnColor = new Color(turnColor.r, turnColor.g, turnColor.b, turnColor.a - _turnAlphaSpeed * Time.deltaTime);
 
