@@ -104,8 +104,8 @@ public class AnswerImageAnimator : MonoBehaviour
         rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
         rectTransform.anchorMin = new Vector2(0.5f, 0.5f);
 
-        Vector2 tempTargetSizeOne = Vector2.zero;
-        Vector2 tempTargetSizeTwo = Vector2.zero;
+        Vector2 firstBounceSize = Vector2.zero;
+        Vector2 secondBounceSize = Vector2.zero;
 
         if (slideAnimation == SlideAnimations.FromLeft)
         {
@@ -117,16 +117,16 @@ public class AnswerImageAnimator : MonoBehaviour
             startSize = new Vector2(((targetSize.x - _halfSlideAnimationTargetOffset) * 2.0f), targetSize.y);
             // These are the two bounce sizes. From the left they are 147 then 231, about 0.7 and
             // 1.1 of 210. From the right they are 273 then 189.
-            tempTargetSizeOne = new Vector2(targetSize.x * 0.7f, targetSize.y);
-            tempTargetSizeTwo = new Vector2(targetSize.x * 1.1f, targetSize.y);
+            firstBounceSize = new Vector2(targetSize.x * 0.7f, targetSize.y);
+            secondBounceSize = new Vector2(targetSize.x * 1.1f, targetSize.y);
         }
         else
         {
             rectTransform.pivot = new Vector2(1.0f, 0.5f);
             rectTransform.anchoredPosition = new Vector2(anchoredPositionOffset, 0.0f);
 
-            tempTargetSizeOne = new Vector2(targetSize.x * 1.3f, targetSize.y);
-            tempTargetSizeTwo = new Vector2(targetSize.x * 0.9f, targetSize.y);
+            firstBounceSize = new Vector2(targetSize.x * 1.3f, targetSize.y);
+            secondBounceSize = new Vector2(targetSize.x * 0.9f, targetSize.y);
         }
 
         rectTransform.GetComponent<Image>().sprite = animationSprite;
@@ -139,7 +139,7 @@ public class AnswerImageAnimator : MonoBehaviour
         float t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(startSize, tempTargetSizeOne, t);
+            rectTransform.sizeDelta = Vector2.Lerp(startSize, firstBounceSize, t);
 
             // Speed rises until t reaches 0.45, then falls. The phase ends early once speed drops
             // below zero, so the size can stop short of its bounce target.
@@ -164,7 +164,7 @@ public class AnswerImageAnimator : MonoBehaviour
 
         // The next phase starts from wherever the previous one stopped, and its speed carries over
         // from that phase.
-        tempTargetSizeOne = rectTransform.sizeDelta;
+        firstBounceSize = rectTransform.sizeDelta;
         // Doubling the acceleration makes each later bounce speed up and slow down faster than the
         // one before it.
         acceleration *= 2.0f;
@@ -172,7 +172,7 @@ public class AnswerImageAnimator : MonoBehaviour
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(tempTargetSizeOne, tempTargetSizeTwo, t);
+            rectTransform.sizeDelta = Vector2.Lerp(firstBounceSize, secondBounceSize, t);
 
             if (t < 0.45f)
             {
@@ -193,13 +193,13 @@ public class AnswerImageAnimator : MonoBehaviour
             yield return null;
         }
 
-        tempTargetSizeTwo = rectTransform.sizeDelta;
+        secondBounceSize = rectTransform.sizeDelta;
         acceleration *= 2.0f;
 
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(tempTargetSizeTwo, targetSize, t);
+            rectTransform.sizeDelta = Vector2.Lerp(secondBounceSize, targetSize, t);
 
             if (t < 0.45f)
             {
@@ -261,12 +261,12 @@ public class AnswerImageAnimator : MonoBehaviour
 
         // The first dip heads toward 0.75 of the target width, 157.5 for a width of 210. The
         // second dip heads toward 0.95, which is 199.5.
-        Vector2 tempTargetSize = new Vector2(targetSize.x * 0.75f, targetSize.y);
+        Vector2 dipSize = new Vector2(targetSize.x * 0.75f, targetSize.y);
 
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(targetSize, tempTargetSize, t);
+            rectTransform.sizeDelta = Vector2.Lerp(targetSize, dipSize, t);
 
             _halfSlideAnimationSpeed -= _halfSlideAnimationAcceleration;
 
@@ -280,12 +280,12 @@ public class AnswerImageAnimator : MonoBehaviour
             yield return null;
         }
 
-        tempTargetSize = rectTransform.sizeDelta;
+        dipSize = rectTransform.sizeDelta;
 
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(tempTargetSize, targetSize, t);
+            rectTransform.sizeDelta = Vector2.Lerp(dipSize, targetSize, t);
 
             _halfSlideAnimationSpeed += _halfSlideAnimationAcceleration;
 
@@ -294,12 +294,12 @@ public class AnswerImageAnimator : MonoBehaviour
         }
 
         rectTransform.sizeDelta = targetSize;
-        tempTargetSize = new Vector2(targetSize.x * 0.95f, targetSize.y);
+        dipSize = new Vector2(targetSize.x * 0.95f, targetSize.y);
 
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(targetSize, tempTargetSize, t);
+            rectTransform.sizeDelta = Vector2.Lerp(targetSize, dipSize, t);
 
             _halfSlideAnimationSpeed -= _halfSlideAnimationAcceleration;
 
@@ -313,12 +313,12 @@ public class AnswerImageAnimator : MonoBehaviour
             yield return null;
         }
 
-        tempTargetSize = rectTransform.sizeDelta;
+        dipSize = rectTransform.sizeDelta;
 
         t = 0.0f;
         while (t < 1.0f)
         {
-            rectTransform.sizeDelta = Vector2.Lerp(tempTargetSize, targetSize, t);
+            rectTransform.sizeDelta = Vector2.Lerp(dipSize, targetSize, t);
 
             _halfSlideAnimationSpeed += _halfSlideAnimationAcceleration;
 
