@@ -66,11 +66,11 @@ public class CameraLikeGoogle : MonoBehaviour
         _camera = GetComponent<Camera>();
         _camera.orthographic = true;
         _mapSize = _map.GetComponent<MapInfo>().Size;
-        var mapRatio1 = _mapSize.y / 2;
-        var mapRatio2 = _mapSize.x / 2 / _camera.aspect;
+        var sizeByHeight = _mapSize.y / 2;
+        var sizeByWidth = _mapSize.x / 2 / _camera.aspect;
         // The largest size shows at most the full map height and at most one map width. Example: a
         // 40 by 20 map at aspect 2 gives min(10, 10) = 10.
-        _maxCameraSize = Math.Min(mapRatio1, mapRatio2);
+        _maxCameraSize = Math.Min(sizeByHeight, sizeByWidth);
         _camera.orthographicSize = _maxCameraSize;
         _mapParts = new GameObject[5];
         for (int i = 0; i < 5; i++)
@@ -353,7 +353,7 @@ public class CameraLikeGoogle : MonoBehaviour
     {
         var height = cameraSize * 2;
         var width = height * _camera.aspect;
-        var position = new Vector3(
+        return new Vector3(
             worldPosition.x
             - screenPosition.x / _camera.pixelWidth * width
             + width / 2,
@@ -361,7 +361,6 @@ public class CameraLikeGoogle : MonoBehaviour
             - screenPosition.y / _camera.pixelHeight * height
             + height / 2,
             -10);
-        return position;
     }
 
     /// <summary>
@@ -452,14 +451,14 @@ public class CameraLikeGoogle : MonoBehaviour
             bigView.Encapsulate(_camera.transform.position + oldHalfView);
             bigView.Encapsulate(newCameraPosition + newHalfView);
             bigView.Encapsulate(newCameraPosition - newHalfView);
-            var t = Mathf.Max(bigView.extents.y, bigView.extents.x / _camera.aspect);
+            var pullOutSize = Mathf.Max(bigView.extents.y, bigView.extents.x / _camera.aspect);
             // The pull-out size is capped at half the map height, and its y is clamped so the view
             // stays inside the map.
-            t = Mathf.Clamp(t, _minCameraSize, _mapSize.y / 2);
+            pullOutSize = Mathf.Clamp(pullOutSize, _minCameraSize, _mapSize.y / 2);
             var intermediatePosition = bigView.center;
             intermediatePosition.z = -10;
-            intermediatePosition.y = Mathf.Clamp(intermediatePosition.y, -_mapSize.y / 2 + t, _mapSize.y / 2 - t);
-            StartCoroutine(MoveAndZoomCoroutine(intermediatePosition, t, _moveAndZoomTime / 2, () =>
+            intermediatePosition.y = Mathf.Clamp(intermediatePosition.y, -_mapSize.y / 2 + pullOutSize, _mapSize.y / 2 - pullOutSize);
+            StartCoroutine(MoveAndZoomCoroutine(intermediatePosition, pullOutSize, _moveAndZoomTime / 2, () =>
             {
                 StartCoroutine(MoveAndZoomCoroutine(newCameraPosition, newCameraSize, _moveAndZoomTime / 2,() =>
                 {
@@ -702,13 +701,13 @@ public class CameraLikeGoogle : MonoBehaviour
         private static float AdjustY(float y)
         {
             y = (y - 5341) / 6969.723f;
-            y = (y + 0.5f) * 10682;
+            y = (y + 0.5f) * Height;
             return y;
         }
 
         private static float AdjustYInverse(float y)
         {
-            y = y / 10682f - 0.5f;
+            y = y / Height - 0.5f;
             y = y * 6969.723f + 5341;
             return y;
         }
