@@ -199,42 +199,42 @@ public class MapPlayersController : MonoBehaviour
         {
             if (rightCategories[0] == fightComponent.LastCategory || rightCategories[1] == fightComponent.LastCategory)
             {
-                var scaleX = leftProgressBar.transform.GetChild(3).GetChild(2).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = leftProgressBar.transform.GetChild(3).GetChild(2).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
             else 
             if (rightCategories[2] == fightComponent.LastCategory)
             {
-                var scaleX = leftProgressBar.transform.GetChild(3).GetChild(4).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = leftProgressBar.transform.GetChild(3).GetChild(4).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
             else
             {
-                var scaleX = leftProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = leftProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
-            var scaleY = rightProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
-            scaleY.localScale *= 1.3f;
+            var otherBarMarker = rightProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
+            otherBarMarker.localScale *= 1.3f;
         }
         else
         {
             if (leftCategories[0] == fightComponent.LastCategory || leftCategories[1] == fightComponent.LastCategory)
             {
-                var scaleX = rightProgressBar.transform.GetChild(3).GetChild(2).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = rightProgressBar.transform.GetChild(3).GetChild(2).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
             else if (leftCategories[2] == fightComponent.LastCategory)
             {
-                var scaleX = rightProgressBar.transform.GetChild(3).GetChild(4).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = rightProgressBar.transform.GetChild(3).GetChild(4).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
             else
             {
-                var scaleX = rightProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
-                scaleX.localScale *= 1.3f;
+                var marker = rightProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
+                marker.localScale *= 1.3f;
             }
-            var scaleY = leftProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
-            scaleY.localScale *= 1.3f;
+            var otherBarMarker = leftProgressBar.transform.GetChild(3).GetChild(3).gameObject.GetComponent<RectTransform>();
+            otherBarMarker.localScale *= 1.3f;
         }
         
     }
@@ -320,8 +320,8 @@ public class MapPlayersController : MonoBehaviour
         var tempAnswer = fightComponent.TempPlayerAnswer;
         // Answers are [x, y] arrays, the same pair that PlayerSelectAnswerHandler sends as the
         // Miller position.
-        var buffer = (Types.JSArray) tempAnswer["answer"];
-        var answer = new Vector2((float) (Types.JSNumber) buffer[0], (float) (Types.JSNumber) buffer[1]);
+        var coordinates = (Types.JSArray) tempAnswer["answer"];
+        var answer = new Vector2((float) (Types.JSNumber) coordinates[0], (float) (Types.JSNumber) coordinates[1]);
         _lastPlayerAnswer = answer;
         
         _mapController.SetPlayerAnswer(answer);
@@ -426,8 +426,8 @@ public class MapPlayersController : MonoBehaviour
         DisableAnswering();
         var correctAnswer = fightComponent.CorrectAnswer;
 
-        var buffer = (Types.JSArray) correctAnswer["answer"];
-        var answer = new Vector2((float) (Types.JSNumber) buffer[0], (float) (Types.JSNumber) buffer[1]);
+        var coordinates = (Types.JSArray) correctAnswer["answer"];
+        var answer = new Vector2((float) (Types.JSNumber) coordinates[0], (float) (Types.JSNumber) coordinates[1]);
         var playerDist = (float) (Types.JSNumber) correctAnswer["playerDist"];
         var enemyDist = (float) (Types.JSNumber) correctAnswer["enemyDist"];
         
@@ -469,8 +469,8 @@ public class MapPlayersController : MonoBehaviour
         DisableAnswering();
         var enemyAnswer = fightComponent.EnemyAnswer;
         
-        var buffer = (Types.JSArray) enemyAnswer["answer"];
-        var answer = new Vector2((float) (Types.JSNumber) buffer[0], (float) (Types.JSNumber) buffer[1]);
+        var coordinates = (Types.JSArray) enemyAnswer["answer"];
+        var answer = new Vector2((float) (Types.JSNumber) coordinates[0], (float) (Types.JSNumber) coordinates[1]);
 
         if (countdownRoutine != null)
             StopCoroutine(countdownRoutine);
@@ -482,8 +482,8 @@ public class MapPlayersController : MonoBehaviour
     {
         DisableAnswering();
         var playerAnswer = fightComponent.PlayerAnswer;
-        var buffer = (Types.JSArray) playerAnswer["answer"];
-        var answer = new Vector2((float) (Types.JSNumber) buffer[0], (float) (Types.JSNumber) buffer[1]);
+        var coordinates = (Types.JSArray) playerAnswer["answer"];
+        var answer = new Vector2((float) (Types.JSNumber) coordinates[0], (float) (Types.JSNumber) coordinates[1]);
         
         _mapController.SetPlayerAnswer(answer);
     }
@@ -504,8 +504,7 @@ public class MapPlayersController : MonoBehaviour
     /// </summary>
     string DoubleTimeToString(double time)
     {
-        int intTime = (int) time + 1;
-        return intTime.ToString();
+        return ((int) time + 1).ToString();
     }
 
     IEnumerator Countdown(double timer, TextMeshProUGUI timerText)
