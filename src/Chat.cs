@@ -142,11 +142,11 @@ public class Chat : MonoBehaviour
         if (messageField.text != string.Empty)
         {
             Analytics.CustomEvent("ChatSMS");
-            var str = messageField.text;
+            var message = messageField.text;
             // Removes line breaks so a post is sent as a single line.
-            str = str.Replace(Environment.NewLine, string.Empty);
+            message = message.Replace(Environment.NewLine, string.Empty);
             
-            ConnectionController.Instance.PostMessage(new JSString(str), 
+            ConnectionController.Instance.PostMessage(new JSString(message), 
                 (JSTP.Types.JSArray args,JSTPError error) => {
                 if (error == null)
                 {
@@ -171,11 +171,11 @@ public class Chat : MonoBehaviour
         }
     }
 
-    public void DisableMuteForPlayer(string pId)
+    public void DisableMuteForPlayer(string playerId)
     {
         foreach (Transform child in scrollContent.transform)
         {
-            child.gameObject.GetComponent<PostedPanel>().DisableMuteButton(pId);
+            child.gameObject.GetComponent<PostedPanel>().DisableMuteButton(playerId);
         }
     }
 
@@ -196,11 +196,11 @@ public class Chat : MonoBehaviour
         currentPostPanel.GetComponent<PostedPanel>().SetPost(post, this);
 
         // Each line beyond the first adds plusExtraPostStringSize to the panel height.
-        int hight = currentPostPanel.GetComponent<PostedPanel>().GetTextHight() - 1;
+        int extraLines = currentPostPanel.GetComponent<PostedPanel>().GetTextHight() - 1;
 
         var currentPostRect = currentPostPanel.GetComponent<RectTransform>();
         currentPostRect.sizeDelta = new Vector2(currentPostRect.sizeDelta.x,
-            currentPostRect.sizeDelta.y + plusExtraPostStringSize * hight);
+            currentPostRect.sizeDelta.y + plusExtraPostStringSize * extraLines);
 
         foreach (Transform child in scrollContent.transform)
         {
@@ -223,8 +223,7 @@ public class Chat : MonoBehaviour
     {
         _chatComponent.NewMessagesCounter = 0;
         scrollContent.GetComponent<RectTransform>().sizeDelta = new Vector2(0, 0);
-        List<Post> buffer = _chatComponent.Posts;
-        foreach (var post in buffer)
+        foreach (var post in _chatComponent.Posts)
         {
             AddOnePost(post);
         }
