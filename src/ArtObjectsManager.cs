@@ -47,7 +47,6 @@ public class ArtObjectsManager : MonoBehaviour
 
     private static void PlaceDrop(GameObject drop, DropPositions dropPosition)
     {
-        var localPositionVector = drop.transform.localPosition;
         var currentAspectRatio = (float)Screen.width / Screen.height;
         // Maps 4:3 to 0 and 3:1 to 1. Mathf.Lerp clamps, so wider or narrower screens keep the end
         // positions. For 16:9, (1.778-1.333)/1.667 ≈ 0.267 gives red x ≈ 14.7.

@@ -33,15 +33,13 @@ public class MapInfo : MonoBehaviour
     
     private Vector2 GetImagesSizes()
     {
-        var size = new Vector2(_leftPart.sprite.bounds.size.x + _rightPart.sprite.bounds.size.x,
+        return new Vector2(_leftPart.sprite.bounds.size.x + _rightPart.sprite.bounds.size.x,
             _leftPart.sprite.bounds.size.y);
-        return size;
     }
 
     private Vector2 GetRawImagesSizes()
     {
         var raw = AssetsLoader.Instance.GetMap();
-        var size = new Vector2(raw[0].bounds.size.x + raw[1].bounds.size.x, raw[0].bounds.size.y);
-        return size;
+        return new Vector2(raw[0].bounds.size.x + raw[1].bounds.size.x, raw[0].bounds.size.y);
     }
 }

@@ -129,9 +129,7 @@ public class Pointer : MonoBehaviour
         // is twice orthographicSize. Proportion 0.1, size 5 and icon height 1 give scale 1.
         var correctSize = _proportionToCameraSize * 2 / _iconHeight * _camera.orthographicSize;
         var newSize = correctSize * _scaleCoef;
-        var newScale = new Vector3(newSize, newSize, newSize);
-        
-        transform.localScale = newScale;
+        transform.localScale = new Vector3(newSize, newSize, newSize);
     }
 
     /// <summary>
