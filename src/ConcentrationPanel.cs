@@ -15,7 +15,7 @@ public class ConcentrationPanel : MonoBehaviour
     private Coroutine _lastRoutine;
 	private readonly float _minimumAlpha = 0f;
     private readonly float _maximumAlpha = 0.4f;
-    private readonly float _e = 0.025f;
+    private readonly float _alphaTolerance = 0.025f;
 
 	void Start ()
 	{
@@ -60,7 +60,7 @@ public class ConcentrationPanel : MonoBehaviour
 	    float currentAlpha = _image.color.a;
 	    // When interrupted mid-fade, the fade continues from the current alpha instead of jumping
 	    // to the nominal start. Example: relaxing at alpha 0.2 fades 0.2 to 0.
-	    if (Mathf.Abs(currentAlpha - startAlpha) > _e)
+	    if (Mathf.Abs(currentAlpha - startAlpha) > _alphaTolerance)
 	    {
 	        startAlpha = currentAlpha;
 	    }
